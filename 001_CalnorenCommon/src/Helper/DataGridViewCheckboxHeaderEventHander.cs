@@ -1,0 +1,5 @@
+namespace Calnoren.Common.Helper
+{
+    public delegate void DataGridViewCheckboxHeaderEventHander(object sender,DataGridViewCheckboxHeaderEventArgs e);
+
+}

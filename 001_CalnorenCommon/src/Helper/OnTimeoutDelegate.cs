@@ -1,0 +1,4 @@
+namespace Calnoren.Common.Helper
+{
+    public delegate void OnTimeoutDelegate();
+}

@@ -1,0 +1,4 @@
+namespace Calnoren.Common.Interface
+{
+    public delegate void IShapleElementActionDelegate(IShapeElement ele);
+}

@@ -1,0 +1,13 @@
+using Calnoren.Common.Helper;
+
+namespace Calnoren.Common.Base
+{
+    /// <summary>
+    /// Adds no members; it exists so the device attribute can register a Modbus ASCII operation
+    /// type.
+    /// </summary>
+    [Device("ModbusASCIIOperationConfigBase", "ModbusASCII操作配置基类", EnumHelper.DeviceAttributeType.None)]
+    public class ModbusASCIIOperationConfigBase : OperationConfigBase
+    {
+    }
+}

@@ -1,0 +1,21 @@
+using Calnoren.Common.Base;
+using Calnoren.Common.Helper;
+using Calnoren.Common.Model;
+using SimpleMvvmToolkit;
+
+namespace Calnoren.Device.HikCamera;
+
+/// <summary>
+/// 操控参数设置
+/// </summary>
+[Device("HikCamera", "海康相机", EnumHelper.DeviceAttributeType.Operation)]
+public class HikCameraOperationConfig : CameraOperationConfigBase
+{
+    /// <summary>
+    /// The constructor is empty; the Device attribute on the class is what pairs it with the other
+    /// HikCamera types.
+    /// </summary>
+    public HikCameraOperationConfig()
+    {
+    }
+}
