@@ -140,7 +140,7 @@ namespace Calnoren.Common.Base
                 // gives a stride of 1024.
                 if (width.I % 4 == 0)
                 {
-                    StaticHelper.CopyMemory(bitmapData.Scan0, (IntPtr)pointer, bitmapData.Stride * height.I);
+                    StaticHelper.CopyMemory2(bitmapData.Scan0, (IntPtr)pointer, bitmapData.Stride * height.I);
 
                 }
                 else
@@ -149,7 +149,7 @@ namespace Calnoren.Common.Base
                     {
                         // Copies row by row: the destination moves by Stride while the source
                         // moves by width, since the source rows have no padding.
-                        StaticHelper.CopyMemory(new IntPtr((long)bitmapData.Scan0 + bitmapData.Stride * i), new IntPtr((long)pointer + width.I * i), width.I);
+                        StaticHelper.CopyMemory2(new IntPtr((long)bitmapData.Scan0 + bitmapData.Stride * i), new IntPtr((long)pointer + width.I * i), width.I);
                     });
                 }
                 bitmap.UnlockBits(bitmapData);

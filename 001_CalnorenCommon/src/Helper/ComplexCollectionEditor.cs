@@ -55,3 +55,18 @@ public class ComplexCollectionEditor : CollectionEditor
         return base.GetDisplayText(value);
     }
 }
+
+/// <summary>
+///     元素类型为T的复杂集合属性编辑器
+/// </summary>
+public class ComplexCollectionEditor<T> : ComplexCollectionEditor
+{
+    public ComplexCollectionEditor(Type type) : base(type)
+    {
+    }
+
+    protected override Type CreateCollectionItemType()
+    {
+        return typeof(T);
+    }
+}

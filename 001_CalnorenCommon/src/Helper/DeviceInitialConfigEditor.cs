@@ -41,8 +41,11 @@ namespace Calnoren.Common.Helper
                     // When DriverType is set, the value is swapped for the concrete config from
                     // the factory so that the grid shows its specific fields.
                     var config = ConfigFactory.GetInitialConfig(typeStr);
-                    StaticHelper.DataFrom(config, value);
-                    value = config;
+                    if (config != null)
+                    {
+                        StaticHelper.DataFrom(config, value);
+                        value = config;
+                    }
                 }
 
                 propertyGrid.SelectedObject = value;

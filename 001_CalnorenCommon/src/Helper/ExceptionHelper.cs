@@ -54,8 +54,8 @@ namespace Calnoren.Common.Helper {
             var msg = "异常信息：" + ex.Message;
             if (ex.InnerException != null)
                 msg += "；\t内部异常信息：" + ex.InnerException.GetExceptionMessage();
-            // The stack trace is included only at Debug level or lower, to keep normal logs short.
-            if (LogLevel <= LogLevel.Debug)
+            // The stack trace is included only at Detail level or lower, to keep normal logs short.
+            if (LogLevel <= LogLevel.Detail)
                 msg += "；\r\n\t\tStackTrace:" + ex.StackTrace;
             return msg;
         }

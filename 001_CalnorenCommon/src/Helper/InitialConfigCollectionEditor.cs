@@ -68,14 +68,17 @@ namespace Calnoren.Common.Helper
                         typeCode = deviceAttr.TypeCode;
                     }
                     //类型不为空，且类型不匹配则替换
-                    if (!string.IsNullOrWhiteSpace(typeStr) && (valueType.Name == GetType().GenericTypeArguments[0].Name || typeStr != typeCode))
+                    if (!string.IsNullOrWhiteSpace(typeStr) && (valueType.Name == typeof(T).Name || typeStr != typeCode))
                     {
                         // The factory builds the concrete config, DataFrom copies the shared
                         // values into it, and the new object replaces the list entry, so the grid
                         // shows the driver-specific properties.
                         var config = ConfigFactory.GetInitialConfig(typeStr);
-                        StaticHelper.DataFrom(config, list[i]);
-                        list[i] = config;
+                        if (config != null)
+                        {
+                            StaticHelper.DataFrom(config, list[i]);
+                            list[i] = config;
+                        }
                     }
                 }
                 // Only a List<IInitialConfig> gets the type swap; any other collection is edited

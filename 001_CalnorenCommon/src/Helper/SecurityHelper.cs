@@ -107,6 +107,7 @@ namespace Calnoren.Common.Helper
 
         public int SessionTimeout { get; set; } = 30;
 
+        [JsonProperty(ObjectCreationHandling = ObjectCreationHandling.Replace)]
         public List<List<byte>> FingerBufs = new List<List<byte>>()
         {
             new List<byte>(),

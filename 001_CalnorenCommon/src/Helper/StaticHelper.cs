@@ -23,8 +23,8 @@ namespace Calnoren.Common.Helper
     public static class StaticHelper
     {
         /// <summary>
-        /// Copies size bytes from source to dest. CopyBitmap uses this to move a whole locked pixel
-        /// block in one call.
+        /// Copies size bytes from source to dest through kernel32, so Windows only; CopyMemory2
+        /// does the same on every platform.
         /// </summary>
         [DllImport("kernel32.dll", EntryPoint = "RtlMoveMemory", CharSet = CharSet.Ansi)]
         public static extern long CopyMemory(IntPtr dest, IntPtr source, int size);
@@ -262,7 +262,7 @@ namespace Calnoren.Common.Helper
 
             // One block copy of Stride * Height bytes works because both bitmaps share size and
             // pixel format, so their strides match, including row padding.
-            CopyMemory(tarBmpData.Scan0, srcBmpData.Scan0, srcBmpData.Stride * srcBmpData.Height);
+            CopyMemory2(tarBmpData.Scan0, srcBmpData.Scan0, srcBmpData.Stride * srcBmpData.Height);
 
             bmp_dest.UnlockBits(tarBmpData);
             source.UnlockBits(srcBmpData);

@@ -33,9 +33,9 @@ namespace Calnoren.Common.Interface
         }
         public List<AutoDeleteSetOption>? DeleteOptions { get; set; }
         /// <summary>
-        /// This starts busy, so DeleteWork does nothing until SetBusy(false) is called.
+        /// While busy, DeleteWork does nothing.
         /// </summary>
-        private bool isBusy = true;
+        private bool isBusy = false;
         private volatile bool _isStarted = false;
         private int _checkInterval = 10;
         public AutoDeleteHelper()
@@ -226,7 +226,8 @@ namespace Calnoren.Common.Interface
                 {
                     var filename1 = files[i].Replace(deleteDir.FullName, moveDir.FullName);
                     // Moving overwrites an existing file of the same name at the destination.
-                    File.Move(files[i], filename1, true);
+                    if (File.Exists(filename1)) File.Delete(filename1);
+                    File.Move(files[i], filename1);
                 }
                 else
                 {

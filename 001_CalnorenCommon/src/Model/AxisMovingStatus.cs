@@ -1,6 +1,5 @@
 using Calnoren.Common.Base;
 using Calnoren.Common.Helper;
-using SunnyUI;
 using static Calnoren.Common.Helper.EnumHelper;
 
 namespace Calnoren.Common.Model

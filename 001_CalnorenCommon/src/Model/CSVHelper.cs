@@ -156,7 +156,7 @@ namespace Calnoren.Common.Model
                                     }
                                     catch (Exception ex)
                                     {
-                                        _ = CommonLogger.LogAsync(DateTime.Now, EnumHelper.LogLevel.Error, $"复制CSV文件{set.FileName}异常，{ex.GetExceptionMessage()}");//现写记录文件
+                                        CommonLogger.LogAsync(DateTime.Now, EnumHelper.LogLevel.Error, $"复制CSV文件{set.FileName}异常，{ex.GetExceptionMessage()}");//现写记录文件
                                     }
 
                                     //5.尝试写入文件

@@ -1,6 +1,6 @@
 using Autofac;
 using Autofac.Builder;
-using Windows.ApplicationModel.Resources.Core;
+using System.Resources;
 
 namespace Calnoren.Common.Model
 {

@@ -51,6 +51,13 @@ namespace Calnoren.Common.Model
             error = "";
             // The first byte is cast straight to ModbusOrder, so the enum values have to equal the
             // function codes. Nothing is caught here, so an empty or null Frame throws.
+            if ((Frame[0] & 0x80) != 0)
+            {
+                // An exception reply carries the function code with its high bit set, then the
+                // exception code.
+                error = $"Modbus异常响应，功能码{Frame[0] & 0x7F:X2}，异常码{(Frame.Length > 1 ? Frame[1] : 0):X2}";
+                return false;
+            }
             Order = (ModbusOrder)Frame[0];
             var attr = ((FrameAttribue)((MemberInfo)Order.GetType().GetField(Order.ToString())).GetCustomAttribute(typeof(FrameAttribue)));
             if (attr != null)

@@ -51,7 +51,7 @@ namespace Calnoren.Common.Model
             }
             catch (Exception ex)
             {
-                error = Helper.ExceptionHelper.GetExceptionMessage(ex);
+                error = Common.Helper.ExceptionHelper.GetExceptionMessage(ex);
                 return false;
             }
         }

@@ -13,7 +13,7 @@ namespace Calnoren.Common.Model
         /// <summary>
         /// 读取输入触点，响应数据bit为单位
         /// </summary>
-        [FrameAttribue((byte)0x2, false, true, true)]
+        [FrameAttribue((byte)0x2, true, false, true)]
         Read_Input = 0x2,
         /// <summary>
         /// 读取保存寄存器，响应数据2bytes为单位

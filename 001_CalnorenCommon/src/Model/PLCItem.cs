@@ -1,5 +1,4 @@
 using Calnoren.Common.Helper;
-using SunnyUI;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

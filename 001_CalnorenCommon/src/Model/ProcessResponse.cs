@@ -1,5 +1,4 @@
 using Calnoren.Common.Helper;
-using SunnyUI;
 using System.Collections.Generic;
 using System.Drawing.Design;
 using System.Linq;

@@ -5,7 +5,7 @@ namespace Calnoren.Common.Model
     /// <summary>
     /// 响应消息
     /// </summary>
-    public class ResponseMessage
+    public partial class ResponseMessage
     {
         /// <summary>
         /// 标识

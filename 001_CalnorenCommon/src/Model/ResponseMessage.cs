@@ -1,5 +1,4 @@
 using Calnoren.Common.Helper;
-using SunnyUI;
 using System;
 using System.Collections.Generic;
 using System.Drawing.Design;
@@ -9,7 +8,7 @@ using static Calnoren.Common.Helper.EnumHelper;
 
 namespace Calnoren.Common.Model
 {
-    public class ResponseMessage : IComplexDisplay
+    public partial class ResponseMessage : IComplexDisplay
     {
         public ResponseMessage() { }
 

@@ -55,7 +55,7 @@ namespace Calnoren.Common.Model
 
         public string GetDisplayText()
         {
-            return Helper.EnumHelper.GetEnumDescription(WarningLvl) + "： "+ WarningDescription;
+            return Common.Helper.EnumHelper.GetEnumDescription(WarningLvl) + "： "+ WarningDescription;
         }
 
         public bool GetWarningSet(string txt)
@@ -102,7 +102,7 @@ namespace Calnoren.Common.Model
         [ResCategory("级别设置")]
         [ResDescription("警报级别")]
         [ResDisplayName("警报级别")]
-        [TypeConverter(typeof(Helper.EnumDescriptionConverter<WarningLevel>))]
+        [TypeConverter(typeof(Common.Helper.EnumDescriptionConverter<WarningLevel>))]
         public WarningLevel WarningLvl { get; set; } = WarningLevel.Warning;
 
         /// <summary>
@@ -172,7 +172,7 @@ namespace Calnoren.Common.Model
         [ResCategory("警报设置")]
         [ResDisplayName("警报类型")]
         [ResDescription("警报设置：运动板卡 IO 类型（IN OUT）")]
-        public Helper.EnumHelper.IOType IOType { get; set; }
+        public Common.Helper.EnumHelper.IOType IOType { get; set; }
         [ResCategory("触发设置")]
         [ResDescription("true：高电平触发报警 false：低电平触发报警")]
         [ResDisplayName("触发值")]
@@ -201,7 +201,7 @@ namespace Calnoren.Common.Model
         [ResCategory("级别设置")]
         [ResDescription("警报级别")]
         [ResDisplayName("警报级别")]
-        [TypeConverter(typeof(Helper.EnumDescriptionConverter<WarningLevel>))]
+        [TypeConverter(typeof(Common.Helper.EnumDescriptionConverter<WarningLevel>))]
         public WarningLevel WarningLvl { get; set; } = WarningLevel.Warning;
         [Browsable(false)]
         [JsonIgnore]
@@ -221,7 +221,7 @@ namespace Calnoren.Common.Model
 
         public string GetDisplayText()
         {          
-            return $"{Helper.EnumHelper.GetEnumDescription(IOType)}:{WarningCode}-{WarningDescription}";
+            return $"{Common.Helper.EnumHelper.GetEnumDescription(IOType)}:{WarningCode}-{WarningDescription}";
         }
 
         /// <summary>
@@ -242,7 +242,7 @@ namespace Calnoren.Common.Model
                     this.TriggerValue = (int.Parse(warningItems[3]) == 1) ? true : false;
                     // The cast accepts any integer, including values that are not defined in
                     // IOType.
-                    this.IOType = (Helper.EnumHelper.IOType)(int.Parse(warningItems[4]));
+                    this.IOType = (Common.Helper.EnumHelper.IOType)(int.Parse(warningItems[4]));
                     return true;
                 }
             }

@@ -12,7 +12,7 @@ namespace Calnoren.Common.Model.Authority
     {
         public static bool IsAuthorityOK { get; set; } = true;
         private static bool _isCheckAuthorityNecessary = false;
-        public static Timer AuthorityCheckTimer = null;
+        public static System.Threading.Timer AuthorityCheckTimer = null;
         public static UdpClient RemoteCheckClient = null;
         private static byte[] CHECKBUFFER = null;
         private static IPEndPoint AuthorityServer = null;
@@ -20,7 +20,7 @@ namespace Calnoren.Common.Model.Authority
         {
             _isCheckAuthorityNecessary = false;
             //初始化定时器
-            AuthorityCheckTimer = new Timer(OnAuthorityCheck, null, 0, 60000);
+            AuthorityCheckTimer = new System.Threading.Timer(OnAuthorityCheck, null, 0, 60000);
             CHECKBUFFER = Encoding.UTF8.GetBytes("AuthorityCheck");
             string val = ConfigurationManager.AppSettings["AuthorityCheck"];
             if (bool.TryParse(val ?? "true",out bool checked1))
