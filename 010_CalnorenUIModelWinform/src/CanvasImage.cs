@@ -3,8 +3,6 @@
 using Calnoren.Common.Helper;
 using Calnoren.Common.Interface;
 
-using Krypton.Toolkit;
-
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -255,7 +253,7 @@ namespace Calnoren.UI.Model.Winform
                     }
                 }
                 //画框选矩形
-                if (MouseState == EnumHelper.MouseState.ControlChoosing)
+                if (MouseState == EnumHelper.MouseState.SelectionZoneDoing)
                 {
                     g2.DrawRectangle(Pens.AliceBlue, _selectionRect.X, _selectionRect.Y, _selectionRect.Width, _selectionRect.Height);
                     g2.FillRectangle(new SolidBrush(Color.FromArgb(40, 0, 0, 255)), _selectionRect);
@@ -283,7 +281,7 @@ namespace Calnoren.UI.Model.Winform
             set
             {
                 if (drawTemplate == value) return;
-                if (value is not null) value.State = EnumHelper.ElementState.Enabled;
+                if (value is not null) value.State = EnumHelper.ElementState.New;
 				DrawTemplateChanged?.Invoke(value);
 				if (value is null)
 			
@@ -294,7 +292,7 @@ namespace Calnoren.UI.Model.Winform
                 }
                 // The state must change before drawTemplate is stored. Once drawTemplate is
                 // non-null, the MouseState setter ignores every change.
-                MouseState = EnumHelper.MouseState.DrawElement;
+                MouseState = EnumHelper.MouseState.New;
                 drawTemplate = value;
                 // An element with the same ID is taken out of Elements, so the shape exists only
                 // as the template while it is being edited.
@@ -349,19 +347,19 @@ namespace Calnoren.UI.Model.Winform
 
             switch (curState)
             {
-                case EnumHelper.ElementState.Enabled:
-                    MouseState = EnumHelper.MouseState.DrawElement;
+                case EnumHelper.ElementState.New:
+                    MouseState = EnumHelper.MouseState.New;
                     break;
                 case EnumHelper.ElementState.Selected:
                     CurrentElementId = ele.ID;
                     Cursor = Cursors.Default;
                     break;
-                case EnumHelper.ElementState.Movable:
-                    MouseState = EnumHelper.MouseState.ElementMoving;
+                case EnumHelper.ElementState.Moving:
+                    MouseState = EnumHelper.MouseState.MoveElement;
                     Cursor = Cursors.NoMove2D;
                     break;
-                case EnumHelper.ElementState.Adjustable:
-                    MouseState = EnumHelper.MouseState.ElementResizing;
+                case EnumHelper.ElementState.Editing:
+                    MouseState = EnumHelper.MouseState.Editing;
                     Cursor = Cursors.Hand;
                     break;
                 case EnumHelper.ElementState.Left:
@@ -370,60 +368,60 @@ namespace Calnoren.UI.Model.Winform
                 case EnumHelper.ElementState.Right:
                     MouseState = EnumHelper.MouseState.ElementResizingRight;
                     break;
-                case EnumHelper.ElementState.LeftAble:
+                case EnumHelper.ElementState.CanStretchLeft:
                     Cursor = Cursors.SizeWE;
                     break;
-                case EnumHelper.ElementState.LeftResizing:
-                    MouseState = EnumHelper.MouseState.ElementResizingLeftAble;
+                case EnumHelper.ElementState.StretchingLeft:
+                    MouseState = EnumHelper.MouseState.StretchingLeft;
                     Cursor = Cursors.SizeWE;
                     break;
-                case EnumHelper.ElementState.RightAble:
+                case EnumHelper.ElementState.CanStretchRight:
                     Cursor = Cursors.SizeNS;
                     break;
-                case EnumHelper.ElementState.RightResizing:
-                    MouseState = EnumHelper.MouseState.ElementResizingRightAble;
+                case EnumHelper.ElementState.StretchingRight:
+                    MouseState = EnumHelper.MouseState.StretchingRight;
                     Cursor = Cursors.SizeNS;
                     break;
-                case EnumHelper.ElementState.Top:
+                case EnumHelper.ElementState.CanStretchTop:
                     Cursor = Cursors.SizeWE;
                     break;
-                case EnumHelper.ElementState.TopAble:
-                    MouseState = EnumHelper.MouseState.ElementResizingTopAble;
+                case EnumHelper.ElementState.StretchingTop:
+                    MouseState = EnumHelper.MouseState.StretchingTop;
                     Cursor = Cursors.SizeWE;
                     break;
-                case EnumHelper.ElementState.Bottom:
+                case EnumHelper.ElementState.CanStretchBottom:
                     Cursor = Cursors.SizeNS;
                     break;
-                case EnumHelper.ElementState.BottomAble:
-                    MouseState = EnumHelper.MouseState.ElementResizingBottomAble;
+                case EnumHelper.ElementState.StretchingBottom:
+                    MouseState = EnumHelper.MouseState.StretchingBottom;
                     Cursor = Cursors.SizeNS;
                     break;
-                case EnumHelper.ElementState.BottomLeft:
+                case EnumHelper.ElementState.CanStretchLeftLowerCorner:
                     Cursor = Cursors.SizeNESW;
                     break;
-                case EnumHelper.ElementState.BottomLeftAble:
-                    MouseState = EnumHelper.MouseState.ElementResizingBottomLeftAble;
+                case EnumHelper.ElementState.StretchingLeftLowerCorner:
+                    MouseState = EnumHelper.MouseState.StretchingLeftLowerCorner;
                     Cursor = Cursors.SizeNESW;
                     break;
-                case EnumHelper.ElementState.BottomRight:
+                case EnumHelper.ElementState.CanStretchRightLowerCorner:
                     Cursor = Cursors.SizeNWSE;
                     break;
-                case EnumHelper.ElementState.BottomRightAble:
-                    MouseState = EnumHelper.MouseState.ElementResizingBottomRightAble;
+                case EnumHelper.ElementState.StretchingRightLowerCorner:
+                    MouseState = EnumHelper.MouseState.StretchingRightLowerCorner;
                     Cursor = Cursors.SizeNWSE;
                     break;
-                case EnumHelper.ElementState.TopRight:
+                case EnumHelper.ElementState.CanStretchRightUpperCorner:
                     Cursor = Cursors.SizeNWSE;
                     break;
-                case EnumHelper.ElementState.TopRightAble:
-                    MouseState = EnumHelper.MouseState.ElementResizingTopRightAble;
+                case EnumHelper.ElementState.StretchingRightUpperCorner:
+                    MouseState = EnumHelper.MouseState.StretchingRightUpperCorner;
                     Cursor = Cursors.SizeNWSE;
                     break;
-                case EnumHelper.ElementState.TopLeft:
+                case EnumHelper.ElementState.CanStretchLeftUpperCorner:
                     Cursor = Cursors.SizeNESW;
                     break;
-                case EnumHelper.ElementState.TopLeftAble:
-                    MouseState = EnumHelper.MouseState.ElementResizingTopLeftAble;
+                case EnumHelper.ElementState.StretchingLeftUpperCorner:
+                    MouseState = EnumHelper.MouseState.StretchingLeftUpperCorner;
                     Cursor = Cursors.SizeNESW;
                     break;
                 case EnumHelper.ElementState.SelectStart:
@@ -442,7 +440,7 @@ namespace Calnoren.UI.Model.Winform
                         }
                         else if (DrawTemplate is not null)
                         {
-                            MouseState = EnumHelper.MouseState.DrawElement;
+                            MouseState = EnumHelper.MouseState.New;
                             return;
                         }
                     }
@@ -491,25 +489,25 @@ namespace Calnoren.UI.Model.Winform
                     case EnumHelper.MouseState.Normal:
                         startPoint = e.Location;
                         break;
-                    case EnumHelper.MouseState.ElementResizing:
+                    case EnumHelper.MouseState.Editing:
                         break;
-                    case EnumHelper.MouseState.ElementResizingLeftAble:
+                    case EnumHelper.MouseState.StretchingLeft:
                         break;
-                    case EnumHelper.MouseState.ElementResizingRightAble:
+                    case EnumHelper.MouseState.StretchingRight:
                         break;
-                    case EnumHelper.MouseState.ElementResizingTopAble:
+                    case EnumHelper.MouseState.StretchingTop:
                         break;
-                    case EnumHelper.MouseState.ElementResizingBottomAble:
+                    case EnumHelper.MouseState.StretchingBottom:
                         break;
-                    case EnumHelper.MouseState.ElementMoving:
+                    case EnumHelper.MouseState.MoveElement:
                         break;
                     case EnumHelper.MouseState.ElementResizingRight:
                     case EnumHelper.MouseState.ElementResizingLeft:
-                    case EnumHelper.MouseState.DrawElement:
+                    case EnumHelper.MouseState.New:
                         DrawTemplate?.OnMouseDown(location);
                         break;
-                    case EnumHelper.MouseState.ControlAble:
-                        MouseState = EnumHelper.MouseState.ControlChoosing;
+                    case EnumHelper.MouseState.SelectionZone:
+                        MouseState = EnumHelper.MouseState.SelectionZoneDoing;
                         // Unlike the pan anchor, the box-selection anchor is kept in map
                         // coordinates. This matches the map-space point used while dragging and
                         // the map-space drawing of the rectangle.
@@ -539,29 +537,29 @@ namespace Calnoren.UI.Model.Winform
                 {
                     case EnumHelper.MouseState.Normal:
                         break;
-                    case EnumHelper.MouseState.ElementResizing:
+                    case EnumHelper.MouseState.Editing:
                         break;
-                    case EnumHelper.MouseState.ElementResizingLeftAble:
+                    case EnumHelper.MouseState.StretchingLeft:
                         break;
-                    case EnumHelper.MouseState.ElementResizingRightAble:
+                    case EnumHelper.MouseState.StretchingRight:
                         break;
-                    case EnumHelper.MouseState.ElementResizingTopAble:
+                    case EnumHelper.MouseState.StretchingTop:
                         break;
-                    case EnumHelper.MouseState.ElementResizingBottomAble:
+                    case EnumHelper.MouseState.StretchingBottom:
                         break;
-                    case EnumHelper.MouseState.ElementMoveAble:
+                    case EnumHelper.MouseState.InSideElement:
                         MouseState = EnumHelper.MouseState.Normal;
                         break;
-                    case EnumHelper.MouseState.ElementMoving:
+                    case EnumHelper.MouseState.MoveElement:
                         break;
-                    case EnumHelper.MouseState.DrawElement:
+                    case EnumHelper.MouseState.New:
                         break;
                     case EnumHelper.MouseState.ElementResizingLeft:
                         break;
                     case EnumHelper.MouseState.ElementResizingRight:
                         break;
-                    case EnumHelper.MouseState.ControlChoosing:
-                        MouseState = EnumHelper.MouseState.ControlAble;
+                    case EnumHelper.MouseState.SelectionZoneDoing:
+                        MouseState = EnumHelper.MouseState.SelectionZone;
                         // Without Ctrl, every element is first reset, so the box replaces the
                         // selection. With Ctrl, elements outside the box keep their state and the
                         // box adds to the selection.
@@ -577,14 +575,14 @@ namespace Calnoren.UI.Model.Winform
                             }
                         }
                         break;
-                    case EnumHelper.MouseState.ControlAble:
+                    case EnumHelper.MouseState.SelectionZone:
                         break;
                 }
 
                 Cursor = Cursors.Default;
                 // ControlAble also covers a box selection that has just ended, so that release is
                 // not passed to the template or the elements.
-                if (MouseState != EnumHelper.MouseState.ControlAble)
+                if (MouseState != EnumHelper.MouseState.SelectionZone)
                 {
                     PointF location = ToMapPoint(e.Location);
                     DrawTemplate?.OnMouseUp(location);
@@ -600,7 +598,7 @@ namespace Calnoren.UI.Model.Winform
                 // otherwise. With no points yet, it leaves draw mode.
                 if (DrawTemplate is not null && (DrawTemplate as ElementBase).CreatePoints.Count > 0)
                 {
-                    if (DrawTemplate.State == EnumHelper.ElementState.Enabled && DrawTemplate.IsCreatedDone())
+                    if (DrawTemplate.State == EnumHelper.ElementState.New && DrawTemplate.IsCreatedDone())
                         DrawTemplate.InvokeDrawDone();
                     else
                         DrawTemplate.Initial();
@@ -635,26 +633,26 @@ namespace Calnoren.UI.Model.Winform
                         startPoint = e.Location;
                     }
                     break;
-                case EnumHelper.MouseState.ElementResizing:
+                case EnumHelper.MouseState.Editing:
                     break;
-                case EnumHelper.MouseState.ElementResizingLeftAble:
+                case EnumHelper.MouseState.StretchingLeft:
                     break;
-                case EnumHelper.MouseState.ElementResizingRightAble:
+                case EnumHelper.MouseState.StretchingRight:
                     break;
-                case EnumHelper.MouseState.ElementResizingTopAble:
+                case EnumHelper.MouseState.StretchingTop:
                     break;
-                case EnumHelper.MouseState.ElementResizingBottomAble:
+                case EnumHelper.MouseState.StretchingBottom:
                     break;
-                case EnumHelper.MouseState.ElementMoving:
+                case EnumHelper.MouseState.MoveElement:
                     break;
                 case EnumHelper.MouseState.ElementResizingRight:
                 case EnumHelper.MouseState.ElementResizingLeft:
-                case EnumHelper.MouseState.DrawElement:
+                case EnumHelper.MouseState.New:
                     DrawTemplate?.OnMouseMove(location);
                     break;
-                case EnumHelper.MouseState.ElementMoveAble:
+                case EnumHelper.MouseState.InSideElement:
                     break;
-                case EnumHelper.MouseState.ControlChoosing:
+                case EnumHelper.MouseState.SelectionZoneDoing:
                     currentPoint = location;
 
                     var xyArrX = new float[2] { startPoint.X, currentPoint.X };
@@ -679,7 +677,7 @@ namespace Calnoren.UI.Model.Winform
                     foundColor = MAP.GetPixel((int)p.X, (int)p.Y);
                 }
                 OnMouseLocationUpdated?.Invoke(e.Location, p, foundColor.Name);
-                if (MouseState != EnumHelper.MouseState.ControlChoosing)
+                if (MouseState != EnumHelper.MouseState.SelectionZoneDoing)
                 {
                     // Iterates over a copy, so element handlers may change Elements during the
                     // loop.
@@ -708,7 +706,7 @@ namespace Calnoren.UI.Model.Winform
                     case EnumHelper.MouseState.Normal:
                     case EnumHelper.MouseState.ElementResizingRight:
                     case EnumHelper.MouseState.ElementResizingLeft:
-                    case EnumHelper.MouseState.ElementMoving:
+                    case EnumHelper.MouseState.MoveElement:
                         foreach (var element in Elements)
                         {
                             element.OnMouseDoubleClick(location);

@@ -83,7 +83,7 @@ namespace Calnoren.UI.Model.Winform
         {
             PersistenceParam.Id = Device.Id;
             PersistenceParam.Name = Device.Name;
-            PersistenceParam.DockPersistenceType = DockPersistenceType.DeviceRunFrm;
+            PersistenceParam.DockPersistenceType = DockPersistenceType.DeviceForm;
             return PersistenceParam;
         }
 

@@ -1,7 +1,6 @@
 using Krypton.Docking;
 using System;
 using System.Diagnostics.CodeAnalysis;
-using System.Text.Json.Serialization;
 using System.Windows.Forms;
 
 namespace Calnoren.UI.Model.Winform;

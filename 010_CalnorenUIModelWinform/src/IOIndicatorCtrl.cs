@@ -64,7 +64,7 @@ public partial class IOIndicatorCtrl : UserControl
         else
             lblDesc.Text = Desc;
     }
-    public IOIndicatorCtrl(bool _isOn, string _desc, int index=0,EnumHelper.IOType ioType=EnumHelper.IOType.Input)
+    public IOIndicatorCtrl(bool _isOn, string _desc, int index=0,EnumHelper.IOType ioType=EnumHelper.IOType.INPUT)
     {
         InitializeComponent();
         IsOn = _isOn;

@@ -135,7 +135,7 @@ namespace Calnoren.UI.Model.Winform
             var menuNodeAttribute = GetType().GetCustomAttribute<MenuNodeAttribute>();
             PersistenceParam.Id = menuNodeAttribute?.MenuCode;
             PersistenceParam.Name = ResourceHelper.GetString(menuNodeAttribute?.MenuCode);
-            PersistenceParam.DockPersistenceType = DockPersistenceType.MenuDoc;
+            PersistenceParam.DockPersistenceType = DockPersistenceType.MenuForm;
             return PersistenceParam;
         }
 

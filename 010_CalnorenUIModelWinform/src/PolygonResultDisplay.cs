@@ -42,7 +42,7 @@ namespace Calnoren.UI.Model.Winform
             g.DrawPolygon(new Pen(this.FillColor, 1), _points);
 
             //检测高亮标注时
-            if (State == EnumHelper.ElementState.MouseClick)
+            if (State == EnumHelper.ElementState.Selected)
             {
                 g.DrawRectangle(new Pen(this.FillColor, 3), DefectInfo.Rect.X, DefectInfo.Rect.Y, DefectInfo.Rect.Width, DefectInfo.Rect.Height);
             }
@@ -51,7 +51,7 @@ namespace Calnoren.UI.Model.Winform
             //当遮罩为true时，遮罩   
             if (this.IsFilled)
             {
-                if (State == EnumHelper.ElementState.NormalStatus)
+                if (State == EnumHelper.ElementState.Normal)
                 {
                     // Alpha 20 gives a faint tint in normal state; any other state uses alpha 120
                     // to stand out.
@@ -65,7 +65,7 @@ namespace Calnoren.UI.Model.Winform
 
             // A clicked polygon is filled even when IsFilled is false, so the selection stays
             // visible.
-            if (State == EnumHelper.ElementState.MouseClick)
+            if (State == EnumHelper.ElementState.Selected)
             {
                 g.FillPolygon(new SolidBrush(Color.FromArgb(120, this.FillColor)), _points);
             }

@@ -29,7 +29,7 @@ namespace Calnoren.UI.Model.Winform
 
         public override void Draw(Graphics g)
         {
-            if (State == EnumHelper.ElementState.OnDrawing)
+            if (State == EnumHelper.ElementState.New)
             {
                 // Before the first click nothing is drawn; afterwards the placed edges and a
                 // rubber-band line to the cursor are shown.

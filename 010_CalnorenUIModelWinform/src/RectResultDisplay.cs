@@ -41,7 +41,7 @@ namespace Calnoren.UI.Model.Winform
             }
 
             //状态为 正常时
-            if (State == EnumHelper.ElementState.NormalStatus)
+            if (State == EnumHelper.ElementState.Normal)
             {
 
                 g.DrawRectangle(new Pen(this.FillColor, 1), DefectInfo.Rect.X, DefectInfo.Rect.Y, DefectInfo.Rect.Width, DefectInfo.Rect.Height);
@@ -59,7 +59,7 @@ namespace Calnoren.UI.Model.Winform
             //当遮罩为true时，遮罩   
             if (this.IsFilled)
             {
-                if (State == EnumHelper.ElementState.NormalStatus)
+                if (State == EnumHelper.ElementState.Normal)
                 {
                     g.FillPolygon(new SolidBrush(Color.FromArgb(20, this.FillColor)), DefectInfo.Rect.GetPoints());
                 }

@@ -167,6 +167,12 @@ namespace Calnoren.Common.Helper
             StretchingLeftLowerCorner = 36,
             StretchingRightUpperCorner = 37,
             StretchingRightLowerCorner = 38,
+
+            // 画布(CanvasImage)按这些状态切换，本代码中没有元素产生它们
+            Left = 51,
+            Right = 52,
+            SelectStart = 61,
+            SelectEnd = 62,
         }
 
         /// <summary>
@@ -389,6 +395,11 @@ namespace Calnoren.Common.Helper
             SelectionZone = 41,
 
             SelectionZoneDoing = 42,
+
+            // 画布(CanvasImage)在 ElementState.Left/Right 时进入的状态
+            ElementResizingLeft = 51,
+
+            ElementResizingRight = 52,
         }
 
         /// <summary>

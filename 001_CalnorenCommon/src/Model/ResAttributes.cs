@@ -5,7 +5,7 @@ namespace Calnoren.Common.Model
     /// <summary>
     /// 资源键对应的文本，找不到资源时使用键本身
     /// </summary>
-    internal static class ResText
+    public static class ResText
     {
         public static string Get(string key)
         {
