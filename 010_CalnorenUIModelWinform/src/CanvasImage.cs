@@ -208,13 +208,12 @@ namespace Calnoren.UI.Model.Winform
 
                         if (GridValue > 0)
                         {
-                            // Integer arithmetic throughout, giving a spacing of about 100 /
-                            // GridValue pixels. Example: width 1000 and GridValue 5 give 5*1000/2
-                            // = 2500, /10 = 250, /10 = 25, so stepY = 500/25 = 20. stepY spaces
+                            // The spacing is 100 / GridValue pixels, at least 1, whatever the
+                            // image size. Example: GridValue 5 gives 20. stepY spaces
                             // the vertical lines and stepX the horizontal ones. Each do-while
                             // draws at least one line, starting again from the centre line.
-                            var stepY = MAP.Width / 2/(GridValue* MAP.Width / 2 / _minGridStep/10);
-                            var stepX = MAP.Height / 2 / (GridValue * MAP.Height / 2 / _minGridStep/10);
+                            var stepY = Math.Max(1, _minGridStep * 10 / GridValue);
+                            var stepX = stepY;
 
                             var value = centerY;
                             do
@@ -302,7 +301,10 @@ namespace Calnoren.UI.Model.Winform
                     Elements.Remove(foundElement);
                 }
                 if (DrawTemplate is not null)
+                {
+                    DrawTemplate.OnDrawDone -= OnElementDrawDone;
                     DrawTemplate.OnDrawDone += OnElementDrawDone;
+                }
             }
         }
 
@@ -325,7 +327,7 @@ namespace Calnoren.UI.Model.Winform
             newEle.State = EnumHelper.ElementState.Normal;
             Elements.Add(newEle);
             
-							OnNewElementCreateDone(newEle);
+							OnNewElementCreateDone?.Invoke(newEle);
 
 
 
@@ -376,18 +378,18 @@ namespace Calnoren.UI.Model.Winform
                     Cursor = Cursors.SizeWE;
                     break;
                 case EnumHelper.ElementState.CanStretchRight:
-                    Cursor = Cursors.SizeNS;
+                    Cursor = Cursors.SizeWE;
                     break;
                 case EnumHelper.ElementState.StretchingRight:
                     MouseState = EnumHelper.MouseState.StretchingRight;
-                    Cursor = Cursors.SizeNS;
+                    Cursor = Cursors.SizeWE;
                     break;
                 case EnumHelper.ElementState.CanStretchTop:
-                    Cursor = Cursors.SizeWE;
+                    Cursor = Cursors.SizeNS;
                     break;
                 case EnumHelper.ElementState.StretchingTop:
                     MouseState = EnumHelper.MouseState.StretchingTop;
-                    Cursor = Cursors.SizeWE;
+                    Cursor = Cursors.SizeNS;
                     break;
                 case EnumHelper.ElementState.CanStretchBottom:
                     Cursor = Cursors.SizeNS;
@@ -411,18 +413,18 @@ namespace Calnoren.UI.Model.Winform
                     Cursor = Cursors.SizeNWSE;
                     break;
                 case EnumHelper.ElementState.CanStretchRightUpperCorner:
-                    Cursor = Cursors.SizeNWSE;
+                    Cursor = Cursors.SizeNESW;
                     break;
                 case EnumHelper.ElementState.StretchingRightUpperCorner:
                     MouseState = EnumHelper.MouseState.StretchingRightUpperCorner;
-                    Cursor = Cursors.SizeNWSE;
+                    Cursor = Cursors.SizeNESW;
                     break;
                 case EnumHelper.ElementState.CanStretchLeftUpperCorner:
-                    Cursor = Cursors.SizeNESW;
+                    Cursor = Cursors.SizeNWSE;
                     break;
                 case EnumHelper.ElementState.StretchingLeftUpperCorner:
                     MouseState = EnumHelper.MouseState.StretchingLeftUpperCorner;
-                    Cursor = Cursors.SizeNESW;
+                    Cursor = Cursors.SizeNWSE;
                     break;
                 case EnumHelper.ElementState.SelectStart:
                 case EnumHelper.ElementState.SelectEnd:
@@ -538,19 +540,18 @@ namespace Calnoren.UI.Model.Winform
                     case EnumHelper.MouseState.Normal:
                         break;
                     case EnumHelper.MouseState.Editing:
-                        break;
                     case EnumHelper.MouseState.StretchingLeft:
-                        break;
                     case EnumHelper.MouseState.StretchingRight:
-                        break;
                     case EnumHelper.MouseState.StretchingTop:
-                        break;
                     case EnumHelper.MouseState.StretchingBottom:
-                        break;
+                    case EnumHelper.MouseState.StretchingLeftUpperCorner:
+                    case EnumHelper.MouseState.StretchingLeftLowerCorner:
+                    case EnumHelper.MouseState.StretchingRightUpperCorner:
+                    case EnumHelper.MouseState.StretchingRightLowerCorner:
                     case EnumHelper.MouseState.InSideElement:
-                        MouseState = EnumHelper.MouseState.Normal;
-                        break;
                     case EnumHelper.MouseState.MoveElement:
+                        // A move or resize ends with the release, so panning works again.
+                        MouseState = EnumHelper.MouseState.Normal;
                         break;
                     case EnumHelper.MouseState.New:
                         break;
@@ -669,10 +670,9 @@ namespace Calnoren.UI.Model.Winform
             Color foundColor = Color.Transparent;
             try
             {
-                // The bounds check keeps GetPixel inside the bitmap. The comparisons are strict,
-                // so row and column 0 are never sampled, and coordinates are truncated toward
-                // zero. Outside the image the reported colour is Transparent.
-                if (MAP != null&&p.X>0 && p.X < MAP.Width && p.Y >0 && p.Y < MAP.Height)
+                // The bounds check keeps GetPixel inside the bitmap, and coordinates are truncated
+                // toward zero. Outside the image the reported colour is Transparent.
+                if (MAP != null&&p.X>=0 && p.X < MAP.Width && p.Y >=0 && p.Y < MAP.Height)
                 {
                     foundColor = MAP.GetPixel((int)p.X, (int)p.Y);
                 }
@@ -752,8 +752,8 @@ namespace Calnoren.UI.Model.Winform
             if (bitmap == null) return;
             MAP = bitmap;
             // Only the first image is fitted to the view. Later loads keep the current zoom and
-            // pan.
-            if (_firstLoad)
+            // pan. On a canvas without size yet the fit waits for a later load.
+            if (_firstLoad && Width > 0 && Height > 0)
             {
                 SetScreenSize();
                 _firstLoad = false;

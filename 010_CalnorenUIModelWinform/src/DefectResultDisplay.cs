@@ -12,9 +12,7 @@ namespace Calnoren.UI.Model.Winform
         public DefectDetail DefectInfo { get; set; } = new DefectDetail();
 
         public string DisplayTxt = "";
-        public System.Drawing.Color FillColor = System.Drawing.Color.Lime;
         public int FontSize = 15;
-        public bool IsFilled = false;
         public bool IsLabel { get; set; } = false;
         public virtual void SetDefectColor(System.Drawing.Color defectColor)
         {

@@ -25,8 +25,8 @@ namespace Calnoren.UI.Model.Winform
             foreach (var item in _typeDict)
             {
                 // The first value is truncated to int and compared with the enum's numeric value;
-                // an empty list throws.
-                if ((int)item.Key.IndicatorType == (int)hTuple[0])
+                // an empty list matches no type.
+                if (hTuple.Count > 0 && (int)item.Key.IndicatorType == (int)hTuple[0])
                 {
                     // The target type needs a constructor that takes a List<double>.
                     var p = Activator.CreateInstance(item.Value, hTuple.Skip(1).ToList()) as UIIndicator;

@@ -55,9 +55,12 @@ namespace Calnoren.UI.Model.Winform
             if (process == null) { return; }
             Process = process;
 
-            // Invoke runs the update on the UI thread and blocks the caller until it ends; it
-            // needs the control handle to exist.
-            Invoke(new Action(() => { OnProcessUpdated(); }));
+            // From another thread Invoke runs the update on the UI thread and blocks the caller
+            // until it ends; before the handle exists the update runs here.
+            if (InvokeRequired)
+                Invoke(new Action(() => { OnProcessUpdated(); }));
+            else
+                OnProcessUpdated();
         }
 
         //日志显示

@@ -31,19 +31,21 @@ public static class MenuNodeFactory
                 // types are not scanned twice.
                 attrAssemblyList = attrAssemblyList.Distinct().ToList();
 
-                // Keys are attribute instances, so lookup by MenuCode is a linear scan, and two
-                // types sharing a code both stay in the dictionary.
+                // Keys are attribute instances, so lookup by MenuCode is a linear scan. Only a
+                // type's own attribute counts (a subclass of a page is not the page), and of types
+                // with equal attributes the first found is kept.
                 menuNodeTypeDict = attrAssemblyList.SelectMany(a => a.GetTypes())
                     .Where(t =>
                     {
                         if (t.GetInterfaces().Contains(typeof(IMenuNode)))
                         {
-                            var attr = t.GetCustomAttribute<MenuNodeAttribute>();
+                            var attr = t.GetCustomAttribute<MenuNodeAttribute>(false);
                             return attr != null;
                         }
                         return false;
                     })
-                    .ToDictionary(t => t.GetCustomAttribute<MenuNodeAttribute>(), t => t);
+                    .GroupBy(t => t.GetCustomAttribute<MenuNodeAttribute>(false))
+                    .ToDictionary(g => g.Key, g => g.First());
             }
             return menuNodeTypeDict;
         }
@@ -61,10 +63,10 @@ public static class MenuNodeFactory
         if (type == null)
             return null;
         dockOption = type.GetCustomAttribute<DockOptionAttribute>();
-        // The cast gives null if the type does not derive from MenuFormBase, and setting Tag would
-        // then throw.
+        // The cast gives null if the type does not derive from MenuFormBase, and setting MenuCode
+        // would then throw.
         var form = Activator.CreateInstance(type) as MenuFormBase;
-        form.Tag = frmCode;
+        form.MenuCode = frmCode;
         return form;
     }
 

@@ -60,10 +60,10 @@ namespace Calnoren.UI.Model.Winform
         public override object Clone()
         {
             ROI_Circle newShape = new ROI_Circle();
+            newShape.ID = this.ID;
             newShape.Name = this.Name;
-            // Center is assigned, not copied, so unless CustomizedPoint is a value type, Translate
-            // on the clone also moves the original.
-            newShape.Center = this.Center;
+            // Center is copied, so Translate on the clone leaves the original in place.
+            newShape.Center = new CustomizedPoint(this.Center);
             newShape.Radius = this.Radius;
             newShape.CircleRect = this.CircleRect;
             newShape.IsFilled = this.IsFilled;
@@ -125,8 +125,9 @@ namespace Calnoren.UI.Model.Winform
         public override void Initial()
         {
             base.Initial();
-            // Clears the cached bounds so an earlier circle's rectangle does not stay around after
-            // a reset.
+            // Clears the radius and the cached bounds so an earlier circle does not stay around
+            // after a reset.
+            this.Radius = 0;
             this.circleRect = new RectangleF();
         }
 

@@ -18,6 +18,7 @@ namespace Calnoren.UI.Model.Winform
             // The points are copied into a new collection so changes to the clone's vertices do
             // not affect this polygon.
             newShape.CreatePoints = new NoticedPoints(this.CreatePoints);
+            newShape.ID = this.ID;
             newShape.Name = this.Name;
             newShape.IsFilled = this.IsFilled;
             newShape.FillColor = this.FillColor;

@@ -49,12 +49,13 @@ namespace Calnoren.UI.Model.Winform
         }
 
         /// <summary>
-        /// ID is not copied, so the clone starts with the default ID and the caller has to set one.
+        /// The clone keeps the ID, so a re-edited shape returns to the canvas as the same element.
         /// </summary>
         public override object Clone()
         {
             var r = new ROI_Rectangle()
             {
+                ID = ID,
                 DisplayRect = DisplayRect,
                 Name = Name,
                 BaseColor = BaseColor,
