@@ -33,10 +33,21 @@ namespace Calnoren.UI.Model.Winform.Dialog
             if (openFileDialog.ShowDialog(this) == DialogResult.OK)
             {
                 using (var image = new Bitmap(openFileDialog.FileName))
-                // Colour images go to the HImage as 24-bit BGR, the layout the conversion reads.
-                using (var bitmap = image.Clone(new Rectangle(0, 0, image.Width, image.Height), Image.GetPixelFormatSize(image.PixelFormat) == 8 ? image.PixelFormat : PixelFormat.Format24bppRgb))
                 {
-                    HImg = bitmap.ConvertBitmapToHImage();
+                    if (Image.GetPixelFormatSize(image.PixelFormat) == 8)
+                    {
+                        HImg = image.ConvertBitmapToHImage();
+                    }
+                    else
+                    {
+                        // Colour images are drawn into 24-bit BGR, the layout the conversion reads.
+                        using (var bitmap = new Bitmap(image.Width, image.Height, PixelFormat.Format24bppRgb))
+                        {
+                            using (var g = Graphics.FromImage(bitmap))
+                                g.DrawImage(image, 0, 0, image.Width, image.Height);
+                            HImg = bitmap.ConvertBitmapToHImage();
+                        }
+                    }
                 }
                 if (HImg != null)
                     DialogResult = DialogResult.OK;
