@@ -33,7 +33,7 @@ namespace Calnoren.Common.Base
         /// <summary>
         /// 智能指针互转
         /// </summary>
-        public override AGVInitialConfigBase IConfig => InitialConfig as AGVInitialConfigBase;
+        public virtual AGVInitialConfigBase IConfig => InitialConfig as AGVInitialConfigBase;
 
         private string currentPosition;
         /// <summary>
@@ -122,5 +122,22 @@ namespace Calnoren.Common.Base
             // Releases any thread waiting on the battery handle so it can end with the device.
             BatteryHandle.Set();
         }
+
+        #region IMonitor
+        /// <summary>
+        /// 监听AGV状态
+        /// </summary>
+        public abstract void Monitor();
+
+        /// <summary>
+        /// 复位报警
+        /// </summary>
+        public abstract void ResetAlarm();
+
+        /// <summary>
+        /// 监听调用完成后的反馈
+        /// </summary>
+        public abstract void OnMethodInvoked(IMonitorSet monitorSet);
+        #endregion
     }
 }

@@ -1,5 +1,4 @@
 using Calnoren.Common.Helper;
-using Calnoren.Common.Helper.Extensions;
 using Calnoren.Common.Interface;
 using Calnoren.Common.Model;
 using System.Collections.Generic;
@@ -12,7 +11,7 @@ namespace Calnoren.Common.Base
     /// Carries exposure, gain and algorithm file for one camera step and shows in the property grid
     /// under the categories given on each member.
     /// </summary>
-    [Device("Camera", "相机取像配置", EnumHelper.DeviceAttributeType.UIOperation)]
+    [Device("Camera", "相机取像配置", EnumHelper.DeviceAttributeType.OperationConfig)]
     public class CameraOperationConfigBase : OperationConfigBase, INotifyPropertyChanged, IComplexDisplay, IHalconToolPath
     {
         /// <summary>

@@ -1,7 +1,6 @@
 using Autofac;
 using Calnoren.Common.Helper;
 using Calnoren.Common.Model;
-using Calnoren.Common.Model.Extenssion.AppConfig;
 using Calnoren.Common.Model.Forms;
 using HalconDotNet;
 using System;

@@ -2,7 +2,6 @@ using Autofac;
 using Calnoren.Common.Helper;
 using Calnoren.Common.Interface;
 using Calnoren.Common.Model;
-using halcondotnet;
 using System.ComponentModel;
 using System.Drawing;
 using System.Drawing.Design;

@@ -50,7 +50,7 @@ namespace Calnoren.Common.Base
         [ResCategory("结果判定")]
         [ResDescription("过滤器判定检测结果")]
         [ResDisplayName("判定结果")]
-        public Common.Helper.EnumHelper.ResultState ResultState { get; set; } = Common.Helper.EnumHelper.ResultState.Fail;
+        public Common.Helper.EnumHelper.ResultState ResultState { get; set; } = Common.Helper.EnumHelper.ResultState.NG;
 
         [ResCategory("过滤条件")]
         [ResDescription("过滤条件集合，集合之间为“且”关系")]

@@ -11,7 +11,7 @@ namespace Calnoren.Common.Base
     /// The same key "HalconTool" ties this device class to its initial and operation config classes
     /// below.
     /// </summary>
-    [DeviceAttribute("HalconTool", "Halcon算法工具集", DeviceAttributeType.DeviceClass)]
+    [DeviceAttribute("HalconTool", "Halcon算法工具集", DeviceAttributeType.Device)]
     public class HalconAlgorithemTool : DeviceBase
     { 
         protected override void Init()
@@ -35,7 +35,7 @@ namespace Calnoren.Common.Base
         }
     }
 
-    [DeviceAttribute("HalconTool", "Halcon算法工具集", DeviceAttributeType.InitialConfigCategory)]
+    [DeviceAttribute("HalconTool", "Halcon算法工具集", DeviceAttributeType.InitialConfig)]
     public class HalconAlgorithemToolInitialConfig : InitialConfigBase
     {
 
@@ -45,7 +45,7 @@ namespace Calnoren.Common.Base
         [TypeConverter(typeof(ExpandableObjectConverter))]
         public ToolPoolSetting HalconToolPoolSetting { get; set; } = new ToolPoolSetting();
     }
-    [DeviceAttribute("HalconTool", "Halcon算法工具集", DeviceAttributeType.OperationConfigCategory)]
+    [DeviceAttribute("HalconTool", "Halcon算法工具集", DeviceAttributeType.OperationConfig)]
     public class HalconAlgorithemToolOperationConfig : OperationConfigBase
     { 
     }

@@ -9,12 +9,23 @@ namespace Calnoren.Common.Base
     /// <summary>
     /// IO设备基类
     /// </summary>
-    public abstract class IODeviceBase : DeviceBase, IMonitor
+    public abstract partial class IODeviceBase : DeviceBase, IMonitor
     {
         /// <summary>
-        /// 智能指针转换
+        /// 当前IO值，由 Monitor 轮询更新
         /// </summary>
-        public override IOInitialConfigBase IConfig => InitialConfig as IOInitialConfigBase;
+        public List<IOItem> CurrentIOs { get; set; } = new List<IOItem>();
+
+        /// <summary>
+        /// 轮询IO并调用 MonitorCheckAndInvoke，设备运行时循环
+        /// </summary>
+        public abstract void Monitor();
+
+        /// <summary>
+        /// 写输出。elaspedTime：-1 保持输出，0 使用默认信号时长，其他为信号时长（ms）后复位
+        /// </summary>
+        public abstract ResponseMessage WriteOutput(int index, bool isOpen, int elaspedTime = -1);
+
         /// <summary>
         /// 启动
         /// </summary>
@@ -39,14 +50,14 @@ namespace Calnoren.Common.Base
                 foreach ( var preCheck in pConfig.PreCheckIOCollection)
                 {
                     IOValue? val = null;
-                    if (CurrentState == EnumHelper.DeviceState.Running)
+                    if (CurrentState == EnumHelper.DeviceState.DSOpen)
                     {
                         // The timeout drops 10 per 10 ms poll, so 500 gives about 50 polls. A
                         // timeout of zero or less never expires and waits until the value matches
                         // or the device leaves Running.
                         int timeout = pConfig.PreCheckIOTimeout;
 
-                        while (CurrentState == EnumHelper.DeviceState.Running)
+                        while (CurrentState == EnumHelper.DeviceState.DSOpen)
                         {
                             Thread.Sleep(10);
                             val = CurrentIOs.FirstOrDefault((u) => u.IOIndex == preCheck.IOItem.IOIndex && u.IOType == preCheck.IOItem.IOType)?.IOValue;
@@ -70,19 +81,19 @@ namespace Calnoren.Common.Base
                
                 // Outputs are written only after all pre-checks pass, and each write checks the
                 // state again so a stop mid-list skips the rest.
-                if (CurrentState == EnumHelper.DeviceState.Running)
+                if (CurrentState == EnumHelper.DeviceState.DSOpen)
                 {
                     foreach (var output in pConfig.IOOutputCollection)
                     {
-                        if (CurrentState == EnumHelper.DeviceState.Running)
+                        if (CurrentState == EnumHelper.DeviceState.DSOpen)
                         {
-                            // Any CheckValue other than On writes false.
-                            WriteOutput((short)output.IOItem.IOIndex, output.CheckValue == IOValue.On ? true : false);
+                            // Any CheckValue other than TRUE writes false.
+                            WriteOutput((short)output.IOItem.IOIndex, output.CheckValue == IOValue.TRUE ? true : false);
                         }
                     }
                 }
                
-                if (CurrentState == EnumHelper.DeviceState.Running)
+                if (CurrentState == EnumHelper.DeviceState.DSOpen)
                 {
                     foreach (var ioConfirm in pConfig.IOConfirmCollection)
                     {
@@ -90,7 +101,7 @@ namespace Calnoren.Common.Base
                         // count × IOConfirmTimeout.
                         int timeout = pConfig.IOConfirmTimeout;
                         IOValue? val = null;
-                        while (CurrentState == EnumHelper.DeviceState.Running)
+                        while (CurrentState == EnumHelper.DeviceState.DSOpen)
                         {
                             Thread.Sleep(10);
                             val = CurrentIOs.FirstOrDefault((u) => u.IOIndex == ioConfirm.IOItem.IOIndex && u.IOType == ioConfirm.IOItem.IOType)?.IOValue;
@@ -124,7 +135,7 @@ namespace Calnoren.Common.Base
         /// </summary>
         public virtual void ResetAlarm() {
             (InitialConfig as MotionCardInitialConfigBase).WarningSetCollection.ForEach((ws) => ws.CurrentStatus = false);
-            LogAsync(DateTime.Now, EnumHelper.LogLevel.Info, Name + "重置报警");
+            LogAsync(DateTime.Now, EnumHelper.LogLevel.Information, Name + "重置报警");
         }
 
         /// <summary>
@@ -198,7 +209,7 @@ namespace Calnoren.Common.Base
                     {
                         // If the item vanished from tempNew while Any is set, iNew is null and
                         // this line throws.
-                        if (monitorSet.TriggerValue == IOValue.Any || iNew.IOValue == monitorSet.TriggerValue)
+                        if (monitorSet.TriggerValue == IOValue.REVERSE || iNew.IOValue == monitorSet.TriggerValue)
                         {
                             if (monitorSet.OpConfig == null)
                             {
@@ -251,7 +262,7 @@ namespace Calnoren.Common.Base
                 {
                     u.Details.ForEach(d =>
                     {
-                        WriteOutput(d.ReplyAddress, d.ReplyValue == EnumHelper.IOValue.On, d.ElapsedTime);
+                        WriteOutput(d.ReplyAddress, d.ReplyValue == EnumHelper.IOValue.TRUE, d.ElapsedTime);
                     });
                 }
             });

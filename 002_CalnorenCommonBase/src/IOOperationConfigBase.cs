@@ -12,7 +12,7 @@ namespace Calnoren.Common.Base
     /// <summary>
     /// IO operation in three stages: pre-check inputs, write outputs, then confirm.
     /// </summary>
-    [DeviceAttribute("IOOperation", "IO操作配置", DeviceAttributeType.OperationConfigCategory)]
+    [DeviceAttribute("IOOperation", "IO操作配置", DeviceAttributeType.OperationConfig)]
     public class IOOperationConfigBase : OperationConfigBase, IComplexDisplay
     {
         /// <summary>

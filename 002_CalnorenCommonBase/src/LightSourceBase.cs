@@ -13,7 +13,7 @@ namespace Calnoren.Common.Base
     /// <summary>
     /// The "LightSource" key pairs these initial and operation config classes.
     /// </summary>
-    [DeviceAttribute("LightSource", "光源操作配置", DeviceAttributeType.InitialConfigCategory)]
+    [DeviceAttribute("LightSource", "光源操作配置", DeviceAttributeType.InitialConfig)]
     public class LightSourceInitialConfigBase : InitialConfigBase
     {
 
@@ -28,7 +28,7 @@ namespace Calnoren.Common.Base
         public int ChannelBrightnessMax { get; set; } = 255;
     }
 
-    [DeviceAttribute("LightSource", "光源操作配置", DeviceAttributeType.OperationConfigCategory)]
+    [DeviceAttribute("LightSource", "光源操作配置", DeviceAttributeType.OperationConfig)]
     public class LightSourceOperationConfigBase : OperationConfigBase
     {
         [ResCategory("通道设置")]

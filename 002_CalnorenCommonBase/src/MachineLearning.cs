@@ -2,7 +2,6 @@ using Autofac;
 using Calnoren.Common.Helper;
 using Calnoren.Common.Interface;
 using Calnoren.Common.Model;
-using Calnoren.Common.Model.Extenssion.AppConfig;
 using Calnoren.Common.Model.Forms;
 using System;
 using System.Collections.Generic;

@@ -1,11 +1,7 @@
 using Autofac;
-using Calnoren.Common.Device.MLVisionTool;
 using Calnoren.Common.Helper;
 using Calnoren.Common.Interface;
 using Calnoren.Common.Model;
-using Calnoren.Common.Model.Enums;
-using Calnoren.Common.UI.ViewModel;
-using Calnoren.Common.ViewModel;
 using HalconDotNet;
 using Newtonsoft.Json;
 using System;
@@ -13,8 +9,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 using System.Linq;
-using UtilHelper;
-using Calnoren.Common.UI.Helper;
 
 namespace Calnoren.Common.Base
 {

@@ -49,9 +49,9 @@ namespace Calnoren.Common.Base
             string msg = "";
             // The helper may replace sp through ref, so later calls must read the field again
             // rather than a copy.
-            if (!SerialPortHelper.StartPort(ref sp, ref msg, 100))
+            if (!SerialPortHelper.StartPort(ref sp, out msg, 100))
             {
-                throw new ProcessException($"{Name}{sp.PortName}开启失败,{msg}", null, ExceptionLevel.Normal);
+                throw new ProcessException($"{Name}{sp.PortName}开启失败,{msg}", null, ExceptionLevel.Warning);
             }
         }
 
@@ -61,7 +61,7 @@ namespace Calnoren.Common.Base
             string msg;
             if (!SerialPortHelper.ClosePort(sp.PortName, out msg))
             {
-                throw new ProcessException(Name + sp.PortName + "关闭失败," + msg, null, ExceptionLevel.Normal);
+                throw new ProcessException(Name + sp.PortName + "关闭失败," + msg, null, ExceptionLevel.Warning);
             }
         }
 

@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using Timer = System.Threading.Timer;
 
 namespace Calnoren.Common.Base
 {
@@ -91,6 +92,7 @@ namespace Calnoren.Common.Base
             // Timers are created stopped (Infinite due time and period); they fire only after
             // something changes them.
             _axisLimitTimer = axisSettings.ToDictionary(a => a.AxisIndex, a => new Timer(OnAxisLimitAlarmRaised, a.AxisIndex, Timeout.Infinite, Timeout.Infinite));
+            axisImmediatePauseHandleDict = axisSettings.ToDictionary(a => a.AxisIndex, a => new ManualResetEvent(true));
 
             Task.Run(() => { this.Monitor(); });
         }
@@ -213,30 +215,30 @@ namespace Calnoren.Common.Base
                         {
                             switch (optionPara.MoveMode)
                             {
-                                case EnumHelper.MotionMode.P2PAbsolute:
+                                case EnumHelper.MotionMode.AbsoluteP2P:
                                     // Absolute moves are refused while resetting; homing, jog and
                                     // scan modes still run.
                                     if (_isResetting)
                                     {
-                                        this.LogAsync(DateTime.Now, EnumHelper.LogLevel.Warn, optionPara.AxisIndexes[0].ToString() + "复位中试图启动运动");
+                                        this.LogAsync(DateTime.Now, EnumHelper.LogLevel.Warning, optionPara.AxisIndexes[0].ToString() + "复位中试图启动运动");
                                         return false;
                                     }
                                     ret = P2PMoveAbs(optionPara);
                                     break;
-                                case EnumHelper.MotionMode.Reset:
+                                case EnumHelper.MotionMode.FindOri:
                                     ret = P2PGoHome(optionPara);
                                     break;
-                                case EnumHelper.MotionMode.JogStop:
+                                case EnumHelper.MotionMode.Jog_Stop:
                                     ret = JogStop(optionPara);
                                     break;
-                                case EnumHelper.MotionMode.JogForward:
-                                case EnumHelper.MotionMode.JogReverse:
+                                case EnumHelper.MotionMode.Jog_Positive:
+                                case EnumHelper.MotionMode.Jog_Negative:
                                     ret = JogMove(optionPara);
                                     break;
-                                case EnumHelper.MotionMode.ScanCaptrue:
+                                case EnumHelper.MotionMode.PositionCompare_Start:
                                     ret = PositionCompare2D(true, optionPara.PositionCompareParam);
                                     break;
-                                case EnumHelper.MotionMode.ScanStop:
+                                case EnumHelper.MotionMode.PositionCompare_End:
                                     ret = PositionCompare2D(false);
                                     break;
                                 default:
@@ -303,20 +305,20 @@ namespace Calnoren.Common.Base
             #region 运行前检查
             // Every stage re-checks Runing, so a stop between stages skips the rest and returns
             // the last result, which may be the default.
-            if (this.CurrentState == EnumHelper.DeviceState.Runing)
+            if (this.CurrentState == EnumHelper.DeviceState.DSOpen)
             {
                 foreach (var preCheck in operationSet.PreCheckIOCollection)
                 {
                     //如果暂停事件有信号则监听会进入等待
                     _pauseHandle.WaitOne();
                     EnumHelper.IOValue? value = null;
-                    if (CurrentState == EnumHelper.DeviceState.Runing)
+                    if (CurrentState == EnumHelper.DeviceState.DSOpen)
                     {
                         var interval = operationSet.PreCheckIOTimeout;
                         // With PreCheckIOTimeout of zero or less the wait never times out and only
                         // ends on a match or a state change. Example: timeout 100 gives about ten
                         // 10 ms polls before giving up.
-                        while (CurrentState == EnumHelper.DeviceState.Runing)
+                        while (CurrentState == EnumHelper.DeviceState.DSOpen)
                         {
                             Thread.Sleep(10);
                             value = CurrentIOs.FirstOrDefault(u => u.IOIndex == preCheck.IOItem.IOIndex && u.IOType == preCheck.IOItem.IOType)?.IOValue;
@@ -367,12 +369,12 @@ namespace Calnoren.Common.Base
             #endregion
 
             #region 运动
-            if (this.CurrentState == EnumHelper.DeviceState.Runing)
+            if (this.CurrentState == EnumHelper.DeviceState.DSOpen)
             {
                 // Waits here while paused so a pause taken during prechecks holds the move until
                 // resume.
                 _pauseHandle.WaitOne();
-                if (this.CurrentState == EnumHelper.DeviceState.Runing)
+                if (this.CurrentState == EnumHelper.DeviceState.DSOpen)
                 {
                     ret = this.MoveToPoint(new MotionOperationCollection() { MovingOps = operationSet.MovingOps });
                     if (ret.Result != 1)
@@ -384,23 +386,23 @@ namespace Calnoren.Common.Base
             #endregion
 
             #region 输出
-            if (this.CurrentState == EnumHelper.DeviceState.Runing)
+            if (this.CurrentState == EnumHelper.DeviceState.DSOpen)
             {
                 foreach (var ioOut in operationSet.IOOutputCollection)
                 {
                     _pauseHandle.WaitOne();//如果暂停事件有信号则监听会进入等待
-                    if (this.CurrentState == EnumHelper.DeviceState.Runing)
+                    if (this.CurrentState == EnumHelper.DeviceState.DSOpen)
                     {
                         // Only the IO index is passed to WriteOutput; the IOType of the item is
                         // not used for outputs.
-                        this.WriteOutput((short)ioOut.IOItem.IOIndex, ioOut.CheckValue);
+                        this.WriteOutput((short)ioOut.IOItem.IOIndex, ioOut.CheckValue == EnumHelper.IOValue.TRUE);
                     }
                 }
             }
             #endregion
 
             #region 运行后确认
-            if (this.CurrentState == EnumHelper.DeviceState.Runing)
+            if (this.CurrentState == EnumHelper.DeviceState.DSOpen)
             {
                 foreach (var ioConfirm in operationSet.IOConfirmCollection)
                 {
@@ -408,7 +410,7 @@ namespace Calnoren.Common.Base
                     // state change, polling every 10 ms.
                     var interval = operationSet.IOConfirmTimeout;
                     EnumHelper.IOValue? value = null;
-                    while (CurrentState == EnumHelper.DeviceState.Runing)
+                    while (CurrentState == EnumHelper.DeviceState.DSOpen)
                     {
                         Thread.Sleep(10);
                         value = CurrentIOs.FirstOrDefault(u => u.IOIndex == ioConfirm.IOItem.IOIndex && u.IOType == ioConfirm.IOItem.IOType)?.IOValue;
@@ -441,9 +443,9 @@ namespace Calnoren.Common.Base
         {
             await Task.Run(() =>
             {
-                // The loop runs until the device returns to Ready, Init or Stopping; Start
-                // launches it, so the state must already be something else.
-                while (CurrentState != EnumHelper.DeviceState.Ready && CurrentState != EnumHelper.DeviceState.Init && CurrentState != EnumHelper.DeviceState.Stopping)
+                // The loop runs until the device is initialised again or closed; Start launches
+                // it, so the state must already be something else.
+                while (CurrentState != EnumHelper.DeviceState.DSInit && CurrentState != EnumHelper.DeviceState.DSClose)
                 {
                     try
                     {
@@ -493,7 +495,7 @@ namespace Calnoren.Common.Base
                     {
                         // Monitoring errors are only logged while running, so failures in other
                         // states pass silently and the loop goes on.
-                        if (CurrentState == EnumHelper.DeviceState.Runing)
+                        if (CurrentState == EnumHelper.DeviceState.DSOpen)
                         {
                             this.LogAsync(DateTime.Now, EnumHelper.LogLevel.Error, $"监听异常：{ExceptionHelper.GetExceptionMessage(ex)}");
                         }

@@ -13,7 +13,7 @@ namespace Calnoren.Common.Base
     /// <summary>
     /// A list of operation sets, run one after another in list order.
     /// </summary>
-    [Device("MotionCardBase", "板卡操作配置基类", EnumHelper.DeviceAttributeType.None)]
+    [Device("MotionCardBase", "板卡操作配置基类", EnumHelper.DeviceAttributeType.OperationConfig)]
     public class MotionCardOperationConfigBase : OperationConfigBase, IComplexDisplay
     {
         /// <summary>

@@ -11,7 +11,7 @@ namespace Calnoren.Common.Base
     /// One motion step. The display text lists pre-checks, position checks, outputs, confirmations
     /// and moves, in that order.
     /// </summary>
-    [Device("MotionOperationSet", "运动操作配置基类", EnumHelper.DeviceAttributeType.None)]
+    [Device("MotionOperationSet", "运动操作配置基类", EnumHelper.DeviceAttributeType.OperationConfig)]
     public class MotionCardOperationSet : IOOperationConfigBase
     {
         /// <summary>

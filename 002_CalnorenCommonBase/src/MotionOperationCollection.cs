@@ -10,7 +10,7 @@ namespace Calnoren.Common.Base
     /// <summary>
     /// A plain list of moves with no device lookup, so items get no axis settings here.
     /// </summary>
-    [Device("MotionOperation", "运动配置", EnumHelper.DeviceAttributeType.None)]
+    [Device("MotionOperation", "运动配置", EnumHelper.DeviceAttributeType.OperationConfig)]
     public class MotionOperationCollection : OperationConfigBase, IComplexDisplay
     {
 

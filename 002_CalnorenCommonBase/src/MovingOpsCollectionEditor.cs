@@ -15,6 +15,11 @@ namespace Calnoren.Common.Base
     /// </summary>
     public class MovingOpsCollectionEditor : ComplexCollectionEditor<MovingOption>
     {
+        /// <summary>
+        /// 步骤执行设备对应的运动板卡
+        /// </summary>
+        private MotionCardBase motionCard;
+
         public MovingOpsCollectionEditor(System.Type type) : base(type)
         {
             motionCard = null;

@@ -21,6 +21,27 @@ namespace Calnoren.Common.Base
     public abstract class PLCBase : DeviceBase, IMonitor, IMotion
     {
         public PLCInitialConfigBase PLCIConfig => InitialConfig as PLCInitialConfigBase;
+
+        /// <summary>
+        /// 上次轮询的监听地址值
+        /// </summary>
+        public List<int> MonitorValues { get; set; } = new List<int>();
+
+        /// <summary>
+        /// 读取监听地址段的值，失败时返回空列表
+        /// </summary>
+        public abstract List<int> GetMonitorValues(int startAddress, int length);
+
+        /// <summary>
+        /// 读取PLC项，读取值写入 item.ItemValues
+        /// </summary>
+        public abstract bool ReadItem(PLCItem item, out string error);
+
+        /// <summary>
+        /// 写入PLC项
+        /// </summary>
+        public abstract bool WriteItem(PLCItem item, out string error);
+
         /// <summary>
         /// An empty or whitespace register code falls back to the configured one. On a failed read
         /// this returns an empty list, so callers must check the error or the count.
@@ -94,7 +115,7 @@ namespace Calnoren.Common.Base
                         bool ok = ReadItem(i, out string error);
                         if (ok)
                         {
-                            LogAsync(DateTime.Now, EnumHelper.LogLevel.Info, $"读取成功：{i.GetDisplayText()}");
+                            LogAsync(DateTime.Now, EnumHelper.LogLevel.Information, $"读取成功：{i.GetDisplayText()}");
                         }
                         else
                         {
@@ -111,7 +132,7 @@ namespace Calnoren.Common.Base
                         bool ok = WriteItem(i, out string error);
                         if (ok)
                         {
-                            LogAsync(DateTime.Now, EnumHelper.LogLevel.Info, $"写入成功：{i.GetDisplayText()}");
+                            LogAsync(DateTime.Now, EnumHelper.LogLevel.Information, $"写入成功：{i.GetDisplayText()}");
                         }
                         else
                         {
@@ -129,7 +150,7 @@ namespace Calnoren.Common.Base
         }
 
         /// <summary>
-        /// This loop runs until the state becomes FreeOnLine or FreeOffLine, or until monitoring is
+        /// This loop runs until the device is closed or initialised again, or until monitoring is
         /// disabled. It exits without looping when the event range is invalid or the config is
         /// missing.
         /// </summary>
@@ -139,7 +160,7 @@ namespace Calnoren.Common.Base
             {
                 if (PLCIConfig.EventStartAddress>=0&&PLCIConfig.EventLength>0&&PLCIConfig.MonitorInterval>=0)
                 {
-                    while (CurrentState!=EnumHelper.DeviceState.FreeOnLine&&CurrentState!=EnumHelper.DeviceState.FreeOffLine)
+                    while (CurrentState!=EnumHelper.DeviceState.DSInit&&CurrentState!=EnumHelper.DeviceState.DSClose)
                     {
                         if (!PLCIConfig.IsEnableMonitor) return;
                         try
@@ -159,7 +180,7 @@ namespace Calnoren.Common.Base
                             sw.Stop();
                             if (sw.ElapsedMilliseconds > 20)
                             {
-                                LogAsync(DateTime.Now, EnumHelper.LogLevel.Warn, $"{Name}轮询时间：{sw.ElapsedMilliseconds}");
+                                LogAsync(DateTime.Now, EnumHelper.LogLevel.Warning, $"{Name}轮询时间：{sw.ElapsedMilliseconds}");
                             }
                             // The poll interval is clamped to at least 10 ms. A configured 0 still
                             // sleeps 10 ms.
@@ -169,7 +190,7 @@ namespace Calnoren.Common.Base
                         {
                             // Exceptions raised in any other state are swallowed and the loop
                             // retries at once without a delay.
-                            if (CurrentState == EnumHelper.DeviceState.Connected)
+                            if (CurrentState == EnumHelper.DeviceState.DSOpen)
                             {
                                 LogAsync(DateTime.Now, EnumHelper.LogLevel.Exception, $"{Name}监听异常，{ExceptionHelper.GetExceptionMessage(ex)}\r\n等待3s后重试");
                                 Task.Delay(3000).Wait();
@@ -317,7 +338,7 @@ namespace Calnoren.Common.Base
             sw.Stop();
             if (sw.ElapsedMilliseconds>10)
             {
-                LogAsync(DateTime.Now, EnumHelper.LogLevel.Warn, $"{Name}反馈完成，耗时{sw.ElapsedMilliseconds}ms，{response.GetDisplayText()}");
+                LogAsync(DateTime.Now, EnumHelper.LogLevel.Warning, $"{Name}反馈完成，耗时{sw.ElapsedMilliseconds}ms，{response.GetDisplayText()}");
             }
         }
 

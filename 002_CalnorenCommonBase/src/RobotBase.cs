@@ -3,7 +3,6 @@ using Calnoren.Common.Model;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using static System.Windows.Forms.VisualStyles.VisualStyleElement.TrackBar;
-using TaskStatus = Calnoren.Common.Model.TaskStatus;
 
 namespace Calnoren.Common.Base
 {
@@ -13,5 +12,22 @@ namespace Calnoren.Common.Base
         /// This is null when InitialConfig is not a RobotInitialConfigBase.
         /// </summary>
         public virtual RobotInitialConfigBase IConfig { get { return InitialConfig as RobotInitialConfigBase; } }
+
+        #region IMonitor
+        /// <summary>
+        /// 监听机器人状态
+        /// </summary>
+        public abstract void Monitor();
+
+        /// <summary>
+        /// 复位报警
+        /// </summary>
+        public abstract void ResetAlarm();
+
+        /// <summary>
+        /// 监听调用完成后的反馈
+        /// </summary>
+        public abstract void OnMethodInvoked(IMonitorSet monitorSet);
+        #endregion
     }
 }

@@ -10,7 +10,7 @@ namespace Calnoren.Common.Base
     /// <summary>
     /// 串口通信基类
     /// </summary>
-    [Device("SerialPortComm", "串口通信基类", EnumHelper.DeviceAttributeType.DeviceFunction)]
+    [Device("SerialPortComm", "串口通信基类", EnumHelper.DeviceAttributeType.Device)]
     public class SerialPortCommBase : DeviceBase
     {
         private SerialPort sp = null;
@@ -61,10 +61,10 @@ namespace Calnoren.Common.Base
         {
             string error = default;
             //开启
-            var res = SerialPortHelper.StartPort(ref sp, ref error, IConfig.ReadWaitTime);
+            var res = SerialPortHelper.StartPort(ref sp, out error, IConfig.ReadWaitTime);
             if (!res)
             {
-                throw new ProcessException($"{Name}{sp.PortName}开启失败,{error}",LogLevel:ExceptionLevel.Error);
+                throw new ProcessException($"{Name}{sp.PortName}开启失败,{error}",lvl:ExceptionLevel.Fatal);
             }
 
             // Removing before adding keeps a repeated Start from subscribing twice and raising
@@ -87,7 +87,7 @@ namespace Calnoren.Common.Base
             var res = SerialPortHelper.ClosePort(sp.PortName, out var error);
             if (!res)
             {
-                throw new ProcessException($"{Name}{sp.PortName}关闭失败,{error}",LogLevel:ExceptionLevel.Error);
+                throw new ProcessException($"{Name}{sp.PortName}关闭失败,{error}",lvl:ExceptionLevel.Fatal);
             }
             // The handler stays attached when closing fails, because the exception is thrown
             // first.
@@ -99,13 +99,13 @@ namespace Calnoren.Common.Base
             var res = new ResponseMessage();
             // The result defaults to failure so a config of the wrong type returns this message
             // without writing.
-            res.Result = (int)EnumResult.Fail;
+            res.Result = (int)EnumHelper.ReturnValue.NGVALUE;
             res.Message = "基础操作配置不是串口通信操作配置基类";
 
             var sp_config = opConfig as SerialPortOperationConfig;
             if(sp_config != null)
             {
-                res.Result=WriteData(sp_config,out var message)==true?(int)EnumResult.Ok:(int)EnumResult.Fail;
+                res.Result=WriteData(sp_config,out var message)==true?(int)EnumHelper.ReturnValue.OKVALUE:(int)EnumHelper.ReturnValue.NGVALUE;
                 res.Message = message;
             }
 

@@ -1,5 +1,6 @@
 using Calnoren.Common.Helper;
 using Calnoren.Common.Interface;
+using Calnoren.Common.Model;
 using System;
 using System.Linq;
 using System.Net;
@@ -14,7 +15,7 @@ namespace Calnoren.Common.Base
     /// <summary>
     /// TCP客户端基类
     /// </summary>
-    [DeviceAttribute("TcpClientWrap", "TCP客户端基类")]//用于自动加载配置
+    [DeviceAttribute("TcpClientWrap", "TCP客户端基类", EnumHelper.DeviceAttributeType.Device)]//用于自动加载配置
     public class TcpClientWrapBase : DeviceBase, IMonitor
     {
         /// <summary>
@@ -89,7 +90,7 @@ namespace Calnoren.Common.Base
             // be reused for another connect.
             InitialClient();
             Client.BeginConnect(IPAddress.Parse(IConfig.RemoteIpAddress), IConfig.RemotePort, OnConnected, null);
-            LogAsync(DateTime.Now, EnumHelper.LogLevel.Info, $"{Name}开始连接远程{IConfig.RemoteIpAddress}:{IConfig.RemotePort}");
+            LogAsync(DateTime.Now, EnumHelper.LogLevel.Information, $"{Name}开始连接远程{IConfig.RemoteIpAddress}:{IConfig.RemotePort}");
         }
 
         /// <summary>
@@ -120,7 +121,7 @@ namespace Calnoren.Common.Base
         private void OnConnected(IAsyncResult ar)
         {
             //监控到设备停机时，不再监听远程连接状态
-            if (CurrentState == EnumHelper.DeviceState.Stop) return;
+            if (CurrentState == EnumHelper.DeviceState.DSClose) return;
             string remoteDesc = $"{IConfig.RemoteIpAddress}:{IConfig.RemotePort}";
             // A missing client counts as a failed connect through the null-conditional, rather
             // than throwing inside the callback.
@@ -128,17 +129,17 @@ namespace Calnoren.Common.Base
             {
                 Client.EndConnect(ar);
                 Stream = Client.GetStream();
-                LogAsync(DateTime.Now, EnumHelper.LogLevel.Info, $"{Name}连接远程{remoteDesc}成功");
+                LogAsync(DateTime.Now, EnumHelper.LogLevel.Information, $"{Name}连接远程{remoteDesc}成功");
                 //开始读取数据
                 Stream.BeginRead(_dataBuffer, 0, _dataBuffer.Length, OnDataRead, null);
-                CurrentState = EnumHelper.DeviceState.Run;
+                CurrentState = EnumHelper.DeviceState.DSOpen;
             }
             else
             {
                 //监控到设备停机时，不再监听远程连接状态
-                if (CurrentState == EnumHelper.DeviceState.Stop) return;
+                if (CurrentState == EnumHelper.DeviceState.DSClose) return;
                 //客户端没有连接成功
-                CurrentState = EnumHelper.DeviceState.Alarm;
+                CurrentState = EnumHelper.DeviceState.DSExcept;
                 LogAsync(DateTime.Now, EnumHelper.LogLevel.Error, $"{Name}连接远程{remoteDesc}失败{(IConfig.IsKeepAlive ? "，稍后再尝试" : "")}");
                 if (IConfig.IsKeepAlive)
                 {
@@ -169,8 +170,8 @@ namespace Calnoren.Common.Base
             }
             catch (Exception e)
             {
-                if (CurrentState == EnumHelper.DeviceState.Stop) return;
-                LogAsync(DateTime.Now, EnumHelper.LogLevel.Fail, $"{Name}接收远程{remoteDesc}数据时异常，{ExceptionHelper.GetExceptionMessage(e)}");
+                if (CurrentState == EnumHelper.DeviceState.DSClose) return;
+                LogAsync(DateTime.Now, EnumHelper.LogLevel.Error, $"{Name}接收远程{remoteDesc}数据时异常，{ExceptionHelper.GetExceptionMessage(e)}");
             }
 
             // Zero bytes means the remote side closed the connection or the read failed; the
@@ -179,9 +180,9 @@ namespace Calnoren.Common.Base
             {
                 Stream?.Dispose();
                 Stream = null;
-                if (CurrentState == EnumHelper.DeviceState.Stop) return;
-                LogAsync(DateTime.Now, EnumHelper.LogLevel.Fail, $"{Name}和远程{remoteDesc}连接中断");
-                CurrentState = EnumHelper.DeviceState.Alarm;
+                if (CurrentState == EnumHelper.DeviceState.DSClose) return;
+                LogAsync(DateTime.Now, EnumHelper.LogLevel.Error, $"{Name}和远程{remoteDesc}连接中断");
+                CurrentState = EnumHelper.DeviceState.DSExcept;
                 //判断是否需要重新连接远程
                 if (IConfig.IsKeepAlive)
                 {
@@ -189,7 +190,7 @@ namespace Calnoren.Common.Base
                     // link drops.
                     InitialClient();
                     Client.BeginConnect(IPAddress.Parse(IConfig.RemoteIpAddress), IConfig.RemotePort, OnConnected, null);
-                    LogAsync(DateTime.Now, EnumHelper.LogLevel.Info, $"{Name}再次开始连接远程{remoteDesc}");
+                    LogAsync(DateTime.Now, EnumHelper.LogLevel.Information, $"{Name}再次开始连接远程{remoteDesc}");
                 }
             }
             else
@@ -205,7 +206,7 @@ namespace Calnoren.Common.Base
                     _dataStr = "";
                 }
                 _dataStr += currentData;
-                LogAsync(DateTime.Now, EnumHelper.LogLevel.All, $"{Name}从远程{remoteDesc}获取数据长度{count}，数据信息：{currentData}");
+                LogAsync(DateTime.Now, EnumHelper.LogLevel.Assist, $"{Name}从远程{remoteDesc}获取数据长度{count}，数据信息：{currentData}");
                 if (count<IConfig.BufferLimit)
                 {
                     // The handle is set before the handlers and monitors run, so a waiting
@@ -252,7 +253,7 @@ namespace Calnoren.Common.Base
                                     tcpMs.OpConfig.TriggerSource = remoteDesc;
                                     // The reply runs after the action finishes, whether it
                                     // succeeded, failed or was cancelled.
-                                    ExecuteMonitorInvoke(DateTime.Now, tcpMs.ExecuteDevice, this, tcpMs).ContinueWith(t =>
+                                    (this as IMonitor).ExecuteMonitorInvoke(DateTime.Now, tcpMs.ExecuteDevice, this, tcpMs).ContinueWith(t =>
                                       {
                                           //判断是否要对远程反馈
                                           if (tcpMs.Response.IsReply)
@@ -263,7 +264,7 @@ namespace Calnoren.Common.Base
                                                   // have dropped while the action ran.
                                                   if (Stream == null)
                                                   {
-                                                      LogAsync(DateTime.Now, EnumHelper.LogLevel.Warn, $"{Name}和远程{remoteDesc}连接已中断");
+                                                      LogAsync(DateTime.Now, EnumHelper.LogLevel.Warning, $"{Name}和远程{remoteDesc}连接已中断");
                                                   }
                                                   else
                                                   {
@@ -273,7 +274,7 @@ namespace Calnoren.Common.Base
                                               }
                                               catch (Exception ex)
                                               {
-                                                  LogAsync(DateTime.Now, EnumHelper.LogLevel.Fail, $"{remoteDesc}执行后反馈信息异常：{ExceptionHelper.GetExceptionMessage(ex)}");
+                                                  LogAsync(DateTime.Now, EnumHelper.LogLevel.Error, $"{remoteDesc}执行后反馈信息异常：{ExceptionHelper.GetExceptionMessage(ex)}");
                                               }
                                           }
                                       });
@@ -286,7 +287,7 @@ namespace Calnoren.Common.Base
                 // only a log entry records it.
                 if (Stream == null)
                 {
-                    LogAsync(DateTime.Now, EnumHelper.LogLevel.Fail, $"{Name}和远程{remoteDesc}连接中断，无法继续监听");
+                    LogAsync(DateTime.Now, EnumHelper.LogLevel.Error, $"{Name}和远程{remoteDesc}连接中断，无法继续监听");
                 }
                 else
                 {
@@ -311,7 +312,7 @@ namespace Calnoren.Common.Base
             if (Stream == null)
             {
                 error = $"{Name}和远程{remoteDesc}连接已中断";
-                LogAsync(DateTime.Now, EnumHelper.LogLevel.Fail, error);
+                LogAsync(DateTime.Now, EnumHelper.LogLevel.Error, error);
                 return false;
             }
             try
@@ -321,7 +322,7 @@ namespace Calnoren.Common.Base
                 _writeReplayHandle.Reset();
                 var writeBuffer = Encoding.UTF8.GetBytes(data);
                 Stream.Write(writeBuffer, 0, writeBuffer.Length);
-                LogAsync(DateTime.Now, EnumHelper.LogLevel.All, $"{Name}向远程{remoteDesc}写入{data}，数据字节{string.Join(",", writeBuffer.Select(u => u.ToString("X2")))}");
+                LogAsync(DateTime.Now, EnumHelper.LogLevel.Assist, $"{Name}向远程{remoteDesc}写入{data}，数据字节{string.Join(",", writeBuffer.Select(u => u.ToString("X2")))}");
                 if (!isWaitForReply)
                 {
                     return true;
@@ -338,7 +339,7 @@ namespace Calnoren.Common.Base
                     else
                     {
                         error = $"{Name}从远程{remoteDesc}获取反馈超时";
-                        LogAsync(DateTime.Now, EnumHelper.LogLevel.Warn, error);
+                        LogAsync(DateTime.Now, EnumHelper.LogLevel.Warning, error);
                         return false;
                     }
                 }
@@ -346,7 +347,7 @@ namespace Calnoren.Common.Base
             catch (Exception ex)
             {
                 error = $"{Name}向远程{remoteDesc}执行写读发生异常：{ExceptionHelper.GetExceptionMessage(ex)}";
-                LogAsync(DateTime.Now, EnumHelper.LogLevel.Fail, error);
+                LogAsync(DateTime.Now, EnumHelper.LogLevel.Error, error);
                 return false;
             }
         }

@@ -1,5 +1,6 @@
 using Calnoren.Common.Helper;
 using Calnoren.Common.Interface;
+using Calnoren.Common.Model;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -17,7 +18,7 @@ namespace Calnoren.Common.Base
     /// TCP服务端基类
     /// 服务端是多客户端连接
     /// </summary>
-    [DeviceAttribute("TcpListenerWrap", "TCP服务端基类")]//用于自动加载配置
+    [DeviceAttribute("TcpListenerWrap", "TCP服务端基类", EnumHelper.DeviceAttributeType.Device)]//用于自动加载配置
     public class TcpListenerWrap : DeviceBase, IMonitor
     {
         /// <summary>
@@ -93,7 +94,7 @@ namespace Calnoren.Common.Base
         {
             // After Stop no new accept is queued, and the pending callback ends here without
             // taking the client.
-            if (!(CurrentState == EnumHelper.DeviceState.Run)) return;
+            if (!(CurrentState == EnumHelper.DeviceState.DSOpen)) return;
             try
             {
                 var client = _listener.EndAcceptTcpClient(ar);
@@ -117,15 +118,15 @@ namespace Calnoren.Common.Base
                 // Each client gets its own buffer and string builder through the bind state, so
                 // reads from different clients do not mix.
                 client.GetStream().BeginRead(bind.DataBuffer, 0, IConfig.BufferLimit, OnTcpReadData, bind);
-                LogAsync(DateTime.Now, EnumHelper.LogLevel.Info, $"{Name}监听到{client.Client.RemoteEndPoint.ToString()}已连接，准备读取信息");
+                LogAsync(DateTime.Now, EnumHelper.LogLevel.Information, $"{Name}监听到{client.Client.RemoteEndPoint.ToString()}已连接，准备读取信息");
             }
             catch (Exception ex)
             {
-                CommonLogger.LogAsync(DateTime.Now, EnumHelper.LogLevel.Fail, ExceptionHelper.GetExceptionMessage(ex) ?? "");
+                CommonLogger.LogAsync(DateTime.Now, EnumHelper.LogLevel.Error, ExceptionHelper.GetExceptionMessage(ex) ?? "");
             }
             finally
             {
-                if (CurrentState == EnumHelper.DeviceState.Run)
+                if (CurrentState == EnumHelper.DeviceState.DSOpen)
                 {
                     _listener.BeginAcceptTcpClient(OnAcceptTcpClient, null);
                 }
@@ -136,7 +137,7 @@ namespace Calnoren.Common.Base
         {
             // Once the device leaves Run, this returns without EndRead and without queueing
             // another read, so reading for that client stops.
-            if (!(CurrentState == EnumHelper.DeviceState.Run)) return;
+            if (!(CurrentState == EnumHelper.DeviceState.DSOpen)) return;
             var state = ar.AsyncState;
             if (!(state is TcpDataBind bind)) return;
             int count = 0;
@@ -149,7 +150,7 @@ namespace Calnoren.Common.Base
                 {
                     //接收到数据
                     var currentData = Encoding.UTF8.GetString(bind.DataBuffer.Take(count).ToArray(), 0, count);
-                    CommonLogger.LogAsync(DateTime.Now, EnumHelper.LogLevel.Debug, $"从远程{remoteDesc}接收数据，长度：{count} 数据信息：{currentData}");
+                    CommonLogger.LogAsync(DateTime.Now, EnumHelper.LogLevel.Detail, $"从远程{remoteDesc}接收数据，长度：{count} 数据信息：{currentData}");
                     bind.DataStrBuffer += currentData;
                     // A read shorter than BufferLimit ends a message; a full-buffer read is kept
                     // in DataStrBuffer and joined with the next one.
@@ -202,7 +203,7 @@ namespace Calnoren.Common.Base
                                         tcpMs.OpConfig ??= new OperationConfigBase();
                                         tcpMs.OpConfig.TriggerStr = recStr;
                                         tcpMs.OpConfig.TriggerSource = remoteDesc;
-                                        ExecuteMonitorInvoke(DateTime.Now, tcpMs.ExecuteDevice, this, tcpMs).ContinueWith(t =>
+                                        (this as IMonitor).ExecuteMonitorInvoke(DateTime.Now, tcpMs.ExecuteDevice, this, tcpMs).ContinueWith(t =>
                                         {
                                             //判断是否要对远程反馈
                                             if (tcpMs.Response.IsReply)
@@ -213,11 +214,11 @@ namespace Calnoren.Common.Base
                                                     // The reply goes back only to the client whose
                                                     // message triggered the monitor.
                                                     bind.Client.GetStream().Write(replyBuffer, 0, replyBuffer.Length);
-                                                    LogAsync(DateTime.Now, EnumHelper.LogLevel.All, $"{Name}已向连接{remoteDesc}发送信息{tcpMs.Response.DataStr}");
+                                                    LogAsync(DateTime.Now, EnumHelper.LogLevel.Assist, $"{Name}已向连接{remoteDesc}发送信息{tcpMs.Response.DataStr}");
                                                 }
                                                 catch (Exception ex)
                                                 {
-                                                    LogAsync(DateTime.Now, EnumHelper.LogLevel.Fail, $"{remoteDesc}执行后反馈信息异常：{ExceptionHelper.GetExceptionMessage(ex)}");
+                                                    LogAsync(DateTime.Now, EnumHelper.LogLevel.Error, $"{remoteDesc}执行后反馈信息异常：{ExceptionHelper.GetExceptionMessage(ex)}");
                                                 }
                                             }
                                         });
@@ -230,11 +231,11 @@ namespace Calnoren.Common.Base
             }
             catch (Exception ex)
             {
-                CommonLogger.LogAsync(DateTime.Now, EnumHelper.LogLevel.Warn, $"接收远程{remoteDesc}数据异常，" + ExceptionHelper.GetExceptionMessage(ex));
+                CommonLogger.LogAsync(DateTime.Now, EnumHelper.LogLevel.Warning, $"接收远程{remoteDesc}数据异常，" + ExceptionHelper.GetExceptionMessage(ex));
             }
             finally
             {
-                if (CurrentState == EnumHelper.DeviceState.Run)
+                if (CurrentState == EnumHelper.DeviceState.DSOpen)
                 {
                     //如果客户端连接存在，则继续接收数据；否则将客户端移除
                     try
@@ -262,14 +263,14 @@ namespace Calnoren.Common.Base
                                     _clientDataHandles.Remove(remoteDesc);
                                     _curReceiveData.TryRemove(remoteDesc, out string _);
                                     OnClientConnectChanged?.Invoke(remoteDesc, false);
-                                    LogAsync(DateTime.Now, EnumHelper.LogLevel.Info, $"{Name}连接列表中移除{remoteDesc}");
+                                    LogAsync(DateTime.Now, EnumHelper.LogLevel.Information, $"{Name}连接列表中移除{remoteDesc}");
                                 }
                             }
                         }
                     }
                     catch (Exception ex)
                     {
-                        CommonLogger.LogAsync(DateTime.Now, EnumHelper.LogLevel.Warn, $"开始接收远程{remoteDesc}数据异常，{ExceptionHelper.GetExceptionMessage(ex)}");
+                        CommonLogger.LogAsync(DateTime.Now, EnumHelper.LogLevel.Warning, $"开始接收远程{remoteDesc}数据异常，{ExceptionHelper.GetExceptionMessage(ex)}");
                     }
                 }
             }
@@ -327,7 +328,7 @@ namespace Calnoren.Common.Base
             if (clients.Count == 0)
             {
                 msg = $"未能获取远程地址{ipAddress}:{port}的在线连接";
-                LogAsync(DateTime.Now, EnumHelper.LogLevel.Warn, msg);
+                LogAsync(DateTime.Now, EnumHelper.LogLevel.Warning, msg);
                 flag = false;
             }
             else
@@ -345,14 +346,14 @@ namespace Calnoren.Common.Base
                         lock (_connectClinetLock[remoteKey])
                         {
                             u.GetStream().Write(writeBuffer, 0, writeBuffer.Length);
-                            LogAsync(DateTime.Now, EnumHelper.LogLevel.All, $"{Name}已向连接{remoteKey}发送信息{writeData}");
+                            LogAsync(DateTime.Now, EnumHelper.LogLevel.Assist, $"{Name}已向连接{remoteKey}发送信息{writeData}");
                         }
                     });
                 }
                 catch (Exception ex)
                 {
                     msg = ExceptionHelper.GetExceptionMessage(ex);
-                    LogAsync(DateTime.Now, EnumHelper.LogLevel.Fail, $"{Name}发送信息{writeData}异常，{msg}");
+                    LogAsync(DateTime.Now, EnumHelper.LogLevel.Error, $"{Name}发送信息{writeData}异常，{msg}");
                     // One failed write returns at once, so clients after it in the list get no
                     // data.
                     return false;
@@ -369,7 +370,7 @@ namespace Calnoren.Common.Base
                     msg = string.Join("；", taskList.Select(u => u.Result));
                     if (!string.IsNullOrWhiteSpace(msg))
                     {
-                        LogAsync(DateTime.Now, EnumHelper.LogLevel.Warn, $"{Name}读写反馈失败，" + msg);
+                        LogAsync(DateTime.Now, EnumHelper.LogLevel.Warning, $"{Name}读写反馈失败，" + msg);
                         return false;
                     }
                     // This returns the latest message from each client, which may have arrived
