@@ -277,7 +277,7 @@ namespace Calnoren.Common.Base
         [ResDisplayName("驱动类型")]
         [Browsable(true)]
         [TypeConverter(typeof(DeviceTypeSelectorConverter<CameraBase>))]
-        public override string DriverType { get; set; }
+        public override string DriverType { get => base.DriverType; set => base.DriverType = value; }
 
         [ResCategory("相机设置")]
         [ResDescription("相机序列号")]

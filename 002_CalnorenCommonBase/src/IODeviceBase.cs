@@ -134,7 +134,7 @@ namespace Calnoren.Common.Base
         /// 重置报警
         /// </summary>
         public virtual void ResetAlarm() {
-            (InitialConfig as MotionCardInitialConfigBase).WarningSetCollection.ForEach((ws) => ws.CurrentStatus = false);
+            IConfig.WarningSetCollection.ForEach((ws) => ws.CurrentStatus = false);
             LogAsync(DateTime.Now, EnumHelper.LogLevel.Information, Name + "重置报警");
         }
 
@@ -149,8 +149,8 @@ namespace Calnoren.Common.Base
                 IOWarningSet warningSet = wSet as IOWarningSet;
 
                 IOValue? proVal = tempNew.FirstOrDefault((u) => u.IOIndex == warningSet.TriggerIndex && u.IOType == warningSet.IOType)?.IOValue;
-                // Casting a null proVal throws when the trigger IO is missing from tempNew.
-                bool ret = (int)proVal == (warningSet.TriggerValue ? 1 : 0);
+                // A trigger IO missing from tempNew gives null, which reads as not raised.
+                bool ret = (int?)proVal == (warningSet.TriggerValue ? 1 : 0);
                 // A debounce time of zero or less raises or clears the alarm at once on the first
                 // differing sample.
                 if (warningSet.TriggerDebounceTime <= 0)
@@ -203,12 +203,10 @@ namespace Calnoren.Common.Base
                     }
                     IOItem iNew = tempNew.FirstOrDefault((u) => u.IOIndex == monitorSet.TriggerIndex && u.IOType == monitorSet.IOType);
                     IOItem iOld = tempOld.FirstOrDefault((u) => u.IOIndex == monitorSet.TriggerIndex && u.IOType == monitorSet.IOType);
-                    // Fires only on an edge between the old and new sample; a null on both sides
-                    // counts as no change.
-                    if (iNew?.IOValue != iOld?.IOValue)
+                    // Fires only on an edge between the old and new sample; an item missing from
+                    // the new sample fires nothing.
+                    if (iNew != null && iNew.IOValue != iOld?.IOValue)
                     {
-                        // If the item vanished from tempNew while Any is set, iNew is null and
-                        // this line throws.
                         if (monitorSet.TriggerValue == IOValue.REVERSE || iNew.IOValue == monitorSet.TriggerValue)
                         {
                             if (monitorSet.OpConfig == null)

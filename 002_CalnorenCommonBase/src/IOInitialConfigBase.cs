@@ -11,7 +11,7 @@ namespace Calnoren.Common.Base
     /// <summary>
     /// Initial config for digital IO modules, including the monitor and warning sets they raise.
     /// </summary>
-    public class IOInitialConfigBase : InitialConfigBase, IMonitorConfig<IOMonitorSet>
+    public class IOInitialConfigBase : InitialConfigBase, IMonitorConfig<IOMonitorSet>, IIOModuleConfig
     {
         /// <summary>
         /// Stamps each warning set with this device's Name and each monitor set with its Id before

@@ -157,15 +157,16 @@ namespace Calnoren.Common.Base
             // of throwing.
             if (buffer == null || buffer.Length == 0) return 0;
             if (start < 0) return 0;
-            // With len 0, 4 bytes are left out of the count, which fits the 17-byte frames above.
-            if (len == 0) len = buffer.Length - 2 - 2;//去除起始位置和逻辑校验
+            // With len 0, the check runs from start up to the LRC and CR LF, which fits the 17-byte
+            // frames above.
+            if (len == 0) len = buffer.Length - start - 2 - 2;//去除起始位置和逻辑校验
             int end = start + len;
             if (end > buffer.Length)
                 return 0;
 
             byte a = 0;
             //从起始位置开始 到校验值低位
-            for (int i = start; i < len; i += 2)
+            for (int i = start; i < end; i += 2)
             {
                 byte[] b = new byte[2] { buffer[i], buffer[i + 1] };
                 // The pair must be hex digit characters, or Convert throws FormatException.

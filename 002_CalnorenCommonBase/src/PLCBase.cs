@@ -166,9 +166,8 @@ namespace Calnoren.Common.Base
                         try
                         {
                             List<int> temp = GetMonitorValues(PLCIConfig.EventStartAddress, PLCIConfig.EventLength);
-                            // This continue skips the sleep, so an empty read starts the next poll
-                            // at once.
-                            if (temp == null || temp.Count == 0) continue;
+                            // An empty read waits the poll interval before the next poll.
+                            if (temp == null || temp.Count == 0) { Thread.Sleep(PLCIConfig.MonitorInterval < 10 ? 10 : PLCIConfig.MonitorInterval); continue; }
                             Stopwatch sw = new Stopwatch();
                             sw.Start();
                             List<int> tempNew = new List<int>(temp);
@@ -215,8 +214,7 @@ namespace Calnoren.Common.Base
                 {
                     if (plcWS.WarningIndex_Word < 0 || plcWS.WarningIndex_Word >= tempNew.Count)
                         return;
-                    // A bit index of 16 is accepted here.
-                    if (plcWS.WarningIndex_Bit < 0 || plcWS.WarningIndex_Bit > 16)
+                    if (plcWS.WarningIndex_Bit < 0 || plcWS.WarningIndex_Bit > 15)
                         return;
                     // isOn is true when the bit equals TriggerValue. For example, with word
                     // 0x0004, bit 2 and TriggerValue true, isOn is true.
@@ -344,9 +342,9 @@ namespace Calnoren.Common.Base
 
         public virtual void ResetAlarm()
         {
-            // Resetting sets each status to the opposite of its trigger value, so every alarm
-            // reads as off.
-            PLCIConfig.WarningSetCollection.ForEach(u=>u.CurrentStatus=!u.TriggerValue);
+            // CurrentStatus means the alarm is raised, so resetting clears it whatever the trigger
+            // value.
+            PLCIConfig.WarningSetCollection.ForEach(u=>u.CurrentStatus=false);
         }
 
         protected override void Pause()

@@ -20,7 +20,7 @@ namespace Calnoren.Common.Base
         [ResCategory("驱动类型")]
         [ResDescription("驱动类型")]
         [ResDisplayName("驱动类型")]
-        public override string DriverType { get; set; }
+        public override string DriverType { get => base.DriverType; set => base.DriverType = value; }
 
         #endregion
 

@@ -444,8 +444,8 @@ namespace Calnoren.Common.Base
             _clientDataHandles.Clear();
             _curReceiveData.Clear();
             // The listener is stopped last; any pending accept callback then sees the non-Run
-            // state or fails inside its try block.
-            _listener.Stop();
+            // state or fails inside its try block. It is null when Start failed before creating it.
+            _listener?.Stop();
         }
 
         public void Monitor()
