@@ -49,9 +49,9 @@ namespace Calnoren.Common.Base
             string msg = "";
             // The helper may replace sp through ref, so later calls must read the field again
             // rather than a copy.
-            if (!SerialPortHelper.StartPort(ref sp, ref msg, 100))
+            if (!SerialPortHelper.StartPort(ref sp, out msg, 100))
             {
-                throw new ProcessException($"{Name}{sp.PortName}开启失败,{msg}", null, ExceptionLevel.Normal);
+                throw new ProcessException($"{Name}{sp.PortName}开启失败,{msg}", null, ExceptionLevel.Warning);
             }
         }
 
@@ -61,7 +61,7 @@ namespace Calnoren.Common.Base
             string msg;
             if (!SerialPortHelper.ClosePort(sp.PortName, out msg))
             {
-                throw new ProcessException(Name + sp.PortName + "关闭失败," + msg, null, ExceptionLevel.Normal);
+                throw new ProcessException(Name + sp.PortName + "关闭失败," + msg, null, ExceptionLevel.Warning);
             }
         }
 
@@ -157,15 +157,16 @@ namespace Calnoren.Common.Base
             // of throwing.
             if (buffer == null || buffer.Length == 0) return 0;
             if (start < 0) return 0;
-            // With len 0, 4 bytes are left out of the count, which fits the 17-byte frames above.
-            if (len == 0) len = buffer.Length - 2 - 2;//去除起始位置和逻辑校验
+            // With len 0, the check runs from start up to the LRC and CR LF, which fits the 17-byte
+            // frames above.
+            if (len == 0) len = buffer.Length - start - 2 - 2;//去除起始位置和逻辑校验
             int end = start + len;
             if (end > buffer.Length)
                 return 0;
 
             byte a = 0;
             //从起始位置开始 到校验值低位
-            for (int i = start; i < len; i += 2)
+            for (int i = start; i < end; i += 2)
             {
                 byte[] b = new byte[2] { buffer[i], buffer[i + 1] };
                 // The pair must be hex digit characters, or Convert throws FormatException.
