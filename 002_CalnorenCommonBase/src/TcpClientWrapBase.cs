@@ -146,8 +146,10 @@ namespace Calnoren.Common.Base
                     // This blocks the callback thread for 3000 ms before retrying, so retries
                     // happen at most once every three seconds.
                     Task.Delay(3000).Wait();
-                    // The retry reuses the same client instead of calling InitialClient, unlike
-                    // the reconnect after a dropped link.
+                    if (CurrentState == EnumHelper.DeviceState.DSClose) return;
+                    // A socket whose connect failed cannot connect again, so the retry builds a new
+                    // client, as the reconnect after a dropped link does.
+                    InitialClient();
                     Client.BeginConnect(IPAddress.Parse(IConfig.RemoteIpAddress), IConfig.RemotePort, OnConnected, null);
                 }
             }
@@ -218,7 +220,7 @@ namespace Calnoren.Common.Base
                     {
                         IConfig.MonitorSetCollection.ForEach(ms =>
                         {
-                            if (ms is TcpMonitorSet tcpMs)
+                            if (ms is TcpMonitorSet tcpMs && tcpMs.IsEnable)
                             {
                                 bool isTrigger = false;
                                 //如果没有设置触发时，每次从远程接收完成数据后触发

@@ -171,7 +171,7 @@ namespace Calnoren.Common.Base
                         {
                             IConfig.MonitorSetCollection.ForEach(ms =>
                             {
-                                if (ms is TcpMonitorSet tcpMs)
+                                if (ms is TcpMonitorSet tcpMs && tcpMs.IsEnable)
                                 {
                                     bool isTrigger = false;
                                     //如果没有设置触发时，每次从远程接收完成数据后触发
@@ -345,6 +345,9 @@ namespace Calnoren.Common.Base
                         // snapshot.
                         lock (_connectClinetLock[remoteKey])
                         {
+                            // The reply handle is reset before the write, so an earlier message
+                            // does not count as the reply to this one.
+                            _clientDataHandles[remoteKey].Reset();
                             u.GetStream().Write(writeBuffer, 0, writeBuffer.Length);
                             LogAsync(DateTime.Now, EnumHelper.LogLevel.Assist, $"{Name}已向连接{remoteKey}发送信息{writeData}");
                         }
@@ -388,8 +391,6 @@ namespace Calnoren.Common.Base
             {
                 if (_clientDataHandles.ContainsKey(remoteIp))
                 {
-                    // An AutoResetEvent left set by an earlier message can let this return at once
-                    // with older data.
                     if (_clientDataHandles[remoteIp].WaitOne(IConfig.ReadTimeout))
                     {
                         return "";
