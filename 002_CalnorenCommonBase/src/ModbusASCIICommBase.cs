@@ -10,6 +10,7 @@ namespace Calnoren.Common.Base
     /// Serial Modbus ASCII device. It opens and closes the port from InitialConfig and builds
     /// 17-byte write frames with an LRC checksum.
     /// </summary>
+    [Device("ModbusASCIIComm", "ModbusASCII通信基类", EnumHelper.DeviceAttributeType.Device)]
     public class ModbusASCIICommBase : DeviceBase
     {
         public ModbusASCIIInitialConfigBase IConfig => InitialConfig as ModbusASCIIInitialConfigBase;

@@ -8,6 +8,7 @@ namespace Calnoren.Common.Base
     /// <summary>
     /// Serial settings edited in the property grid and read by ModbusASCIICommBase.Init.
     /// </summary>
+    [Device("ModbusASCIIComm", "ModbusASCII通信基类初始化配置", EnumHelper.DeviceAttributeType.InitialConfig)]
     public class ModbusASCIIInitialConfigBase : InitialConfigBase
     {
 

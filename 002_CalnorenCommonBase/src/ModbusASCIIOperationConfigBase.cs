@@ -6,7 +6,7 @@ namespace Calnoren.Common.Base
     /// Adds no members; it exists so the device attribute can register a Modbus ASCII operation
     /// type.
     /// </summary>
-    [Device("ModbusASCIIOperationConfigBase", "ModbusASCII操作配置基类", EnumHelper.DeviceAttributeType.OperationConfig)]
+    [Device("ModbusASCIIComm", "ModbusASCII操作配置基类", EnumHelper.DeviceAttributeType.OperationConfig)]
     public class ModbusASCIIOperationConfigBase : OperationConfigBase
     {
     }
