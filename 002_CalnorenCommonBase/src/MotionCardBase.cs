@@ -129,7 +129,7 @@ namespace Calnoren.Common.Base
         /// <returns>轴运动的结果</returns>
         public virtual ResponseMessage MoveToPoint(IOperationConfig opConfig)
         {
-            var ret = new ResponseMessage();
+            var ret = new ResponseMessage(-1);
 
             switch (opConfig)
             {
@@ -177,8 +177,7 @@ namespace Calnoren.Common.Base
                     break;
             }
 
-            // Any other config type leaves Result at its default and is reported as a failure here
-            // unless that default is 1.
+            // Any other config type leaves Result at -1 and is reported as a failure here.
             if (ret.Result != 1)
             {
                 ret.Message = "点位运动异常";
@@ -290,6 +289,11 @@ namespace Calnoren.Common.Base
                 if (operationSet.DelayAfter > 0)
                     Thread.Sleep(operationSet.DelayAfter);
             }
+            else
+            {
+                // 其他配置按IO操作配置执行，不是IO操作配置时返回失败
+                ret = base.RunWrap(config);
+            }
 
             return ret;
         }
@@ -300,11 +304,11 @@ namespace Calnoren.Common.Base
         /// <param name="operationSet">操作集合</param>
         private ResponseMessage RunOperationSet(MotionCardOperationSet operationSet)
         {
-            var ret = new ResponseMessage();
+            var ret = new ResponseMessage(false, $"{Name}未运行");
 
             #region 运行前检查
             // Every stage re-checks Runing, so a stop between stages skips the rest and returns
-            // the last result, which may be the default.
+            // the last result, which is a failure when the move stage did not run.
             if (this.CurrentState == EnumHelper.DeviceState.DSOpen)
             {
                 foreach (var preCheck in operationSet.PreCheckIOCollection)
@@ -461,8 +465,8 @@ namespace Calnoren.Common.Base
                         List<AxisMovingStatus> axisSts = this.GetAxisMovingStatus();//获取轴监听
                         if (valueList == null || valueList.Count == 0 || axisSts == null || axisSts.Count == 0)
                         {
-                            // Empty reads skip the update with no sleep, so a device returning
-                            // nothing makes this loop spin.
+                            // An empty read waits the poll interval before the next poll.
+                            Thread.Sleep(IConfig.MonitorInterval < 10 ? 10 : IConfig.MonitorInterval);
                             continue;
                         }
 
