@@ -1,0 +1,253 @@
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using Calnoren.Common.Base;
+using Calnoren.Common.Factory;
+using Calnoren.Common.Interface;
+using Calnoren.Common.Model;
+using Xunit;
+using static Calnoren.Common.Helper.EnumHelper;
+using static Calnoren.Tests.CommonTests;
+
+namespace Calnoren.Tests
+{
+    public class TcpSerialTests
+    {
+        [Fact]
+        public void TcpClientRetriesWritesReadsAndAnswersMonitorSetsThroughTheExecutingDevice()
+        {
+            int port = FreePort();
+            var echo = new EchoDevice();
+            var config = new TcpClientInitialConfig
+            {
+                RemoteIpAddress = "127.0.0.1", RemotePort = port, ReadTimeout = 1000, IsEnableMonitor = true,
+                MonitorSetCollection =
+                {
+                    new TcpMonitorSet { TriggerStr = "go", ExecuteDevice = echo.Id },
+                    new TcpMonitorSet { TriggerStr = @"^scan:\d+$", IsRegularMode = true, ExecuteDevice = echo.Id },
+                    new TcpMonitorSet { TriggerStr = "going", ExecuteDevice = echo.Id, IsEnable = false },
+                },
+            };
+            var client = new TcpClientWrapBase { InitialConfig = config };
+            JoinAsTheProcessDoes(client, echo);
+            var received = new List<string>();
+            client.OnDataReceived += s => { lock (received) received.Add(s); };
+
+            // nobody listens yet: the connect fails and is tried again
+            client.StateChange(DeviceState.DSInit);
+            client.StateChange(DeviceState.DSOpen);
+            Assert.True(WaitFor(() => client.CurrentState == DeviceState.DSExcept));
+            var peer = new TcpListener(IPAddress.Loopback, port);
+            peer.Start();
+            var remote = Accept(peer);
+            Assert.True(WaitFor(() => client.CurrentState == DeviceState.DSOpen));
+
+            // write only, then write and wait for the answer
+            Assert.True(client.WriteAndRead("a", out _, out _));
+            Assert.Equal("a", Read(remote));
+            var answer = Task.Run(() => { Read(remote); Write(remote, "b"); });
+            Assert.True(client.WriteAndRead("q", out _, out string reply, true));
+            Assert.Equal("b", reply);
+            Assert.False(client.WriteAndRead("x", out string error, out _, true));
+            Assert.Contains("超时", error);
+            Assert.Equal("x", Read(remote));
+
+            // exact and pattern triggers run the op config on the executing device and send its answer
+            Write(remote, "going");
+            Write(remote, "scan:x");
+            Write(remote, "go");
+            Assert.Equal("ok:go", Read(remote));
+            Write(remote, "scan:12");
+            Assert.Equal("ok:scan:12", Read(remote));
+            Assert.Equal("b,going,scan:x,go,scan:12", string.Join(",", received));
+
+            // a dropped link is connected again
+            remote.Close();
+            Accept(peer).Close();
+            client.StateChange(DeviceState.DSClose);
+            peer.Stop();
+        }
+
+        [Fact]
+        public void TcpServerTracksClientsAnswersTheSenderAndWaitsForFreshReplies()
+        {
+            int port = FreePort();
+            var echo = new EchoDevice();
+            var server = new TcpListenerWrap
+            {
+                InitialConfig = new TcpCommInitialConfigBase
+                {
+                    LocalIpAddress = "127.0.0.1", LocalPort = port, ReadTimeout = 3000, IsEnableMonitor = true,
+                    MonitorSetCollection = { new TcpMonitorSet { TriggerStr = "^ping", IsRegularMode = true, ExecuteDevice = echo.Id } },
+                }
+            };
+            JoinAsTheProcessDoes(server, echo);
+            var events = new List<string>();
+            server.OnClientConnectChanged += (key, on) => { lock (events) events.Add(key + on); };
+            var received = new List<string>();
+            server.OnDataReceived += (c, s) => { lock (received) received.Add(s); };
+            server.StateChange(DeviceState.DSInit);
+            server.StateChange(DeviceState.DSOpen);
+
+            var c1 = new TcpClient("127.0.0.1", port);
+            var c2 = new TcpClient("127.0.0.1", port);
+            string k1 = c1.Client.LocalEndPoint.ToString(), k2 = c2.Client.LocalEndPoint.ToString();
+            Assert.True(WaitFor(() => server.ConnectClients.Count == 2));
+
+            // the answer goes to the sender only
+            Write(c1, "ping1");
+            Assert.Equal("ok:ping1", Read(c1));
+            Assert.True(server.WriteAndRead("all", out _, out _));
+            Assert.Equal("all", Read(c1));
+            Assert.Equal("all", Read(c2));
+
+            // waiting for one client's reply takes its answer to this write, not its earlier message
+            var answer = Task.Run(() => { Read(c1); Thread.Sleep(200); Write(c1, "me1"); });
+            var c1Port = ((IPEndPoint)c1.Client.LocalEndPoint).Port;
+            Assert.True(server.WriteAndRead("who", out _, out var replies, true, "127.0.0.1", c1Port));
+            Assert.Equal("me1", replies[k1]);
+            Assert.Equal("ping1,me1", string.Join(",", received));
+
+            c2.Close();
+            Assert.True(WaitFor(() => events.Contains(k2 + "False")));
+            Assert.Equal($"{k1}True,{k2}True,{k2}False", string.Join(",", events));
+            server.StateChange(DeviceState.DSClose);
+            c1.Close();
+        }
+
+        [Fact]
+        public void ConcreteDevicesComeFromTheirConfigsAndASerialPortThatCannotOpenFails()
+        {
+            foreach (var (code, device, initial, operation) in new[]
+            {
+                ("TcpClientWrap", typeof(TcpClientWrapBase), typeof(TcpClientInitialConfig), typeof(OperationConfigBase)),
+                ("TcpListenerWrap", typeof(TcpListenerWrap), typeof(TcpCommInitialConfigBase), typeof(OperationConfigBase)),
+                ("SerialPortComm", typeof(SerialPortCommBase), typeof(SerialPortInitialConfig), typeof(SerialPortOperationConfig)),
+                ("ModbusASCIIComm", typeof(ModbusASCIICommBase), typeof(ModbusASCIIInitialConfigBase), typeof(ModbusASCIIOperationConfigBase)),
+                ("HalconTool", typeof(HalconAlgorithemTool), typeof(HalconAlgorithemToolInitialConfig), typeof(HalconAlgorithemToolOperationConfig)),
+            })
+            {
+                var config = ConfigFactory.GetInitialConfig(code);
+                Assert.IsType(initial, config);
+                Assert.IsType(device, DeviceFactory.GetDeviceInstanceByTypeName(config.DriverType));
+                Assert.IsType(operation, ConfigFactory.GetOperationConfig(code));
+            }
+
+            // Mono's SerialPort cannot open a pseudo-terminal, so only the failing open is tried here
+            var serial = DeviceFactory.GetDeviceInstanceByTypeName("SerialPortComm");
+            serial.InitialConfig = new SerialPortInitialConfig { Port = "/dev/calnoren-none" };
+            serial.StateChange(DeviceState.DSInit);
+            serial.StateChange(DeviceState.DSOpen);
+            Assert.Equal(DeviceState.DSExcept, serial.CurrentState);
+            Assert.Equal(-1, ((DeviceBase)serial).Run(new SerialPortOperationConfig { WriteData = "a" }).Result);
+        }
+
+        [Fact]
+        public void MotionCardRunsStepsOnlyWhileOpenRepeatsAMovePausedAtOnceAndPollsCalmly()
+        {
+            var card = new Card
+            {
+                InitialConfig = new MotionCardInitialConfigBase
+                {
+                    IsEnableMonitor = true, MonitorInterval = 50,
+                    AxisSettings = { new AxisSetting { AxisIndex = 0, IsAxisEnabled = true, IsImmediatePause = true } },
+                }
+            };
+            var step = new MotionCardOperationSet { MovingOps = { new MovingOption { AxisIndexes = { 0 }, Destinations = { 100 } } } };
+            // nothing runs before the card is open, and a config it does not know fails
+            Assert.Equal(-1, card.Run(step).Result);
+            Assert.Equal(-1, card.Run(new OperationConfigBase()).Result);
+            Assert.Equal(0, card.Moves);
+
+            card.StateChange(DeviceState.DSInit);
+            card.StateChange(DeviceState.DSOpen);
+            // empty IO reads wait the poll interval
+            Thread.Sleep(500);
+            Assert.InRange(card.Reads, 1, 20);
+
+            // a pause during the move stops it; resuming runs the move again
+            var run = Task.Run(() => card.Run(step));
+            Assert.True(WaitFor(() => card.Moves == 1));
+            card.StateChange(DeviceState.DSPause);
+            card.Gate.Set();
+            Thread.Sleep(200);
+            Assert.Equal(1, card.Moves);
+            card.StateChange(DeviceState.DSOpen);
+            Assert.True(run.Wait(5000));
+            Assert.Equal(1, run.Result.Result);
+            Assert.Equal(2, card.Moves);
+            card.StateChange(DeviceState.DSClose);
+        }
+
+        /// <summary>
+        /// 按流程的方式连接监听：调用设备执行监听设置的操作配置，结果作为回复
+        /// </summary>
+        private static void JoinAsTheProcessDoes(IMonitor monitor, params IDevice[] devices)
+        {
+            monitor.OnMonitorInvoke = (t, id, d, ms) => ms.Response = ((DeviceBase)devices.First(x => x.Id == id)).Run(ms.OpConfig);
+        }
+
+        private static int FreePort()
+        {
+            var l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return port;
+        }
+
+        private static TcpClient Accept(TcpListener listener)
+        {
+            var accept = listener.AcceptTcpClientAsync();
+            Assert.True(accept.Wait(10000));
+            return accept.Result;
+        }
+
+        private static void Write(TcpClient c, string s)
+        {
+            c.GetStream().Write(Encoding.UTF8.GetBytes(s), 0, Encoding.UTF8.GetByteCount(s));
+            Thread.Sleep(100);
+        }
+
+        private static string Read(TcpClient c)
+        {
+            var buffer = new byte[256];
+            c.GetStream().ReadTimeout = 5000;
+            return Encoding.UTF8.GetString(buffer, 0, c.GetStream().Read(buffer, 0, buffer.Length));
+        }
+
+        /// <summary>
+        /// 运动卡：IO读取为空，轴0的绝对运动计数，第一次运动等待 Gate
+        /// </summary>
+        private class Card : MotionCardBase
+        {
+            public int Reads, Moves;
+            public ManualResetEvent Gate = new ManualResetEvent(false);
+            public override List<IOItem> GetMonitorValues() { Interlocked.Increment(ref Reads); return new List<IOItem>(); }
+            public override List<AxisMovingStatus> GetAxisMovingStatus() => new List<AxisMovingStatus> { new AxisMovingStatus() };
+            public override bool P2PMoveAbs(MovingOption optionPara) { Interlocked.Increment(ref Moves); return Gate.WaitOne(); }
+            public override bool P2PGoHome(MovingOption optionPara) => false;
+            public override bool JogStop(MovingOption optionPara) => false;
+            public override bool JogMove(MovingOption optionPara) => false;
+            public override bool PositionCompare2D(bool isStart, PositionCompareParam compareParam = null) => false;
+            public override bool LineCoordinate(List<MovingOption> movingOps) => false;
+            public override ResponseMessage WriteOutput(int index, bool isOpen, int elaspedTime = -1) => new ResponseMessage();
+            protected override void Init() { }
+            protected override void Stop() { }
+        }
+
+        /// <summary>
+        /// 调用设备：回复触发它的文本
+        /// </summary>
+        private class EchoDevice : DeviceBase
+        {
+            public EchoDevice() { InitialConfig = new InitialConfigBase(); }
+            protected override ResponseMessage RunWrap(IOperationConfig config) => new ResponseMessage { IsReply = true, DataStr = "ok:" + config.TriggerStr };
+            protected override void Init() { }
+            protected override void Start() { }
+            protected override void Stop() { }
+            protected override void Pause() { }
+            protected override void Resume() { }
+        }
+    }
+}
