@@ -9,7 +9,7 @@ namespace Calnoren.Device.HikCamera;
 /// <summary>
 /// 相机视图
 /// </summary>
-[Device("HikCamera", "海康相机", EnumHelper.DeviceAttributeType.Ctrl)]
+[Device("HikCamera", "海康相机", EnumHelper.DeviceAttributeType.RunCtrl)]
 public class HikCameraRunCtrl : CtrlCameraRunBase
 {
     /// <summary>
