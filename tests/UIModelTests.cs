@@ -22,7 +22,7 @@ namespace Calnoren.Tests
     public class UIModelTests
     {
         // The controls' own protected handlers, as a window message would call them.
-        static void Raise(Control c, string name, EventArgs e) =>
+        internal static void Raise(Control c, string name, EventArgs e) =>
             typeof(Control).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { e.GetType() }, null).Invoke(c, new object[] { e });
 
         static void Mouse(Control c, string what, Point p, MouseButtons b = MouseButtons.Left, int delta = 0) =>
