@@ -10,12 +10,12 @@ using System.Threading.Tasks;
 
 namespace Calnoren.Device.AdlinkIODevice
 {
-    [DeviceAttribute("AdlinkIO", "凌华IO板卡", EnumHelper.DeviceAttributeType.Driver)]
+    [DeviceAttribute("AdlinkIO", "凌华IO板卡", EnumHelper.DeviceAttributeType.Device)]
     public class AdlinkIODeviceDriver : IODeviceBase
     {
         /// <summary>
-        /// Holds the last DASK return code, where zero means success; Init and Stop both overwrite
-        /// it.
+        /// Holds the card handle that Register_Card returns (negative: an error code); Stop
+        /// overwrites it with the release result.
         /// </summary>
         private int m_dev = 0;
         private AdlinkIODeviceInitialConfig IIConfig => IConfig as AdlinkIODeviceInitialConfig;
@@ -27,7 +27,7 @@ namespace Calnoren.Device.AdlinkIODevice
             // The card type enum value is cast straight to the DASK card type code, so enum values
             // must equal those codes.
             m_dev = DASK.Register_Card((ushort)IIConfig.AdLinkIOCardType, (ushort)IIConfig.CardNum);
-            if (m_dev != 0)
+            if (m_dev < 0)
             {
                 string msg = ((AdlinkErrors)m_dev).ToString();
                 this.LogAsync(DateTime.Now, EnumHelper.LogLevel.Error, $"{Name}初始化失败，{msg}");
@@ -51,7 +51,7 @@ namespace Calnoren.Device.AdlinkIODevice
         protected override void Stop()
         {
             // Release failures are only logged, not thrown, so shutdown always continues.
-            m_dev = DASK.Release_Card((ushort)IIConfig.CardNum);
+            m_dev = DASK.Release_Card((ushort)m_dev);
             if (m_dev != 0)
             {
                 string msg = ((AdlinkErrors)m_dev).ToString();
@@ -70,7 +70,7 @@ namespace Calnoren.Device.AdlinkIODevice
                 uint diStateValue;
                 // Only port 0 is read, so at most 32 input lines fit; bit i is line i. Example:
                 // state 5 gives lines 0 and 2 TRUE.
-                DASK.DI_ReadPort((ushort)IIConfig.CardNum, inPort, out diStateValue);
+                DASK.DI_ReadPort((ushort)m_dev, inPort, out diStateValue);
                 for (int i = 0; i < IConfig.InputNums; i++)
                 {
                     items.Add(new IOItem()
@@ -85,7 +85,7 @@ namespace Calnoren.Device.AdlinkIODevice
                 {
                     ushort outPort = 0;
                     uint doStateValue;
-                    DASK.DO_ReadPort((ushort)IIConfig.CardNum, outPort, out doStateValue);
+                    DASK.DO_ReadPort((ushort)m_dev, outPort, out doStateValue);
                     for (int i = 0; i < IConfig.OutputNums; i++)
                     {
                         items.Add(new IOItem()
@@ -167,7 +167,7 @@ namespace Calnoren.Device.AdlinkIODevice
         {
             // With reversed outputs, open writes 0 and close writes 1.
             ushort writeValue = (ushort)(IIConfig.IsOutputReversed ? (isOpen ? 0 : 1) : (isOpen ? 1 : 0));
-            DASK.DO_WriteLine((ushort)IIConfig.CardNum, 0, (ushort)index, writeValue);
+            DASK.DO_WriteLine((ushort)m_dev, 0, (ushort)index, writeValue);
 
             Task.Run(() =>
             {
@@ -180,7 +180,7 @@ namespace Calnoren.Device.AdlinkIODevice
                         elaspedTime = IConfig.SignalElasped;
                     }
                     Thread.Sleep(elaspedTime);
-                    DASK.DO_WriteLine((ushort)IIConfig.CardNum, 0, (ushort)index, (ushort)(writeValue == 0 ? 1 : 0));
+                    DASK.DO_WriteLine((ushort)m_dev, 0, (ushort)index, (ushort)(writeValue == 0 ? 1 : 0));
                 }
             });
 

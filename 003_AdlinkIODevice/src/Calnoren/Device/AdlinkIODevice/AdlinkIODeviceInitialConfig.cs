@@ -12,8 +12,7 @@ namespace Calnoren.Device.AdlinkIODevice
     public class AdlinkIODeviceInitialConfig : IOInitialConfigBase
     {
         /// <summary>
-        /// Passed as the card number to Register_Card and every read or write, so it must match the
-        /// card's physical index.
+        /// Passed as the card number to Register_Card, so it must match the card's physical index.
         /// </summary>
         [Category("IO板卡设置"), Description("板卡卡号，从0开始")]
         [DisplayName("卡号")]

@@ -5,7 +5,7 @@ using Calnoren.UI.Device.Winform;
 
 namespace Calnoren.Device.DeepVision_SR
 {
-    [DeviceAttribute("DeepVisionLineLaser", "深视线激光", EnumHelper.DeviceAttributeType.Ctrl)]
+    [DeviceAttribute("DeepVisionLineLaser", "深视线激光", EnumHelper.DeviceAttributeType.RunCtrl)]
     public class DeepVisionLineLaser_Ctrl : CtrlCameraRunBase
     {
         /// <summary>

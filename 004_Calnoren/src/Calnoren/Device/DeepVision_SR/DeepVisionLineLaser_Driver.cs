@@ -15,7 +15,7 @@ using System.Threading.Tasks;
 
 namespace Calnoren.Device.DeepVision_SR
 {
-    [Device("DeepVisionLineLaser", "深视线激光")]
+    [Device("DeepVisionLineLaser", "深视线激光", EnumHelper.DeviceAttributeType.Device)]
     public class DeepVisionLineLaser_Driver : CameraBase
     {
 
@@ -101,6 +101,7 @@ namespace Calnoren.Device.DeepVision_SR
 
         protected override void Stop()
         {
+            StopSensor();
             int result = 0;
             result = SR7LinkFunc.SR7IF_CommClose(IIConfig.DeviceId);
             if (result != 0)
@@ -297,7 +298,7 @@ namespace Calnoren.Device.DeepVision_SR
         private void StopSensor()
         {
             int result = 0;
-            result = SR7LinkFunc.SR7IF_StopMeasure(0);
+            result = SR7LinkFunc.SR7IF_StopMeasure(IIConfig.DeviceId);
             if (result != 0)
             {
                 LogAsync(DateTime.Now, EnumHelper.LogLevel.Error, $"{Name}停止测量失败，{result}"); ;
@@ -341,7 +342,7 @@ namespace Calnoren.Device.DeepVision_SR
                 option = IIConfig.ImageSaveOption;
             }
             IImageSet imageSet = new DualImageSet();
-            (imageSet as DualImageSet).GrayLimits = new List<int>() { IIConfig.DisplayHeight_Max??-1, IIConfig.DisplayHeight_Min ?? -1 };
+            (imageSet as DualImageSet).GrayLimits = new List<int>() { IIConfig.DisplayHeight_Max??0, IIConfig.DisplayHeight_Min ?? 0 };
             NewImageSet(imageSet, true, option);
 
             int xPoints = (int)structInfo.xPoints;
@@ -362,7 +363,7 @@ namespace Calnoren.Device.DeepVision_SR
                 hIntensity.GenImage1("byte", xPoints, batchPoints, pProfIntensity);
                 // Channel 1 is height and channel 2 is 8-bit intensity. Both use the same xPoints
                 // × batchPoints size, which Compose2 requires.
-                hImage.Compose2(hIntensity);
+                hImage = hImage.Compose2(hIntensity);
             }
             // This copy is needed because GeneratePesudoColorfulImage disposes its input, while
             // hImage may be handed to the image set.
