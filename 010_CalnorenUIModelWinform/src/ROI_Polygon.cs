@@ -18,6 +18,7 @@ namespace Calnoren.UI.Model.Winform
             // The points are copied into a new collection so changes to the clone's vertices do
             // not affect this polygon.
             newShape.CreatePoints = new NoticedPoints(this.CreatePoints);
+            newShape.ID = this.ID;
             newShape.Name = this.Name;
             newShape.IsFilled = this.IsFilled;
             newShape.FillColor = this.FillColor;
@@ -29,7 +30,7 @@ namespace Calnoren.UI.Model.Winform
 
         public override void Draw(Graphics g)
         {
-            if (State == EnumHelper.ElementState.OnDrawing)
+            if (State == EnumHelper.ElementState.New)
             {
                 // Before the first click nothing is drawn; afterwards the placed edges and a
                 // rubber-band line to the cursor are shown.
