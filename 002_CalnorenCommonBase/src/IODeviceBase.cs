@@ -31,11 +31,12 @@ namespace Calnoren.Common.Base
         /// </summary>
         protected override void Start()
         {
-            // Monitoring runs on a pool thread so Start returns at once.
-            Task.Run(() =>
+            // Monitoring runs on its own thread so Start returns at once; the loop would hold a pool
+            // thread for good and starve the pool (alarm, pulse and CSV tasks).
+            Task.Factory.StartNew(() =>
             {
                 Monitor();
-            });
+            }, TaskCreationOptions.LongRunning);
         }
 
         /// <summary>

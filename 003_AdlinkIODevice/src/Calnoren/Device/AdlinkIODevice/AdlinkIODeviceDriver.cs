@@ -109,7 +109,7 @@ namespace Calnoren.Device.AdlinkIODevice
 
         public override void Monitor()
         {
-            while (this.CurrentState == EnumHelper.DeviceState.Running)
+            while (this.CurrentState == EnumHelper.DeviceState.DSOpen)
             {
                 // Disabling monitoring ends the loop for good; it does not resume while still
                 // running.

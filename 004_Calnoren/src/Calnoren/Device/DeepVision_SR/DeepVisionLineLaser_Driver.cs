@@ -80,7 +80,7 @@ namespace Calnoren.Device.DeepVision_SR
                 else
                 {
                     _curProgramNo = -1;
-                    LogAsync(DateTime.Now, EnumHelper.LogLevel.Warn, $"{Name}设置初始程序号错误，" + IIConfig.DefaultJob);
+                    LogAsync(DateTime.Now, EnumHelper.LogLevel.Warning, $"{Name}设置初始程序号错误，" + IIConfig.DefaultJob);
                 }
             }
             // This must be the field assignment, not a local or a method group passed inline,
@@ -120,9 +120,9 @@ namespace Calnoren.Device.DeepVision_SR
         private int _curProgramNo = -1;
         public override void Snapshot()
         {
-            if (OpMode != EnumHelper.CameraOpMode.Active)
+            if (OpMode != EnumHelper.CameraOpMode.SingleSnapShot)
             {
-                OpMode=EnumHelper.CameraOpMode.Active;
+                OpMode=EnumHelper.CameraOpMode.SingleSnapShot;
             }
             // Only the next callback skips filling an image set. The callback clears this flag,
             // but its early returns do not clear it.
@@ -157,7 +157,7 @@ namespace Calnoren.Device.DeepVision_SR
                             else
                             {
                                 _curProgramNo = programNo;
-                                LogAsync(DateTime.Now, EnumHelper.LogLevel.Warn, $"{Name}程序号已切换至{programNo}");
+                                LogAsync(DateTime.Now, EnumHelper.LogLevel.Warning, $"{Name}程序号已切换至{programNo}");
 
                             }
                         }
@@ -173,7 +173,7 @@ namespace Calnoren.Device.DeepVision_SR
         public override IImageSet Snapshot(IOperationConfig config)
         {
             IImageSet imgSet = null;
-            OpMode = EnumHelper.CameraOpMode.Active;
+            OpMode = EnumHelper.CameraOpMode.SingleSnapShot;
             if (config is DeepVisionLineLaser_OperationConfig operationConfig)
             {
                 //触发动作
@@ -185,7 +185,7 @@ namespace Calnoren.Device.DeepVision_SR
                         // returned for this one.
                         this.ClearImageBufferQueue();
                         base.Snapshot(config);
-                        LogAsync(DateTime.Now, EnumHelper.LogLevel.Info, $"{Name}相机软触发取图");
+                        LogAsync(DateTime.Now, EnumHelper.LogLevel.Information, $"{Name}相机软触发取图");
 
                         int result = SR7LinkFunc.SR7IF_TriggerOneBatch(IIConfig.DeviceId);
                         if (result != 0)
@@ -201,7 +201,7 @@ namespace Calnoren.Device.DeepVision_SR
                 //主动取图动作
                 if (operationConfig.IsSnapshotAction)
                 {
-                    LogAsync(DateTime.Now, EnumHelper.LogLevel.Info, $"{Name}开始主动取图，当前缓存数量{this.ImageSetQueue.Count}");
+                    LogAsync(DateTime.Now, EnumHelper.LogLevel.Information, $"{Name}开始主动取图，当前缓存数量{this.ImageSetQueue.Count}");
                     // The reset comes before the queue check. A Set from the callback after the
                     // check is then still seen by WaitOne. Resetting after the check could lose it
                     // and cause a false timeout.
@@ -254,7 +254,7 @@ namespace Calnoren.Device.DeepVision_SR
                         }
                     }
 
-                    LogAsync(DateTime.Now, EnumHelper.LogLevel.Info, $"{Name}图片主动输出{imgSet?.Id}，缓存数量{this.ImageSetQueue.Count}");
+                    LogAsync(DateTime.Now, EnumHelper.LogLevel.Information, $"{Name}图片主动输出{imgSet?.Id}，缓存数量{this.ImageSetQueue.Count}");
                     return imgSet;
                 }
             }
@@ -309,8 +309,8 @@ namespace Calnoren.Device.DeepVision_SR
             SR7IF_STR_CALLBACK_INFO structInfo = new SR7IF_STR_CALLBACK_INFO();
             structInfo = (SR7IF_STR_CALLBACK_INFO)Marshal.PtrToStructure(info, typeof(SR7IF_STR_CALLBACK_INFO));
 
-            if (OpMode == EnumHelper.CameraOpMode.Active)
-                LogAsync(DateTime.Now, EnumHelper.LogLevel.Info, $"{Name}回调触发");
+            if (OpMode == EnumHelper.CameraOpMode.SingleSnapShot)
+                LogAsync(DateTime.Now, EnumHelper.LogLevel.Information, $"{Name}回调触发");
 
             // With status -100 no image set is built and _snapHandle is never set, so a waiting
             // Snapshot times out.
@@ -329,7 +329,7 @@ namespace Calnoren.Device.DeepVision_SR
             }
             // Read before _snapWithoutImageSetFlag is cleared below, so the skip applies to this
             // callback only.
-            bool imagesetflag = OpMode == EnumHelper.CameraOpMode.Active && !_snapWithoutImageSetFlag;
+            bool imagesetflag = OpMode == EnumHelper.CameraOpMode.SingleSnapShot && !_snapWithoutImageSetFlag;
             ImageSaveOption option = null;
             // A per-shot save option queued ahead of time wins; otherwise the configured default
             // is used.
@@ -342,13 +342,13 @@ namespace Calnoren.Device.DeepVision_SR
                 option = IIConfig.ImageSaveOption;
             }
             IImageSet imageSet = new DualImageSet();
-            (imageSet as DualImageSet).GrayLimits = new List<int>() { IIConfig.DisplayHeight_Max??0, IIConfig.DisplayHeight_Min ?? 0 };
+            (imageSet as DualImageSet).GrayLimits = new List<int>() { IIConfig.DisplayHeight_Max??-1, IIConfig.DisplayHeight_Min ?? -1 };
             NewImageSet(imageSet, true, option);
 
             int xPoints = (int)structInfo.xPoints;
             int batchPoints = (int)structInfo.BatchPoints;
             double xPixth = structInfo.xPixth;
-            LogAsync(DateTime.Now, EnumHelper.LogLevel.Info, $"{Name}图像回调信息 宽{xPoints} 高{batchPoints} X向分辨率{xPixth}");
+            LogAsync(DateTime.Now, EnumHelper.LogLevel.Information, $"{Name}图像回调信息 宽{xPoints} 高{batchPoints} X向分辨率{xPixth}");
             HImage hImage = new HImage();
             HImage ho_ProfHeight = null;
             // GenImage1 copies the pixels, so the image outlives the SDK buffer after the callback
@@ -376,10 +376,10 @@ namespace Calnoren.Device.DeepVision_SR
                 (imageSet as DualImageSet).ImageData = JsonConvert.SerializeObject(laserScanParam);
                 // Signalled only after HImage is assigned, so a woken Snapshot finds a ready set.
                 _snapHandle.Set();
-                if (IIConfig.AcquisitionMode == AcquisitionMode.Passive)//被动取图需要主动输出
+                if (IIConfig.AcquisitionMode == AcquisitionMode.PassiveMode)//被动取图需要主动输出
                 {
                     // The logged count is one less because the set is removed just below.
-                    LogAsync(DateTime.Now, EnumHelper.LogLevel.Info, $"{Name}图片被动输出，缓存数量{this.ImageSetQueue.Count - 1}");
+                    LogAsync(DateTime.Now, EnumHelper.LogLevel.Information, $"{Name}图片被动输出，缓存数量{this.ImageSetQueue.Count - 1}");
                     lock (ImageQueueLock)
                     {
 
