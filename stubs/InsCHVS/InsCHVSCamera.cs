@@ -1,12 +1,13 @@
 // Stand-in for the INS CHVS camera SDK (InsCHVSControl.InsCHVSCamera; the vendor library is not available on this machine); it holds only the members this code calls.
 // The cameras are simulated: CALNOREN_INS_CAMERAS lists them as "SN@IP" (GigE) or "SN" (CameraLink), separated by ';'
 // (default one GigE camera "INS-SIM-0001@127.0.0.1"). A camera keeps the parameters set on it and, on each Cmd_Start
-// (the first starts acquisition, later ones while running trigger the next frame), scans one frame on a worker thread and
+// (the first starts acquisition, later ones while running trigger the next frame), scans one frame on the camera's own thread and
 // hands it to the registered FrameReady callback. Frame pixels come from the image file named by CALNOREN_INS_IMAGE (a
 // generated gradient when unset): the grey level is the mean of R, G and B, the rows repeat down to the transfer height,
 // horizontal flip mirrors them. Fusion outputs are computed from the same pixels: albedo = grey, derivative = 128 + dx,
 // absolute derivative = |dx|, normal X/Y/Z = R/G/B, normal mix = |dx| + |dy|, height map = 255 - grey (dx, dy: difference
 // to the next pixel right / below, clamped to 0..255).
+using System.Collections.Concurrent;
 using System.Drawing.Imaging;
 using System.Runtime.InteropServices;
 
@@ -48,7 +49,13 @@ namespace InsCHVSControl
             /// <summary>Frame memory lives with the camera and is reused (like the SDK's stream buffers).</summary>
             public readonly IntPtr[] Mem = new IntPtr[12];
             public readonly int[] MemSize = new int[12];
-            public readonly object FrameLock = new object();
+            /// <summary>Events (start, frames, stop) are handed to the callbacks in order on the camera's own thread.</summary>
+            public readonly BlockingCollection<Action> Events = new BlockingCollection<Action>();
+
+            public SimCamera()
+            {
+                new Thread(() => { foreach (var e in Events.GetConsumingEnumerable()) e(); }) { IsBackground = true, Name = "InsCHVS camera" }.Start();
+            }
         }
 
         private static List<SimCamera> cameras;
@@ -209,13 +216,10 @@ namespace InsCHVSControl
             var ret = With(handle, c => { starting = !c.IsRunning; c.IsRunning = true; });
             var cam = Find(handle);
             if (ret == InsResult.INS_OK)
-                Task.Run(() =>
+                cam.Events.Add(() =>
                 {
-                    lock (cam.FrameLock)
-                    {
-                        if (starting) Fire(cam, handle, INS_Event_GrabStart, IntPtr.Zero);
-                        if (cam.IsRunning) ScanFrame(cam, handle);
-                    }
+                    if (starting) Fire(cam, handle, INS_Event_GrabStart, IntPtr.Zero);
+                    if (cam.IsRunning) ScanFrame(cam, handle);
                 });
             return ret;
         }
@@ -226,7 +230,7 @@ namespace InsCHVSControl
             var ret = With(handle, c => { stopping = c.IsRunning; c.IsRunning = false; });
             var cam = Find(handle);
             if (stopping)
-                Task.Run(() => { lock (cam.FrameLock) Fire(cam, handle, INS_Event_GrabStop, IntPtr.Zero); });
+                cam.Events.Add(() => Fire(cam, handle, INS_Event_GrabStop, IntPtr.Zero));
             return ret;
         }
 
