@@ -3,7 +3,6 @@ using System.Diagnostics;
 using Calnoren.Common.Helper;
 using Calnoren.Common.Interface;
 using InsCHVSControl;
-using Calnoren.UI.WinForm.Device;
 using HalconDotNet;
 using OpenCvSharp;
 using Cv = OpenCvSharp.Cv2;
@@ -12,7 +11,6 @@ using static System.Windows.Forms.VisualStyles.VisualStyleElement;
 using static Calnoren.Device.InsCamera.InsCameraDriver;
 using System.Linq;
 using Calnoren.Common.Base;
-using Calnoren.Common.Device;
 using System.Threading;
 using System.Threading.Tasks;
 using System;
@@ -84,7 +82,7 @@ namespace Calnoren.Device.InsCamera
         public override void UploadOperationConfig(IOperationConfig config)
         {
             //没有打开
-            if (this.CurrentState != Calnoren.Common.Helper.EnumHelper.DeviceState.Online)
+            if (this.CurrentState != Calnoren.Common.Helper.EnumHelper.DeviceState.DSOpen)
                 return;
            //首先检查数据合法性
             if(config is not CameraOperationConfigBase iOperationConfig)
@@ -131,10 +129,9 @@ namespace Calnoren.Device.InsCamera
             ret = InsCHVSCamera.InsCHVS_FindDevice_NET(out m_pDeviceList);
             if (m_pDeviceList.DeviceCount == 0)
             {
-                LogAsync(DateTime.Now, EnumHelper.LogLevel.Exception, $"未能获取苏映视相机设备信息：{InsResultToString(ret)}");
-                return;
+                throw new ProcessException($"未能获取苏映视相机设备信息：{InsResultToString(ret)}", null, ExceptionLevel.Fatal);
             }
-            LogAsync(DateTime.Now, EnumHelper.LogLevel.Info, $"搜索获取{m_pDeviceList.DeviceCount}台相机在线");
+            LogAsync(DateTime.Now, EnumHelper.LogLevel.Information, $"搜索获取{m_pDeviceList.DeviceCount}台相机在线");
 
             //打开的设备索引号，非用户可配置，需要通过系列号或IP匹配获取
             int devIndex = -1;
@@ -162,7 +159,7 @@ namespace Calnoren.Device.InsCamera
             // and returning.
             if (devIndex < 0)
             {
-                throw new ProcessException($"{this.Name}-IP：{IIConfig.CameraIP}-序列号：{IIConfig.SerialNum}相机未能找到", null, ExceptionLevel.NeedBreak);
+                throw new ProcessException($"{this.Name}-IP：{IIConfig.CameraIP}-序列号：{IIConfig.SerialNum}相机未能找到", null, ExceptionLevel.Fatal);
             }
 
             // 打开设备
@@ -170,9 +167,9 @@ namespace Calnoren.Device.InsCamera
 
             if (ret != InsResult.INS_OK)
             {
-                throw new ProcessException("打开设备失败：" + InsResultToString(ret), null, ExceptionLevel.NeedBreak);
+                throw new ProcessException("打开设备失败：" + InsResultToString(ret), null, ExceptionLevel.Fatal);
             }
-            LogAsync(DateTime.Now, EnumHelper.LogLevel.Info, "打开设备成功");
+            LogAsync(DateTime.Now, EnumHelper.LogLevel.Information, "打开设备成功");
 
             InsCHVSCamera.InsCHVS_Get_DevInfo_NET(CamHandle, out InsCHVS_DeviceInfo deviceInfoTemp);//获取相机信息
             stDevInfo = deviceInfoTemp;
@@ -233,7 +230,7 @@ namespace Calnoren.Device.InsCamera
                 Mat matBufferImage = new Mat(_imageHeight, _imageWidth, MatType.CV_8UC1);
                 matBufferImageVector.Add(matBufferImage);
             }
-            LogAsync(DateTime.Now, EnumHelper.LogLevel.Info, $"{Name}图像宽度{ptrWidth}，图像高度{ptrHeight}");
+            LogAsync(DateTime.Now, EnumHelper.LogLevel.Information, $"{Name}图像宽度{ptrWidth}，图像高度{ptrHeight}");
 
 
 
@@ -344,14 +341,16 @@ namespace Calnoren.Device.InsCamera
 
         public override void Snapshot()
         {
-            // Snapshot switches to continuous mode, then flags that the next frame is read without
-            // being stored as an image set.
-            if (OpMode != EnumHelper.CameraOpMode.Continuous)
-                OpMode = EnumHelper.CameraOpMode.Continuous;
+            // Snapshot switches to single snapshot mode, then flags that the next frame is read
+            // without being stored as an image set, and soft-triggers that frame.
+            if (OpMode != EnumHelper.CameraOpMode.SingleSnapShot)
+                OpMode = EnumHelper.CameraOpMode.SingleSnapShot;
 
 
             // 不将回调的图像存储到ImageSetQueue中
             _snapWithoutImageSetFlag = true; //_snapWithoutImageSetFlag回调中使用，true不存入Image数组中
+            if (IIConfig.TriggerSource == InsTriggerSource.Software)
+                InsCHVSCamera.InsCHVS_Cmd_Start_NET(CamHandle);//软触发取图
 
         }
 
@@ -366,7 +365,7 @@ namespace Calnoren.Device.InsCamera
 
             //打开设备
             Start();
-            LogAsync(DateTime.Now, EnumHelper.LogLevel.Success, "ins相机已重连");
+            LogAsync(DateTime.Now, EnumHelper.LogLevel.Information, "ins相机已重连");
         }
 
         public override IImageSet Snapshot(IOperationConfig config)
@@ -377,12 +376,13 @@ namespace Calnoren.Device.InsCamera
             {
 
                 ClearImageBufferQueue();
-                base.Snapshot(config);//触发取图
-                LogAsync(DateTime.Now, EnumHelper.LogLevel.Info, $"{Name}相机软触发取图");
-                LogAsync(DateTime.Now, EnumHelper.LogLevel.Exec, $"{Name}图片软触发完成");
+                base.Snapshot(config);
+                InsCHVSCamera.InsCHVS_Cmd_Start_NET(CamHandle);//触发取图
+                LogAsync(DateTime.Now, EnumHelper.LogLevel.Information, $"{Name}相机软触发取图");
+                LogAsync(DateTime.Now, EnumHelper.LogLevel.Action, $"{Name}图片软触发完成");
             }
 
-            LogAsync(DateTime.Now, EnumHelper.LogLevel.Info, $"{Name}开始主动取图，当前缓存数量{ImageSetQueue.Count}");
+            LogAsync(DateTime.Now, EnumHelper.LogLevel.Information, $"{Name}开始主动取图，当前缓存数量{ImageSetQueue.Count}");
 
             // The handle is reset before the queue is checked, so only a frame arriving after this
             // point can release the wait below.
@@ -442,11 +442,11 @@ namespace Calnoren.Device.InsCamera
             var ret1 = InsCHVSCamera.InsCHVS_Cmd_Clear_ImageCounters_NET(CamHandle, 3000);//清除缓存
             if (ret1 != InsResult.INS_OK)
             {
-                LogAsync(DateTime.Now, EnumHelper.LogLevel.Info, $"{Name}图片输出，缓存数量{ImageSetQueue.Count}，耗时{stopwatch.ElapsedMilliseconds}ms,缓存清除结果NG,{InsResultToString(ret1)}");
+                LogAsync(DateTime.Now, EnumHelper.LogLevel.Information, $"{Name}图片输出，缓存数量{ImageSetQueue.Count}，耗时{stopwatch.ElapsedMilliseconds}ms,缓存清除结果NG,{InsResultToString(ret1)}");
             }
             else
             {
-                LogAsync(DateTime.Now, EnumHelper.LogLevel.Info, $"{Name}图片输出，缓存数量{ImageSetQueue.Count}，耗时{stopwatch.ElapsedMilliseconds}ms,缓存清除结果OK");
+                LogAsync(DateTime.Now, EnumHelper.LogLevel.Information, $"{Name}图片输出，缓存数量{ImageSetQueue.Count}，耗时{stopwatch.ElapsedMilliseconds}ms,缓存清除结果OK");
             }
 
             return iSet;
@@ -456,7 +456,7 @@ namespace Calnoren.Device.InsCamera
         public override void CameraOpModeChanged(EnumHelper.CameraOpMode opMode)
         {
             // 设备在线
-            if (this.CurrentState != Calnoren.Common.Helper.EnumHelper.DeviceState.Online
+            if (this.CurrentState != Calnoren.Common.Helper.EnumHelper.DeviceState.DSOpen
                )
                 return;
 
@@ -504,15 +504,15 @@ namespace Calnoren.Device.InsCamera
         public void FrameReadyCallBack(IntPtr handle, IntPtr pInfo, IntPtr pBuffer, IntPtr pUser)
         {
             DateTime CurTime = DateTime.Now;
-            LogAsync(CurTime, EnumHelper.LogLevel.Info, "获取帧结束，图片回调触发");
+            LogAsync(CurTime, EnumHelper.LogLevel.Information, "获取帧结束，图片回调触发");
             InsCHVS_ProcessInfo stProcessInfo = (InsCHVS_ProcessInfo)Marshal.PtrToStructure(pInfo, typeof(InsCHVS_ProcessInfo));
             InsCHVS_Buffer stProcessBuf = (InsCHVS_Buffer)Marshal.PtrToStructure(pBuffer, typeof(InsCHVS_Buffer));
             var iWidth = stProcessBuf.width;
             var iHeight = stProcessBuf.height;
             var step = stProcessBuf.step;
-            if (OpMode == EnumHelper.CameraOpMode.Continuous)
+            if (OpMode == EnumHelper.CameraOpMode.ContinuousMode)
             {
-                LogAsync(DateTime.Now, EnumHelper.LogLevel.Info, $"{Name}图片回调触发，宽：{iWidth},高：{iHeight}");
+                LogAsync(DateTime.Now, EnumHelper.LogLevel.Information, $"{Name}图片回调触发，宽：{iWidth},高：{iHeight}");
             }
             // A frame with zero or negative size is dropped before anything is allocated, and the
             // snapshot wait handle is not signalled for it.
@@ -525,7 +525,7 @@ namespace Calnoren.Device.InsCamera
                 Calnoren.Common.Interface.ImageSaveOption saveOption = null;
 
                 //使用回调注册图象的方式
-                if (IIConfig.AcquisitionMode == AcquisitionMode.Polling)
+                if (IIConfig.AcquisitionMode == AcquisitionMode.PassiveMode)
                 {
                     ImageSet iSet = new ImageSet();
                     NewImageSet(iSet, true, this.IIConfig.ImageSaveOption);
@@ -552,10 +552,10 @@ namespace Calnoren.Device.InsCamera
                     saveOption = this.IIConfig.ImageSaveOption;
                 }
 
-                // Frames are only passed on as output in continuous mode and when no bare snapshot
-                // is pending; otherwise the buffer is still read but the set is created with
-                // output switched off.
-                bool needOutput = OpMode == EnumHelper.CameraOpMode.Continuous && !_snapWithoutImageSetFlag;
+                // Frames are only passed on as output in single snapshot mode and when no bare
+                // snapshot is pending; otherwise the buffer is still read but the set is created
+                // with output switched off.
+                bool needOutput = OpMode == EnumHelper.CameraOpMode.SingleSnapShot && !_snapWithoutImageSetFlag;
 
 
                 //原始数据告知图象参数
@@ -563,7 +563,7 @@ namespace Calnoren.Device.InsCamera
 
                 IntPtr intPtr = IntPtr.Zero;
                 //type=0,表示原始采集
-                if (needOutput && stProcessBuf.image_type == 0)
+                if (stProcessBuf.image_type == 0)
                 {
 
                     if (IIConfig.TriggerMode == TriggerMode.SimultaneousDualBrightness || IIConfig.TriggerMode == TriggerMode.BacklightOnly ||
@@ -600,7 +600,7 @@ namespace Calnoren.Device.InsCamera
 
                         HImage img2 = new HImage();
                         img2.GenImage1("byte", (int)iWidth, (int)iHeight, stProcessBuf.p_data2);
-                        multiImageSet.HImage_2 = img2;
+                        ((IImageSet)multiImageSet).HImage_2 = img2;
                         Generate8GrayImageByPointer((int)iWidth, (int)iHeight, stProcessBuf.p_data2, multiImageSet);//将第i个相机采集到的图像数据添加到图像队列中
 
                     }
@@ -681,7 +681,7 @@ namespace Calnoren.Device.InsCamera
         /// <param name="pUser"></param>
         public void StartCallBack(IntPtr handle, IntPtr pInfo, IntPtr pBuffer, IntPtr pUser)
         {
-            LogAsync(DateTime.Now, EnumHelper.LogLevel.Info, "开始获取流");
+            LogAsync(DateTime.Now, EnumHelper.LogLevel.Information, "开始获取流");
         }
         /// <summary>
         /// 停止采集时的回调
@@ -692,7 +692,7 @@ namespace Calnoren.Device.InsCamera
         /// <param name="pUser"></param>
         public void StopCallBack(IntPtr handle, IntPtr pInfo, IntPtr pBuffer, IntPtr pUser)
         {
-            LogAsync(DateTime.Now, EnumHelper.LogLevel.Success, "获取流结束");
+            LogAsync(DateTime.Now, EnumHelper.LogLevel.Information, "获取流结束");
         }
         /// <summary>
         /// 丢帧回调

@@ -11,7 +11,7 @@ namespace Calnoren.Device.InsCamera
     /// <summary>
     /// 苏映视相机初始化接口
     /// </summary>
-    [DeviceAttribute("InsCamera", "苏映视相机", EnumHelper.DeviceAttributeType.CameraInitialConfig)]
+    [DeviceAttribute("InsCamera", "苏映视相机", EnumHelper.DeviceAttributeType.InitialConfig)]
     public class InsCameraInitialConfig : CameraInitialConfigBase
     {
         /// <summary>
@@ -44,6 +44,11 @@ namespace Calnoren.Device.InsCamera
         /// </summary>
         [Category("相机设置"), Description("操作超时，单位毫秒"), DisplayName("操作超时")]
         public uint Timeout { get; set; } = 1000;
+        /// <summary>
+        /// 数据流分包尺寸
+        /// </summary>
+        [Category("相机设置"), Description("数据流最大数据包大小，1500：默认值，适应大部分网卡；9014：需网卡支持巨帧"), DisplayName("数据包大小")]
+        public uint PacketSize { get; set; } = 1500;
 
 
         #region 分时频闪控件--分时频闪功能

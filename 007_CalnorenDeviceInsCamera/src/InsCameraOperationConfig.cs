@@ -9,7 +9,7 @@ namespace Calnoren.Device.InsCamera
     /// <summary>
     /// 苏映视相机操作配置接口
     /// </summary>
-    [DeviceAttribute("InsCamera", "苏映视相机", EnumHelper.DeviceAttributeType.CameraOperationConfig)]
+    [DeviceAttribute("InsCamera", "苏映视相机", EnumHelper.DeviceAttributeType.OperationConfig)]
     public class InsCameraOperationConfig : CameraOperationConfigBase
     {
         /// <summary>

@@ -8,7 +8,7 @@ namespace Calnoren.Device.InsCamera
     /// <summary>
     /// 苏映视相机UI交互控件
     /// </summary>
-    [Device("InsCamera", "苏映视相机", EnumHelper.DeviceAttributeType.CameraOperationUIInteractionConfig)]
+    [Device("InsCamera", "苏映视相机", EnumHelper.DeviceAttributeType.RunCtrl)]
     public class InsCameraRunCtrl : CtrlCameraRunBase
     {
         /// <summary>

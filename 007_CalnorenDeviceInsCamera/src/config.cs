@@ -23,7 +23,9 @@ public enum TriggerMode
     [ResDescription("三路频闪")]
     TripleIndependentBrightness = 7,
     [ResDescription("背光模式")]
-    BacklightOnly = 4
+    BacklightOnly = 4,
+    [ResDescription("六路频闪")]
+    AlternativeBrightnessImagingSixBrightness = 63
 }
 /// <summary>
 /// 图像触发源
