@@ -23,6 +23,8 @@ namespace Calnoren.Tests
     [Device("UT_Camera", "test camera", DeviceAttributeType.RunCtrl)]
     public class UtCameraRunCtrl : CtrlCameraRunBase { public UtCameraRunCtrl(IDevice device) : base(device) { } }
 
+    // canvases route element states through a static event: a canvas whose window belongs to another test's thread must not be alive meanwhile
+    [Collection("WinForms")]
     public class RunPanelTests
     {
         static T Field<T>(object o, string name)
@@ -96,7 +98,7 @@ namespace Calnoren.Tests
         public void CameraPanelShowsTheSnapshotAndSwitchesContinuousMode()
         {
             var camera = new MemoryCamera { InitialConfig = new CameraInitialConfigBase() };
-            var panel = Assert.IsType<UtCameraRunCtrl>(UIFactory.GetRunCtrl(camera));
+            using var panel = Assert.IsType<UtCameraRunCtrl>(UIFactory.GetRunCtrl(camera));
             // as in the main window: the panel has its window, images arrive on the camera's thread
             _ = panel.Handle;
             var canvas = Field<CanvasImage>(panel, "canvas");
