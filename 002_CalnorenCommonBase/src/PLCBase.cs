@@ -21,6 +21,27 @@ namespace Calnoren.Common.Base
     public abstract class PLCBase : DeviceBase, IMonitor, IMotion
     {
         public PLCInitialConfigBase PLCIConfig => InitialConfig as PLCInitialConfigBase;
+
+        /// <summary>
+        /// 上次轮询的监听地址值
+        /// </summary>
+        public List<int> MonitorValues { get; set; } = new List<int>();
+
+        /// <summary>
+        /// 读取监听地址段的值，失败时返回空列表
+        /// </summary>
+        public abstract List<int> GetMonitorValues(int startAddress, int length);
+
+        /// <summary>
+        /// 读取PLC项，读取值写入 item.ItemValues
+        /// </summary>
+        public abstract bool ReadItem(PLCItem item, out string error);
+
+        /// <summary>
+        /// 写入PLC项
+        /// </summary>
+        public abstract bool WriteItem(PLCItem item, out string error);
+
         /// <summary>
         /// An empty or whitespace register code falls back to the configured one. On a failed read
         /// this returns an empty list, so callers must check the error or the count.
@@ -94,7 +115,7 @@ namespace Calnoren.Common.Base
                         bool ok = ReadItem(i, out string error);
                         if (ok)
                         {
-                            LogAsync(DateTime.Now, EnumHelper.LogLevel.Info, $"读取成功：{i.GetDisplayText()}");
+                            LogAsync(DateTime.Now, EnumHelper.LogLevel.Information, $"读取成功：{i.GetDisplayText()}");
                         }
                         else
                         {
@@ -111,7 +132,7 @@ namespace Calnoren.Common.Base
                         bool ok = WriteItem(i, out string error);
                         if (ok)
                         {
-                            LogAsync(DateTime.Now, EnumHelper.LogLevel.Info, $"写入成功：{i.GetDisplayText()}");
+                            LogAsync(DateTime.Now, EnumHelper.LogLevel.Information, $"写入成功：{i.GetDisplayText()}");
                         }
                         else
                         {
@@ -129,7 +150,7 @@ namespace Calnoren.Common.Base
         }
 
         /// <summary>
-        /// This loop runs until the state becomes FreeOnLine or FreeOffLine, or until monitoring is
+        /// This loop runs until the device is closed or initialised again, or until monitoring is
         /// disabled. It exits without looping when the event range is invalid or the config is
         /// missing.
         /// </summary>
@@ -139,15 +160,14 @@ namespace Calnoren.Common.Base
             {
                 if (PLCIConfig.EventStartAddress>=0&&PLCIConfig.EventLength>0&&PLCIConfig.MonitorInterval>=0)
                 {
-                    while (CurrentState!=EnumHelper.DeviceState.FreeOnLine&&CurrentState!=EnumHelper.DeviceState.FreeOffLine)
+                    while (CurrentState!=EnumHelper.DeviceState.DSInit&&CurrentState!=EnumHelper.DeviceState.DSClose)
                     {
                         if (!PLCIConfig.IsEnableMonitor) return;
                         try
                         {
                             List<int> temp = GetMonitorValues(PLCIConfig.EventStartAddress, PLCIConfig.EventLength);
-                            // This continue skips the sleep, so an empty read starts the next poll
-                            // at once.
-                            if (temp == null || temp.Count == 0) continue;
+                            // An empty read waits the poll interval before the next poll.
+                            if (temp == null || temp.Count == 0) { Thread.Sleep(PLCIConfig.MonitorInterval < 10 ? 10 : PLCIConfig.MonitorInterval); continue; }
                             Stopwatch sw = new Stopwatch();
                             sw.Start();
                             List<int> tempNew = new List<int>(temp);
@@ -159,7 +179,7 @@ namespace Calnoren.Common.Base
                             sw.Stop();
                             if (sw.ElapsedMilliseconds > 20)
                             {
-                                LogAsync(DateTime.Now, EnumHelper.LogLevel.Warn, $"{Name}轮询时间：{sw.ElapsedMilliseconds}");
+                                LogAsync(DateTime.Now, EnumHelper.LogLevel.Warning, $"{Name}轮询时间：{sw.ElapsedMilliseconds}");
                             }
                             // The poll interval is clamped to at least 10 ms. A configured 0 still
                             // sleeps 10 ms.
@@ -169,7 +189,7 @@ namespace Calnoren.Common.Base
                         {
                             // Exceptions raised in any other state are swallowed and the loop
                             // retries at once without a delay.
-                            if (CurrentState == EnumHelper.DeviceState.Connected)
+                            if (CurrentState == EnumHelper.DeviceState.DSOpen)
                             {
                                 LogAsync(DateTime.Now, EnumHelper.LogLevel.Exception, $"{Name}监听异常，{ExceptionHelper.GetExceptionMessage(ex)}\r\n等待3s后重试");
                                 Task.Delay(3000).Wait();
@@ -194,8 +214,7 @@ namespace Calnoren.Common.Base
                 {
                     if (plcWS.WarningIndex_Word < 0 || plcWS.WarningIndex_Word >= tempNew.Count)
                         return;
-                    // A bit index of 16 is accepted here.
-                    if (plcWS.WarningIndex_Bit < 0 || plcWS.WarningIndex_Bit > 16)
+                    if (plcWS.WarningIndex_Bit < 0 || plcWS.WarningIndex_Bit > 15)
                         return;
                     // isOn is true when the bit equals TriggerValue. For example, with word
                     // 0x0004, bit 2 and TriggerValue true, isOn is true.
@@ -317,15 +336,15 @@ namespace Calnoren.Common.Base
             sw.Stop();
             if (sw.ElapsedMilliseconds>10)
             {
-                LogAsync(DateTime.Now, EnumHelper.LogLevel.Warn, $"{Name}反馈完成，耗时{sw.ElapsedMilliseconds}ms，{response.GetDisplayText()}");
+                LogAsync(DateTime.Now, EnumHelper.LogLevel.Warning, $"{Name}反馈完成，耗时{sw.ElapsedMilliseconds}ms，{response.GetDisplayText()}");
             }
         }
 
         public virtual void ResetAlarm()
         {
-            // Resetting sets each status to the opposite of its trigger value, so every alarm
-            // reads as off.
-            PLCIConfig.WarningSetCollection.ForEach(u=>u.CurrentStatus=!u.TriggerValue);
+            // CurrentStatus means the alarm is raised, so resetting clears it whatever the trigger
+            // value.
+            PLCIConfig.WarningSetCollection.ForEach(u=>u.CurrentStatus=false);
         }
 
         protected override void Pause()
