@@ -178,7 +178,11 @@ namespace Calnoren.Common.Base
         {
             if (DeviceCollection.FirstOrDefault(d => d.Id == monitorSet.ExecuteDevice) is DeviceBase device)
             {
-                return device.Run(monitorSet.OpConfig);
+                var response = device.Run(monitorSet.OpConfig);
+                // 监听设备按结果回复，文本通信设备回复结果文本
+                response.IsReply = true;
+                response.DataStr ??= response.GetDisplayText();
+                return response;
             }
             return new ResponseMessage(false, $"调用设备{monitorSet.ExecuteDevice}不存在");
         }
