@@ -21,10 +21,14 @@ namespace Calnoren.Start
                 return 1;
             }
 
+            // 设备的监控与日志循环各占一个线程池线程
+            ThreadPool.SetMinThreads(SettingHelper.SettingInfo.MinThreads, SettingHelper.SettingInfo.MinThreads);
             Application.EnableVisualStyles();
             process.InitialProcess(configPath);
+            // 界面先于设备打开创建：Mono的WinForms要先于相机的原生库完成初始化
+            var mainForm = new MainForm(process);
             process.Open();
-            Application.Run(new MainForm(process));
+            Application.Run(mainForm);
             return 0;
         }
     }

@@ -140,7 +140,8 @@ namespace Calnoren.Common.Base
 
         public void Close()
         {
-            DeviceCollection.ForEach(d => d.StateChange(DeviceState.DSClose));
+            // 与打开相反的顺序关闭，客户端先于其服务端关闭
+            DeviceCollection.AsEnumerable().Reverse().ToList().ForEach(d => d.StateChange(DeviceState.DSClose));
             AutoDeleteHelper.Instance.Close();
             SetProcessState(DeviceState.DSClose);
         }

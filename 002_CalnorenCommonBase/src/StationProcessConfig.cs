@@ -50,17 +50,17 @@ namespace Calnoren.Common.Base
         [Editor(typeof(InitialConfigCollectionEditor<PLCInitialConfigBase>), typeof(UITypeEditor))]
         public List<IInitialConfig> PLCConfigCollection { get; set; } = new List<IInitialConfig>();
 
-        [ResCategory("设备设置"), ResDescription("设备的设置"), ResDisplayName("设备设置")]
+        [ResCategory("设备设置"), ResDescription("其他设备的设置"), ResDisplayName("其他设备")]
         [TypeConverter(typeof(CollectionCountConvert))]
         [Editor(typeof(InitialConfigCollectionEditor<InitialConfigBase>), typeof(UITypeEditor))]
         public List<IInitialConfig> DeviceConfigs { get; set; } = new List<IInitialConfig>();
 
-        [ResCategory("监听设置"), ResDescription("流程的监听调用设置"), ResDisplayName("监听设置")]
+        [ResCategory("监听设置"), ResDescription("流程的监听调用设置"), ResDisplayName("流程监听")]
         [TypeConverter(typeof(CollectionCountConvert))]
         [Editor(typeof(ComplexCollectionEditor<MonitorSetBase>), typeof(UITypeEditor))]
         public List<IMonitorSet> MonitorSetCollection { get; set; } = new List<IMonitorSet>();
 
-        [ResCategory("自动删除设置"), ResDescription("自动删除旧文件夹的设置"), ResDisplayName("自动删除设置")]
+        [ResCategory("自动删除设置"), ResDescription("自动删除旧文件夹的设置"), ResDisplayName("自动删除选项")]
         [TypeConverter(typeof(CollectionCountConvert))]
         [Editor(typeof(ComplexCollectionEditor<AutoDeleteSetOption>), typeof(UITypeEditor))]
         public List<AutoDeleteSetOption> DeleteOptions { get; set; } = new List<AutoDeleteSetOption>();
