@@ -65,6 +65,12 @@ namespace Calnoren.Tests
             device.StateChange(DeviceState.DSClose);
             Assert.Equal(DeviceState.DSClose, device.CurrentState);
             Assert.Empty(errors);
+
+            // a reversed card writes the inverted line and reads its outputs back the same way
+            var reversed = OpenCard(c => c.IsOutputReversed = true);
+            reversed.WriteOutput(5, true);
+            Assert.True(CommonTests.WaitFor(() => Line(reversed, 5, IOType.OUTPUT) && !Line(reversed, 5)));
+            reversed.StateChange(DeviceState.DSClose);
         }
 
         [Fact]

@@ -92,7 +92,8 @@ namespace Calnoren.Device.AdlinkIODevice
                         {
                             IOIndex = i,
                             IOType = EnumHelper.IOType.OUTPUT,
-                            IOValue = ((doStateValue >> i) & 1u) == 1u ? EnumHelper.IOValue.TRUE : EnumHelper.IOValue.FALSE
+                            // Read back under the same reversal that WriteOutput applies.
+                            IOValue = (((doStateValue >> i) & 1u) == 1u) != IIConfig.IsOutputReversed ? EnumHelper.IOValue.TRUE : EnumHelper.IOValue.FALSE
                         });
                     }
                 }
