@@ -23,6 +23,8 @@ namespace Calnoren.Tests
         [Fact]
         public void SampleProcessOpensDevicesAnswersMonitorsAndSavesConfig()
         {
+            // the program makes its window before the devices open (the Ins camera's native library needs that)
+            using var window = new Form();
             var path = SampleConfigCopy();
             var process = ProcessFactory.CreateStationProcess(StationProcess.PROCESSCODE, "Sample", out var msg);
             Assert.NotNull(process);

@@ -102,6 +102,14 @@ namespace InsCHVSControl
                 if (cameras[index].IsOpen)
                     return InsResult.INS_DEVICE_CONNECTED;
                 cameras[index].IsOpen = true;
+                // opening loads the camera's power-on parameters
+                cameras[index].Prm.Clear();
+                cameras[index].Settings.Clear();
+                cameras[index].TransHeight = 0;
+                cameras[index].LedMode = 0;
+                cameras[index].Fusion = false;
+                cameras[index].FusionParam = default;
+                cameras[index].Exposure = new float[3];
             }
             handle = new IntPtr(index + 1);
             return InsResult.INS_OK;

@@ -69,7 +69,8 @@ namespace Calnoren.Common.Helper
                     {
                         if (_logTask == null)
                         {
-                            _logTask = Task.Run(() =>
+                            // The writer never ends, so it gets its own thread rather than a pool thread.
+                            _logTask = Task.Factory.StartNew(() =>
                             {
                                 while (true)
                                 {
@@ -152,7 +153,7 @@ namespace Calnoren.Common.Helper
                                     }
 
                                 }
-                            });
+                            }, TaskCreationOptions.LongRunning);
                         }
                     }
                 }

@@ -192,7 +192,7 @@ namespace Calnoren.Common.Model
                                 //中间延时3秒，如果说这中间有内容写入，则将所有的内容写入文件
                                 Task.Delay(3 * 1000).Wait();
                             }
-                        }, fileName);
+                        }, fileName, TaskCreationOptions.LongRunning);
 
                         csvSetDict[fileName].CSVTask.Start();
                     }
