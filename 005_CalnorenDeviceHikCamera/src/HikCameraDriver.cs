@@ -15,7 +15,7 @@ using System.Threading.Tasks;
 
 namespace Calnoren.Device.HikCamera
 {
-    [Device("HikCamera", "海康相机", EnumHelper.DeviceAttributeType.Camera)]
+    [Device("HikCamera", "海康相机", EnumHelper.DeviceAttributeType.Device)]
     public class HikCameraDriver : CameraBase
     {
         public HikCameraInitialConfig IIConfig => InitialConfig as HikCameraInitialConfig;
@@ -158,7 +158,7 @@ namespace Calnoren.Device.HikCamera
                 int nRet = MyCamera.MV_CC_EnumInterfacesByGenTL_NET(ref stInterfaceInfoList, IIConfig.GenTLInterfaceFile);
                 if (nRet != MyCamera.MV_OK)
                 {
-                    throw new ProcessException($"{Name}相机接口文件载入异常，无法获取接口信息", exLevel: ExceptionLevel.High);
+                    throw new ProcessException($"{Name}相机接口文件载入异常，无法获取接口信息", lvl: ExceptionLevel.Fatal);
                 }
                 bool bFound = false;
                 MyCamera.MV_GENTL_IF_INFO stInterfaceInfo = new MyCamera.MV_GENTL_IF_INFO();
@@ -176,7 +176,7 @@ namespace Calnoren.Device.HikCamera
 
                 if (!bFound)
                 {
-                    throw new ProcessException($"{Name}未能获取配置选择接口", exLevel: ExceptionLevel.High);
+                    throw new ProcessException($"{Name}未能获取配置选择接口", lvl: ExceptionLevel.Fatal);
                 }
 
                 //枚举接口下的GenTL相机
@@ -184,7 +184,7 @@ namespace Calnoren.Device.HikCamera
                 nRet = MyCamera.MV_CC_EnumDevicesByGenTL_NET(ref stInterfaceInfo, ref stGentlDeviceList);
                 if (nRet != MyCamera.MV_OK)
                 {
-                    throw new ProcessException($"{Name}未能获取接口相机枚举信息", exLevel: ExceptionLevel.High);
+                    throw new ProcessException($"{Name}未能获取接口相机枚举信息", lvl: ExceptionLevel.Fatal);
                 }
                 bool camFound = false;
                 for (int i = 0; i < stGentlDeviceList.nDeviceNum; i++)
@@ -200,7 +200,7 @@ namespace Calnoren.Device.HikCamera
                 }
                 if (!camFound)
                 {
-                    throw new ProcessException(Name + "-序列号：" + IConfig.SerialNum + "相机未能找到", exLevel: ExceptionLevel.High);
+                    throw new ProcessException(Name + "-序列号：" + IConfig.SerialNum + "相机未能找到", lvl: ExceptionLevel.Fatal);
                 }
             }
             else
@@ -272,7 +272,7 @@ namespace Calnoren.Device.HikCamera
                 }
                 if (!camFound)
                 {
-                    throw new ProcessException($"{Name}-IP:{IIConfig.CameraIP}-序列号：{IConfig.SerialNum}相机未能找到", exLevel: ExceptionLevel.High);
+                    throw new ProcessException($"{Name}-IP:{IIConfig.CameraIP}-序列号：{IConfig.SerialNum}相机未能找到", lvl: ExceptionLevel.Fatal);
                 }
             }
         }

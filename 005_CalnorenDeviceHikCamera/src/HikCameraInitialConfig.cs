@@ -2,8 +2,8 @@ using Calnoren.Common.Base;
 using Calnoren.Common.Helper;
 using Calnoren.Common.Model;
 using MvCamCtrl.NET;
+using Newtonsoft.Json;
 using halcon = HalconDotNet;
-using SimpleMvvmToolkit;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -15,7 +15,7 @@ namespace Calnoren.Device.HikCamera;
 /// <summary>
 /// 初始化参数设置
 /// </summary>
-[Device("HikCamera", "海康相机", EnumHelper.DeviceAttributeType.Initial)]
+[Device("HikCamera", "海康相机", EnumHelper.DeviceAttributeType.InitialConfig)]
 public class HikCameraInitialConfig : CameraInitialConfigBase
 {
     /// <summary>
@@ -88,6 +88,20 @@ public class HikCameraInitialConfig : CameraInitialConfigBase
     /// Software is the default trigger source until the user picks another.
     /// </summary>
     private TriggerSource _triggerSource = TriggerSource.Software;
+
+    /// <summary>
+    /// 相机已按本配置初始化；运行中的驱动经 PropertyChanged 重设触发源，不置此标志
+    /// </summary>
+    [Browsable(false)]
+    [JsonIgnore]
+    public bool IsDeviceInit { get; set; }
+
+    /// <summary>
+    /// 已初始化时触发源变化后的相机重置，由持有相机者设置
+    /// </summary>
+    [Browsable(false)]
+    [JsonIgnore]
+    public Action ResetCamera { get; set; }
 
     /// <summary>
     /// 时钟频率设置，时间戳tick和ms的换算单位

@@ -1,14 +1,13 @@
 using Calnoren.Common.Base;
 using Calnoren.Common.Helper;
 using Calnoren.Common.Model;
-using SimpleMvvmToolkit;
 
 namespace Calnoren.Device.HikCamera;
 
 /// <summary>
 /// 操控参数设置
 /// </summary>
-[Device("HikCamera", "海康相机", EnumHelper.DeviceAttributeType.Operation)]
+[Device("HikCamera", "海康相机", EnumHelper.DeviceAttributeType.OperationConfig)]
 public class HikCameraOperationConfig : CameraOperationConfigBase
 {
     /// <summary>

@@ -1,7 +1,6 @@
 using Calnoren.Common.Helper;
 using Calnoren.Common.Interface;
 using Calnoren.UI.Device.Winform;
-using SimpleMvvmToolkit;
 using System.Windows.Forms;
 
 namespace Calnoren.Device.HikCamera;
@@ -9,7 +8,7 @@ namespace Calnoren.Device.HikCamera;
 /// <summary>
 /// 相机视图
 /// </summary>
-[Device("HikCamera", "海康相机", EnumHelper.DeviceAttributeType.Ctrl)]
+[Device("HikCamera", "海康相机", EnumHelper.DeviceAttributeType.RunCtrl)]
 public class HikCameraRunCtrl : CtrlCameraRunBase
 {
     /// <summary>
