@@ -55,9 +55,12 @@ namespace Calnoren.UI.Model.Winform
             if (process == null) { return; }
             Process = process;
 
-            // Invoke runs the update on the UI thread and blocks the caller until it ends; it
-            // needs the control handle to exist.
-            Invoke(new Action(() => { OnProcessUpdated(); }));
+            // From another thread Invoke runs the update on the UI thread and blocks the caller
+            // until it ends; before the handle exists the update runs here.
+            if (InvokeRequired)
+                Invoke(new Action(() => { OnProcessUpdated(); }));
+            else
+                OnProcessUpdated();
         }
 
         //日志显示
@@ -135,7 +138,7 @@ namespace Calnoren.UI.Model.Winform
             var menuNodeAttribute = GetType().GetCustomAttribute<MenuNodeAttribute>();
             PersistenceParam.Id = menuNodeAttribute?.MenuCode;
             PersistenceParam.Name = ResourceHelper.GetString(menuNodeAttribute?.MenuCode);
-            PersistenceParam.DockPersistenceType = DockPersistenceType.MenuDoc;
+            PersistenceParam.DockPersistenceType = DockPersistenceType.MenuForm;
             return PersistenceParam;
         }
 
