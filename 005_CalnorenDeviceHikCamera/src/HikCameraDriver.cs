@@ -100,7 +100,7 @@ namespace Calnoren.Device.HikCamera
         public override void UploadOperationConfig(IOperationConfig config)
         {
             // Settings are ignored unless connected, and the caches are left untouched.
-            if (CurrentState != EnumHelper.DeviceState.Connected)
+            if (CurrentState != EnumHelper.DeviceState.DSOpen)
                 return;
             CameraOperationConfigBase hikConfig = config as CameraOperationConfigBase;
             int nRet;
@@ -481,7 +481,7 @@ namespace Calnoren.Device.HikCamera
 
         public override void SetOutput(int channel, bool status, int elapsedTime, bool isWaiting)
         {
-            if (CurrentState != EnumHelper.DeviceState.Connected)
+            if (CurrentState != EnumHelper.DeviceState.DSOpen)
                 return;
             // 设置 Line 输出
             // 输出线通道选择 
@@ -522,9 +522,9 @@ namespace Calnoren.Device.HikCamera
         {
             // The parameterless Snapshot always switches to Snap mode. A hardware trigger source
             // sends no command here and simply waits for the external signal.
-            if (OpMode != EnumHelper.CameraOpMode.Snap)
+            if (OpMode != EnumHelper.CameraOpMode.SingleSnapShot)
             {
-                OpMode = EnumHelper.CameraOpMode.Snap;
+                OpMode = EnumHelper.CameraOpMode.SingleSnapShot;
             }
 
             _snapWithoutImageSetFlag = true;
@@ -626,7 +626,7 @@ namespace Calnoren.Device.HikCamera
             DateTime recevieTime = DateTime.Now;
             int nWidth = pFrameInfo.nWidth;
             int nHeight = pFrameInfo.nHeight;
-            if (OpMode == EnumHelper.CameraOpMode.Snap)
+            if (OpMode == EnumHelper.CameraOpMode.SingleSnapShot)
             {
                 LogAsync(DateTime.Now, EnumHelper.LogLevel.Information, $"{Name}图片回调触发，宽：{nWidth},高：{nHeight}");
             }
@@ -647,7 +647,7 @@ namespace Calnoren.Device.HikCamera
             // An image set is filled only in Snap mode, and only when the trigger did not come
             // from the parameterless Snapshot. That Snapshot sets _snapWithoutImageSetFlag to skip
             // image-set output for its next frame.
-            bool ImageWithImageSetFlag = OpMode == EnumHelper.CameraOpMode.Snap && !_snapWithoutImageSetFlag;
+            bool ImageWithImageSetFlag = OpMode == EnumHelper.CameraOpMode.SingleSnapShot && !_snapWithoutImageSetFlag;
             NewImageSet(curImageSet, ImageWithImageSetFlag, imageSaveOption);
 
             Stopwatch watcher = new();
@@ -732,7 +732,7 @@ namespace Calnoren.Device.HikCamera
                 OnImageSetOutput?.Invoke(this, curImageSet);
                 // In passive mode, subscribers consume the frame through the event, so it is
                 // removed from the queue to keep the queue from growing.
-                if (IIConfig.AcquisitionMode == AcquisitionMode.PassiveStimulated)
+                if (IIConfig.AcquisitionMode == AcquisitionMode.PassiveMode)
                 {
                     lock (ImageQueueLock)
                     {
@@ -783,7 +783,7 @@ namespace Calnoren.Device.HikCamera
         /// <param name="opMode"></param>
         public override void CameraOpModeChanged(EnumHelper.CameraOpMode opMode)
         {
-            if (CurrentState != EnumHelper.DeviceState.Connected)
+            if (CurrentState != EnumHelper.DeviceState.DSOpen)
                 return;
             nRet = device.MV_CC_StopGrabbing_NET();
             if (nRet != MyCamera.MV_OK)
@@ -791,7 +791,7 @@ namespace Calnoren.Device.HikCamera
                 throw new Exception($"Stop grabbing failed{nRet:x8}");
             }
             //如果是连续的，循环软触发取图，每次等待图片显示完成后再触发
-            if (base.OpMode == EnumHelper.CameraOpMode.Continues)
+            if (base.OpMode == EnumHelper.CameraOpMode.ContinuousMode)
             {
                 //Set trigger mode to on
                 device.MV_CC_SetEnumValue_NET("TriggerMode", (uint)MyCamera.MV_CAM_TRIGGER_MODE.MV_TRIGGER_MODE_ON);
@@ -815,7 +815,7 @@ namespace Calnoren.Device.HikCamera
                                 // Fires one software trigger per frame and waits until that frame
                                 // has been shown. The loop ends once the mode leaves Continues,
                                 // after the next shown frame, and then clears the task slot.
-                                while (base.OpMode == EnumHelper.CameraOpMode.Continues)
+                                while (base.OpMode == EnumHelper.CameraOpMode.ContinuousMode)
                                 {
                                     device.MV_CC_SetCommandValue_NET("TriggerSoftware");
                                     ImageShowedHandle.WaitOne();
@@ -970,7 +970,7 @@ namespace Calnoren.Device.HikCamera
             if (nMsgType == MyCamera.MV_EXCEPTION_DEV_DISCONNECT)
             {
                 // A disabled device is not reconnected.
-                if(CurrentState != EnumHelper.DeviceState.Disabled)
+                if(CurrentState != EnumHelper.DeviceState.DSClose)
                 {
                     // Up to three attempts, each starting 1 s after the previous one. Setting the
                     // counter to -1 ends the loop on success. When the attempts run out the device
@@ -997,7 +997,7 @@ namespace Calnoren.Device.HikCamera
                             else
                             {
                                 LogAsync(DateTime.Now, EnumHelper.LogLevel.Error, $"重新连接失败");
-                                CurrentState = EnumHelper.DeviceState.Fault;
+                                CurrentState = EnumHelper.DeviceState.DSExcept;
                             }
                         }
                     }

@@ -90,10 +90,13 @@ namespace MvCamCtrl.NET
             return Create(StandInCamera.All.FirstOrDefault(c => c.Serial == serial));
         }
 
+        /// <summary>
+        /// A new handle replaces the one this object holds.
+        /// </summary>
         private int Create(StandInCamera camera)
         {
             if (_created)
-                return MV_E_CALLORDER;
+                MV_CC_DestroyDevice_NET();
             _camera = camera;
             _created = true;
             return MV_OK;
