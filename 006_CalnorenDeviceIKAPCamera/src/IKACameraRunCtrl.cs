@@ -8,7 +8,7 @@ using static Calnoren.Common.Helper.EnumHelper;
 
 namespace Calnoren.Device.IKAPCamera
 {
-    [Device("IKAPCamera", "IKAP线扫相机", DeviceAttributeType.Run)]
+    [Device("IKAPCamera", "IKAP线扫相机", DeviceAttributeType.RunCtrl)]
     public class IKACameraRunCtrl : CtrlCameraRunBase
     {
         /// <summary>

@@ -1,5 +1,4 @@
 using Calnoren.Common.Base;
-using Calnoren.Common.Device;
 using Calnoren.Common.Helper;
 using Calnoren.Common.Interface;
 using Calnoren.Common.Model;
@@ -18,7 +17,7 @@ namespace Calnoren.Device.IKAPCamera
     /// <summary>
     /// IKAPCamera驱动
     /// </summary>
-    [DeviceAttribute("IKAPCamera", "IKAP线扫相机", EnumHelper.DeviceAttributeType.Camera)]
+    [DeviceAttribute("IKAPCamera", "IKAP线扫相机", EnumHelper.DeviceAttributeType.Device)]
     public class IKAPCameraDriver : CameraBase
     {
         private float _lastExposure = 0;
@@ -118,40 +117,54 @@ namespace Calnoren.Device.IKAPCamera
             // The feature handle allocated here is not freed in this method.
             nint hFeature = new nint();
             double expoTime = 0.0;
-            IKAPResult = IKapCLib.ItkDevAllocFeature(m_hCamera, "Exposure", ref hFeature);
+            IKAPResult = IKapCLib.ItkDevAllocFeature(m_hCamera, "ExposureTime", ref hFeature);
             IKapCLib.ItkFeatureGetDouble(hFeature, ref expoTime);
 
             return new IKAPCameraOperationConfig() { Exposure = (float)expoTime };
         }
         public override void CameraOpModeChanged(EnumHelper.CameraOpMode opMode)
         {
-            if (opMode == EnumHelper.CameraOpMode.Snapshot)
+            if (opMode == EnumHelper.CameraOpMode.SingleSnapShot)
             {
-                if (_isStreamStarted)
-                {
-                    IKapCLib.ItkStreamStop(m_hStream);
-                    _isStreamStarted = false;
-                }
+                ResetStream();
             }
         }
         public override void Snapshot()
         {
-            if (OpMode != EnumHelper.CameraOpMode.Snapshot)
+            if (OpMode != EnumHelper.CameraOpMode.SingleSnapShot)
             {
-                OpMode = EnumHelper.CameraOpMode.Snapshot;
+                OpMode = EnumHelper.CameraOpMode.SingleSnapShot;
             }
             _snapWithoutImageSetFlag = true;
             // Only software triggering sends a command here; under hardware triggering this just
             // arms the next frame to skip HImage creation.
             if (IIConfig.TriggerSource == IKAPTriggerSource.Software)
             {
-                SetFeatureCommand("TriggerSoftware");
+                SoftwareTrigger();
+            }
+        }
+        /// <summary>
+        /// 软触发一帧
+        /// </summary>
+        private void SoftwareTrigger()
+        {
+            switch (IIConfig.CameraInterface)
+            {
+                case IKapCameraInterface.Gige:
+                    SetFeatureCommand("TriggerSoftware");
+                    break;
+                default:
+                    // Camera Link also takes this branch, so every interface other
+                    // than GigE is soft-triggered through the board.
+                    IKAPBaoardResult = IKapBoardClassLibrary.IKapBoard.IKapSetInfo(m_hBoard,
+                    BOARD_TRIGGER, CXP_TRIGGER_MODE_IMMEDIATE);
+                    break;
             }
         }
         public override IImageSet Snapshot(IOperationConfig config)
         {
             IImageSet imageSet = null;
-            OpMode = EnumHelper.CameraOpMode.Snapshot;
+            OpMode = EnumHelper.CameraOpMode.SingleSnapShot;
             if (config is IKAPCameraOperationConfig cfg)
             {
                 if (cfg.IsTriggerAction)
@@ -165,24 +178,13 @@ namespace Calnoren.Device.IKAPCamera
                     base.Snapshot(config);
                     if (IIConfig.TriggerSource == IKAPTriggerSource.Software)
                     {
-                        switch (IIConfig.CameraInterface)
-                        {
-                            case IKapCameraInterface.Gige:
-                                SetFeatureCommand("TriggerSoftware");
-                                break;
-                            default:
-                                // Camera Link also takes this branch, so every interface other
-                                // than GigE is soft-triggered through the board.
-                                IKAPBaoardResult = IKapBoardClassLibrary.IKapBoard.IKapSetInfo(m_hBoard,
-                                BOARD_TRIGGER, CXP_TRIGGER_MODE_IMMEDIATE);
-                                break;
-                        }
+                        SoftwareTrigger();
                         this.LogAsync(DateTime.Now, EnumHelper.LogLevel.Action, $"{Name}图片软触发完成");
                     }
                 }
                 if (cfg.IsSnapshotAction)
                 {
-                    this.LogAsync(DateTime.Now, EnumHelper.LogLevel.Debug, $"{Name}开始主动取图，当前缓存数量{ImageSetQueue.Count}");
+                    this.LogAsync(DateTime.Now, EnumHelper.LogLevel.Detail, $"{Name}开始主动取图，当前缓存数量{ImageSetQueue.Count}");
                     _snapHandle.Reset();
                     lock (ImageQueueLock)
                     {
@@ -229,7 +231,7 @@ namespace Calnoren.Device.IKAPCamera
                         }
                     }
 
-                    this.LogAsync(DateTime.Now, EnumHelper.LogLevel.Debug, $"{Name}图片主动输出，缓存数量{ImageSetQueue.Count}");
+                    this.LogAsync(DateTime.Now, EnumHelper.LogLevel.Detail, $"{Name}图片主动输出，缓存数量{ImageSetQueue.Count}");
                     return imageSet;
                 }
             }
@@ -243,8 +245,6 @@ namespace Calnoren.Device.IKAPCamera
                 // zero or a negative value leaves the camera unchanged.
                 if (cfg.Exposure > 0 && cfg.Exposure != _lastExposure)
                 {
-                    // Writes "ExposureTime", but GetOperationConfigFromDevice reads the feature
-                    // "Exposure".
                     IKAPResult = IKapCLib.ItkDevSetDouble(m_hCamera, "ExposureTime", cfg.Exposure);
                     _lastExposure = cfg.Exposure;
                 }
@@ -339,7 +339,7 @@ namespace Calnoren.Device.IKAPCamera
                 case IKapCameraInterface.CXP:
                     if (string.IsNullOrWhiteSpace(IIConfig.CXPInterfaceFile))
                     {
-                        this.LogAsync(DateTime.Now, EnumHelper.LogLevel.Info, $"{Name}未设置配置文件路径，使用默认配置");
+                        this.LogAsync(DateTime.Now, EnumHelper.LogLevel.Information, $"{Name}未设置配置文件路径，使用默认配置");
                     }
                     else
                     {
@@ -358,7 +358,7 @@ namespace Calnoren.Device.IKAPCamera
                     // Camera Link also reads its board file from CXPInterfaceFile.
                     if (string.IsNullOrWhiteSpace(IIConfig.CXPInterfaceFile))
                     {
-                        this.LogAsync(DateTime.Now, EnumHelper.LogLevel.Info, $"{Name}未设置配置文件路径，使用默认配置");
+                        this.LogAsync(DateTime.Now, EnumHelper.LogLevel.Information, $"{Name}未设置配置文件路径，使用默认配置");
                     }
                     else
                     {
@@ -373,6 +373,7 @@ namespace Calnoren.Device.IKAPCamera
             // Set only after every start step has succeeded, because any failed call above throws
             // first.
             _isStreamStarted = true;
+            IIConfig.PropertyChanged += IIConfig_PropertyChanged;
             IKAPGlobal.ConnectionCamera();
             base.Start();
         }
@@ -469,7 +470,7 @@ namespace Calnoren.Device.IKAPCamera
             }
             catch (Exception ex)
             {
-                this.LogAsync(DateTime.Now, EnumHelper.LogLevel.Fatal, $"重置" + Name + "图像流时异常，" + ExceptionHelper.GetExceptionMessage(ex));
+                this.LogAsync(DateTime.Now, EnumHelper.LogLevel.Exception, $"重置" + Name + "图像流时异常，" + ExceptionHelper.GetExceptionMessage(ex));
             }
         }
 
@@ -486,7 +487,7 @@ namespace Calnoren.Device.IKAPCamera
                 if (value != 0u)
                 {
                     string msg = $"{Name}操作异常，错误码:{value} {((ItkStatusErrorId)(int)value).ToString()}";
-                    this.LogAsync(DateTime.Now, EnumHelper.LogLevel.Fatal, msg);
+                    this.LogAsync(DateTime.Now, EnumHelper.LogLevel.Exception, msg);
                     throw new ProcessException(msg);
                 }
             }
@@ -505,7 +506,7 @@ namespace Calnoren.Device.IKAPCamera
                     IKAPERRORINFO IKAPErrInfo = new IKAPERRORINFO();
                     IKapGetLastError(ref IKAPErrInfo, true);
                     msg = $"{Name}操作异常，错误信息 Board Type = 0x{IKAPErrInfo.uBoardType.ToString("X4")},Board Index = 0x{IKAPErrInfo.uBoardIndex.ToString("X4")},Error Code= 0x{IKAPErrInfo.uErrorCode.ToString("X4")}";
-                    this.LogAsync(DateTime.Now, EnumHelper.LogLevel.Fatal, msg);
+                    this.LogAsync(DateTime.Now, EnumHelper.LogLevel.Exception, msg);
                     throw new ProcessException(msg);
                 }
             }
@@ -586,7 +587,7 @@ namespace Calnoren.Device.IKAPCamera
             // Reads the format back after setting it, because the buffer pixel type is taken from
             // what the camera now reports, not from what was asked.
             GetFeatureStr("PixelFormat", pePixelFormat, ref nValueLen);
-            this.LogAsync(DateTime.Now, EnumHelper.LogLevel.Debug, $"{Name}图像宽度{_imageWidth}，图像高度{_imageHeight}，像素格式{pePixelFormat.ToString()}");
+            this.LogAsync(DateTime.Now, EnumHelper.LogLevel.Detail, $"{Name}图像宽度{_imageWidth}，图像高度{_imageHeight}，像素格式{pePixelFormat.ToString()}");
             // Set image format control
 
             if (pePixelFormat.ToString() == "Mono8")
@@ -688,7 +689,7 @@ namespace Calnoren.Device.IKAPCamera
         /// <param name="pContext"></param>
         public void cbOnStartOfStreamFunc(uint eventType, nint pContext)
         {
-            this.LogAsync(DateTime.Now, EnumHelper.LogLevel.Debug, "开始获取流");
+            this.LogAsync(DateTime.Now, EnumHelper.LogLevel.Detail, "开始获取流");
         }
         /// <summary>
         /// 帧图像获取完毕事件回调
@@ -699,7 +700,7 @@ namespace Calnoren.Device.IKAPCamera
         {
             // Retrieve buffer pointer of current captured frame from stream buffer list
             var t1 = DateTime.Now;
-            this.LogAsync(t1, EnumHelper.LogLevel.Debug, "获取帧结束，图片回调触发1");
+            this.LogAsync(t1, EnumHelper.LogLevel.Detail, "获取帧结束，图片回调触发1");
             uint frameIndexInAcq = 0;
             nint pData_frameIndexInAcq = Marshal.AllocHGlobal(sizeof(int));
             nint pData_ActualLen = Marshal.AllocHGlobal(sizeof(ulong));
@@ -722,7 +723,7 @@ namespace Calnoren.Device.IKAPCamera
             {
                 // In passive mode an extra image set is registered before the real one. The real
                 // set is taken back out of ImageSetQueue after output, further down.
-                if (IIConfig.AcquisitionMode == AcquisitionMode.Passive)
+                if (IIConfig.AcquisitionMode == AcquisitionMode.PassiveMode)
                 {
                     var initialSet = new ImageSet();
                     NewImageSet(initialSet, true, IIConfig.ImageSaveOption);
@@ -739,7 +740,7 @@ namespace Calnoren.Device.IKAPCamera
                 // An HImage is built only for an active snapshot. When Snapshot() with no argument
                 // set _snapWithoutImageSetFlag, the first frame after it skips the HImage, and the
                 // flag is cleared further down.
-                bool useHImage = OpMode == EnumHelper.CameraOpMode.Snapshot && !_snapWithoutImageSetFlag;
+                bool useHImage = OpMode == EnumHelper.CameraOpMode.SingleSnapShot && !_snapWithoutImageSetFlag;
                 NewImageSet(imageSet, useHImage, saveOption);
                 try
                 {
@@ -776,13 +777,13 @@ namespace Calnoren.Device.IKAPCamera
 
                     // Passive output is delivered only through OnImageSetOutput, so the set is
                     // removed from the queue to keep it from building up.
-                    if (IIConfig.AcquisitionMode == AcquisitionMode.Passive)
+                    if (IIConfig.AcquisitionMode == AcquisitionMode.PassiveMode)
                     {
                         lock (ImageQueueLock)
                         {
                             ImageSetQueue.Remove(imageSet);
                         }
-                        this.LogAsync(DateTime.Now, EnumHelper.LogLevel.Debug, $"{Name}图片被动输出，缓存数量{ImageSetQueue.Count}");
+                        this.LogAsync(DateTime.Now, EnumHelper.LogLevel.Detail, $"{Name}图片被动输出，缓存数量{ImageSetQueue.Count}");
                     }
                     _snapWithoutImageSetFlag = false;
 
@@ -797,7 +798,7 @@ namespace Calnoren.Device.IKAPCamera
                 }
                 catch (Exception ex)
                 {
-                    this.LogAsync(DateTime.Now, EnumHelper.LogLevel.Fatal, Name + "取像异常：" + ExceptionHelper.GetExceptionMessage(ex));
+                    this.LogAsync(DateTime.Now, EnumHelper.LogLevel.Exception, Name + "取像异常：" + ExceptionHelper.GetExceptionMessage(ex));
                 }
             }
 
@@ -819,7 +820,7 @@ namespace Calnoren.Device.IKAPCamera
         /// <param name="pContext"></param>
         public void cbOnTimeOutFunc(uint eventType, nint pContext)
         {
-            this.LogAsync(DateTime.Now, EnumHelper.LogLevel.Warn, "获取帧超时");
+            this.LogAsync(DateTime.Now, EnumHelper.LogLevel.Warning, "获取帧超时");
         }
         /// <summary>
         /// 数据流丢帧事件触发回调
@@ -828,7 +829,7 @@ namespace Calnoren.Device.IKAPCamera
         /// <param name="pContext"></param>
         public void cbOnFrameLostFunc(uint eventType, nint pContext)
         {
-            this.LogAsync(DateTime.Now, EnumHelper.LogLevel.Warn, "获取帧丢失");
+            this.LogAsync(DateTime.Now, EnumHelper.LogLevel.Warning, "获取帧丢失");
         }
         /// <summary>
         /// 数据流停止事件触发回调
@@ -837,7 +838,7 @@ namespace Calnoren.Device.IKAPCamera
         /// <param name="pContext"></param>
         public void cbOnEndOfStreamFunc(uint eventType, nint pContext)
         {
-            this.LogAsync(DateTime.Now, EnumHelper.LogLevel.Guide, "获取流结束");
+            this.LogAsync(DateTime.Now, EnumHelper.LogLevel.Information, "获取流结束");
         }
         /// <summary>
         /// 注销相机回调
@@ -890,10 +891,9 @@ namespace Calnoren.Device.IKAPCamera
             dstInfo.MasterPort = srcInfo.MasterPort;
             dstInfo.SlaveCount = srcInfo.SlaveCount;
             dstInfo.Reserved = new byte[252];
-            // Every byte copied is Reserved[0], so all of dstInfo.Reserved gets that first value.
             for (int i = 0; i < srcInfo.Reserved.Length; i++)
             {
-                dstInfo.Reserved[i] = (byte)srcInfo.Reserved.ElementAt(0);
+                dstInfo.Reserved[i] = (byte)srcInfo.Reserved.ElementAt(i);
             }
             dstInfo.SlavePort = new uint[7];
             for (int i = 0; i < srcInfo.SlavePort.Length; i++)
@@ -946,7 +946,7 @@ namespace Calnoren.Device.IKAPCamera
             IKapGetInfo(m_hBoard, BOARD_IMAGE_TYPE, ref _imageType_Int);
             _isGrayImage = _imageType_Int == IMAGE_TYPE_MONO;
             _imageType = (ImageType)_imageType_Int; 
-            this.LogAsync(DateTime.Now, EnumHelper.LogLevel.Debug, $"{Name}图像宽度{_imageWidth}，图像高度{_imageHeight}，图片类型{_imageType.ToString()}");
+            this.LogAsync(DateTime.Now, EnumHelper.LogLevel.Detail, $"{Name}图像宽度{_imageWidth}，图像高度{_imageHeight}，图片类型{_imageType.ToString()}");
         }
 
         /// <summary>
@@ -1001,7 +1001,7 @@ namespace Calnoren.Device.IKAPCamera
         /// <param name="pParam"></param>
         public void OnGrabStartFunc(nint pParam)
         {
-            this.LogAsync(DateTime.Now, EnumHelper.LogLevel.Debug, Name + "开始图像采集");
+            this.LogAsync(DateTime.Now, EnumHelper.LogLevel.Detail, Name + "开始图像采集");
         }
         public void OnFrameLostFunc(nint pParam)
         {
@@ -1014,7 +1014,7 @@ namespace Calnoren.Device.IKAPCamera
         public void OnFrameReadyFunc(nint pParam)
         {
             var time1 = DateTime.Now;
-            this.LogAsync(time1, EnumHelper.LogLevel.Debug, "获取帧结束，图片回调触发2");
+            this.LogAsync(time1, EnumHelper.LogLevel.Detail, "获取帧结束，图片回调触发2");
             nint hBoard = pParam;
             nint pData_Buff = 0;
             int nChannelId = 0;
@@ -1036,7 +1036,7 @@ namespace Calnoren.Device.IKAPCamera
                 IKapGetInfo(hBoard, BOARD_ACTUAL_CHANNEL_ID, ref nChannelId);
                 // Get buffer pointer to display image
                 IKapGetBufferAddress(hBoard, frameIndex, ref pData_Buff);
-                if (IIConfig.AcquisitionMode == AcquisitionMode.Passive)
+                if (IIConfig.AcquisitionMode == AcquisitionMode.PassiveMode)
                 {
                     var initialSet = new ImageSet();
                     NewImageSet(initialSet, true, IIConfig.ImageSaveOption);
@@ -1050,7 +1050,7 @@ namespace Calnoren.Device.IKAPCamera
                 }
                 // Same rule as the stream path: an HImage is built only for an active snapshot
                 // that was not started by the no-argument Snapshot().
-                bool useHImage = OpMode == EnumHelper.CameraOpMode.Snapshot && !_snapWithoutImageSetFlag;
+                bool useHImage = OpMode == EnumHelper.CameraOpMode.SingleSnapShot && !_snapWithoutImageSetFlag;
                 NewImageSet(imageSet, useHImage, saveOption);
                 try
                 {
@@ -1082,13 +1082,13 @@ namespace Calnoren.Device.IKAPCamera
                     // raise callback
                     OnImageSetOutput?.Invoke(this, imageSet);
 
-                    if (IIConfig.AcquisitionMode == AcquisitionMode.Passive)
+                    if (IIConfig.AcquisitionMode == AcquisitionMode.PassiveMode)
                     {
                         lock (ImageQueueLock)
                         {
                             ImageSetQueue.Remove(imageSet);
                         }
-                        this.LogAsync(DateTime.Now, EnumHelper.LogLevel.Debug, $"{Name}图片被动输出，缓存数量{ImageSetQueue.Count}");
+                        this.LogAsync(DateTime.Now, EnumHelper.LogLevel.Detail, $"{Name}图片被动输出，缓存数量{ImageSetQueue.Count}");
                     }
                     _snapWithoutImageSetFlag = false;
 
@@ -1113,7 +1113,7 @@ namespace Calnoren.Device.IKAPCamera
                 }
                 catch (Exception ex)
                 {
-                    this.LogAsync(DateTime.Now, EnumHelper.LogLevel.Fatal, Name + "取像异常：" + ExceptionHelper.GetExceptionMessage(ex));
+                    this.LogAsync(DateTime.Now, EnumHelper.LogLevel.Exception, Name + "取像异常：" + ExceptionHelper.GetExceptionMessage(ex));
                 }
 
             }
@@ -1138,7 +1138,7 @@ namespace Calnoren.Device.IKAPCamera
         /// <param name="pParam"></param>
         public void OnGrabStopFunc(nint pParam)
         {
-            this.LogAsync(DateTime.Now, EnumHelper.LogLevel.Debug, Name + "结束图像采集");
+            this.LogAsync(DateTime.Now, EnumHelper.LogLevel.Detail, Name + "结束图像采集");
         }
         /// <summary>
         /// 注销相机回调

@@ -11,7 +11,7 @@ namespace Calnoren.Device.IKAPCamera
     /// The key "IKAPCamera" also tags the operation config and run control, so the three classes
     /// are grouped as one device type.
     /// </summary>
-    [Device("IKAPCamera", "IKAP线扫相机", DeviceAttributeType.Camera)]
+    [Device("IKAPCamera", "IKAP线扫相机", DeviceAttributeType.InitialConfig)]
     public class IKAPCameraInitialConfig : CameraInitialConfigBase
     {
         [Category("相机设置")]

@@ -72,10 +72,10 @@ namespace IKapC.NET
             return 0;
         }
 
-        /// <summary>Pixel formats carry their bits per pixel in bits 16-23 (Mono8: 8, RGB8: 24).</summary>
+        /// <summary>Pixel formats carry their bits per pixel in bits 8-15 (Mono8 0x80801: 8, RGB8 0x1081808: 24).</summary>
         public static uint ItkBufferNew(long width, long height, uint format, ref IntPtr hBuffer)
         {
-            int bits = (int)(format >> 16) & 0xFF;
+            int bits = (int)(format >> 8) & 0xFF;
             if (width <= 0 || height <= 0 || (bits != 8 && bits != 24)) return Status(ItkStatusErrorId.InvalidArgument);
             var buffer = new FrameBuffer { Size = width * height * bits / 8, Channels = bits / 8, State = BUFFER_STATE_EMPTY };
             buffer.Data = Marshal.AllocHGlobal((IntPtr)buffer.Size);
