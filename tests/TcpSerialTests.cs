@@ -3,6 +3,7 @@ using System.Net.Sockets;
 using System.Text;
 using Calnoren.Common.Base;
 using Calnoren.Common.Factory;
+using Calnoren.Common.Helper;
 using Calnoren.Common.Interface;
 using Calnoren.Common.Model;
 using Xunit;
@@ -17,25 +18,23 @@ namespace Calnoren.Tests
         public void TcpClientRetriesWritesReadsAndAnswersMonitorSetsThroughTheExecutingDevice()
         {
             int port = FreePort();
-            var echo = new EchoDevice();
-            var config = new TcpClientInitialConfig
+            var echo = EchoConfig();
+            var process = NewProcess(echo, new TcpClientInitialConfig
             {
-                RemoteIpAddress = "127.0.0.1", RemotePort = port, ReadTimeout = 1000, IsEnableMonitor = true,
+                RemoteIpAddress = "127.0.0.1", RemotePort = port, ReadTimeout = 1000, IsEnableMonitor = true, IsEnabled = true,
                 MonitorSetCollection =
                 {
                     new TcpMonitorSet { TriggerStr = "go", ExecuteDevice = echo.Id },
                     new TcpMonitorSet { TriggerStr = @"^scan:\d+$", IsRegularMode = true, ExecuteDevice = echo.Id },
                     new TcpMonitorSet { TriggerStr = "going", ExecuteDevice = echo.Id, IsEnable = false },
                 },
-            };
-            var client = new TcpClientWrapBase { InitialConfig = config };
-            JoinAsTheProcessDoes(client, echo);
+            });
+            var client = process.DeviceCollection.OfType<TcpClientWrapBase>().Single();
             var received = new List<string>();
             client.OnDataReceived += s => { lock (received) received.Add(s); };
 
             // nobody listens yet: the connect fails and is tried again
-            client.StateChange(DeviceState.DSInit);
-            client.StateChange(DeviceState.DSOpen);
+            process.Open();
             Assert.True(WaitFor(() => client.CurrentState == DeviceState.DSExcept));
             var peer = new TcpListener(IPAddress.Loopback, port);
             peer.Start();
@@ -64,7 +63,7 @@ namespace Calnoren.Tests
             // a dropped link is connected again
             remote.Close();
             Accept(peer).Close();
-            client.StateChange(DeviceState.DSClose);
+            process.Close();
             peer.Stop();
         }
 
@@ -72,22 +71,18 @@ namespace Calnoren.Tests
         public void TcpServerTracksClientsAnswersTheSenderAndWaitsForFreshReplies()
         {
             int port = FreePort();
-            var echo = new EchoDevice();
-            var server = new TcpListenerWrap
+            var echo = EchoConfig();
+            var process = NewProcess(echo, new TcpCommInitialConfigBase
             {
-                InitialConfig = new TcpCommInitialConfigBase
-                {
-                    LocalIpAddress = "127.0.0.1", LocalPort = port, ReadTimeout = 3000, IsEnableMonitor = true,
-                    MonitorSetCollection = { new TcpMonitorSet { TriggerStr = "^ping", IsRegularMode = true, ExecuteDevice = echo.Id } },
-                }
-            };
-            JoinAsTheProcessDoes(server, echo);
+                LocalIpAddress = "127.0.0.1", LocalPort = port, ReadTimeout = 3000, IsEnableMonitor = true, IsEnabled = true,
+                MonitorSetCollection = { new TcpMonitorSet { TriggerStr = "^ping", IsRegularMode = true, ExecuteDevice = echo.Id } },
+            });
+            var server = process.DeviceCollection.OfType<TcpListenerWrap>().Single();
             var events = new List<string>();
             server.OnClientConnectChanged += (key, on) => { lock (events) events.Add(key + on); };
             var received = new List<string>();
             server.OnDataReceived += (c, s) => { lock (received) received.Add(s); };
-            server.StateChange(DeviceState.DSInit);
-            server.StateChange(DeviceState.DSOpen);
+            process.Open();
 
             var c1 = new TcpClient("127.0.0.1", port);
             var c2 = new TcpClient("127.0.0.1", port);
@@ -111,7 +106,7 @@ namespace Calnoren.Tests
             c2.Close();
             Assert.True(WaitFor(() => events.Contains(k2 + "False")));
             Assert.Equal($"{k1}True,{k2}True,{k2}False", string.Join(",", events));
-            server.StateChange(DeviceState.DSClose);
+            process.Close();
             c1.Close();
         }
 
@@ -180,12 +175,18 @@ namespace Calnoren.Tests
         }
 
         /// <summary>
-        /// 按流程的方式连接监听：调用设备执行监听设置的操作配置，结果作为回复
+        /// 工站流程：由配置创建并初始化设备，连接监听与调用设备
         /// </summary>
-        private static void JoinAsTheProcessDoes(IMonitor monitor, params IDevice[] devices)
+        private static StationProcess NewProcess(params IInitialConfig[] configs)
         {
-            monitor.OnMonitorInvoke = (t, id, d, ms) => ms.Response = ((DeviceBase)devices.First(x => x.Id == id)).Run(ms.OpConfig);
+            var process = new StationProcess("T") { IConfig = new StationProcessConfig { IsLogEnabled = false } };
+            ((StationProcessConfig)process.IConfig).DeviceConfigs.AddRange(configs);
+            // off the test's context: xunit would wait for the auto-delete loop (async void) to end after Close
+            Task.Run(process.InitialProcess).Wait();
+            return process;
         }
+
+        private static IInitialConfig EchoConfig() => new InitialConfigBase { DriverType = "UT_Echo", IsEnabled = true };
 
         private static int FreePort()
         {
@@ -239,10 +240,10 @@ namespace Calnoren.Tests
         /// <summary>
         /// 调用设备：回复触发它的文本
         /// </summary>
+        [Device("UT_Echo", "test echo", DeviceAttributeType.Device)]
         private class EchoDevice : DeviceBase
         {
-            public EchoDevice() { InitialConfig = new InitialConfigBase(); }
-            protected override ResponseMessage RunWrap(IOperationConfig config) => new ResponseMessage { IsReply = true, DataStr = "ok:" + config.TriggerStr };
+            protected override ResponseMessage RunWrap(IOperationConfig config) => new ResponseMessage { DataStr = "ok:" + config.TriggerStr };
             protected override void Init() { }
             protected override void Start() { }
             protected override void Stop() { }

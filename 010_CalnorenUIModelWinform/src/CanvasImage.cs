@@ -114,15 +114,6 @@ namespace Calnoren.UI.Model.Winform
             EventRouter.ChangeElementsMouseState += OnElementChangeMouseState;
         }
 
-        /// <summary>
-        /// 释放后不再接收图形状态变化（静态路由会一直持有已释放的画布）
-        /// </summary>
-        protected override void Dispose(bool disposing)
-        {
-            EventRouter.ChangeElementsMouseState -= OnElementChangeMouseState;
-            base.Dispose(disposing);
-        }
-
 
         #endregion
         #region 绘图集合
