@@ -12,7 +12,7 @@ using System.Threading.Tasks;
 
 namespace PLC_ModbusTcp
 {
-    [DeviceAttribute("PLC_ModbusTcp", "Modbus通讯PLC", EnumHelper.DeviceAttributeType.Driver)]
+    [DeviceAttribute("PLC_ModbusTcp", "Modbus通讯PLC", EnumHelper.DeviceAttributeType.Device)]
     public class PLC_ModbusTcp_Driver : PLCBase
     {
         #region 变量
@@ -99,7 +99,7 @@ namespace PLC_ModbusTcp
                 client.Connect(plcEP);
 
                 stream = client.GetStream();
-                this.LogAsync(DateTime.Now, EnumHelper.LogLevel.Notify, $"{Name}和远程{plcEP.ToString()}建立连接，本地地址{client.Client.LocalEndPoint.ToString()}");
+                this.LogAsync(DateTime.Now, EnumHelper.LogLevel.Information, $"{Name}和远程{plcEP.ToString()}建立连接，本地地址{client.Client.LocalEndPoint.ToString()}");
             }
         }
 
@@ -113,25 +113,25 @@ namespace PLC_ModbusTcp
             InitialScanClient();
 
             //2  报送监听值
-            ModbusOrder order_Type = ModbusOrder.ReadHoldingRegisters;
+            ModbusOrder order_Type = ModbusOrder.Read_HoldingRegister;
             // A register code outside the four cases keeps the default of reading holding
             // registers.
             switch (IConfig.RegisterCode)
             {
                 case "0":
-                    order_Type = ModbusOrder.ReadCoils;
+                    order_Type = ModbusOrder.Read_Coil;
                     break;
 
                 case "1":
-                    order_Type = ModbusOrder.ReadDiscreteInputs;
+                    order_Type = ModbusOrder.Read_Input;
                     break;
 
                 case "3":
-                    order_Type = ModbusOrder.ReadInputRegisters;
+                    order_Type = ModbusOrder.Read_InputRegister;
                     break;
 
                 case "4":
-                    order_Type = ModbusOrder.ReadHoldingRegisters;
+                    order_Type = ModbusOrder.Read_HoldingRegister;
                     break;
             }
             var monitorFrame = new ModbusFrame_Send_TCP(order_Type, startAddress, length, new List<int>(), 1, IConfig.PLCUnitNum);
@@ -251,18 +251,20 @@ namespace PLC_ModbusTcp
             {
                 item.RegisterCode = IConfig.RegisterCode;
             }
-            // Read codes are mapped to the matching writable area: coils ("0") and discrete inputs
-            // ("1") become "1"; input ("3") and holding ("4") registers become "4".
+            // Read codes are mapped to the matching writable area on a copy, so the item keeps its
+            // code: coils ("0") and discrete inputs ("1") become "1"; input ("3") and holding ("4")
+            // registers become "4".
+            PLCItem writeItem = new PLCItem() { Address = item.Address, ItemLength = item.ItemLength, ItemValues = item.ItemValues, RegisterCode = item.RegisterCode };
             switch (item.RegisterCode)
             {
                 case "0":
                 case "1":
-                    item.RegisterCode = "1";
+                    writeItem.RegisterCode = "1";
                     break;
 
                 case "3":
                 case "4":
-                    item.RegisterCode = "4";
+                    writeItem.RegisterCode = "4";
                     break;
             }
             //1 初始化客户端
@@ -270,8 +272,8 @@ namespace PLC_ModbusTcp
 
             //2 写入数据
             int retry = 10;//重试次数
-            var requestFrame = new ModbusFrame_Send_TCP(item, EnumHelper.PLCOpType.Write, IConfig.PLCUnitNum, 1);
-            this.LogAsync(DateTime.Now, EnumHelper.LogLevel.Info, "WriteItem：" + item.GetDisplayText());
+            var requestFrame = new ModbusFrame_Send_TCP(writeItem, EnumHelper.PLCOpType.Write, IConfig.PLCUnitNum, 1);
+            this.LogAsync(DateTime.Now, EnumHelper.LogLevel.Information, "WriteItem：" + item.GetDisplayText());
             if (IConfig.IsSeperatedConnection)
             {
                 do
@@ -388,7 +390,7 @@ namespace PLC_ModbusTcp
                 ItemLength = readLength / 2 + (readLength % 2),
                 RegisterCode = "4",
             };
-            if (!ReadItem(item, out result))
+            if (!ReadItem(item, out string error))
             {
                 return false;
             }
@@ -501,7 +503,7 @@ namespace PLC_ModbusTcp
             }
             catch (Exception ex)
             {
-                this.LogAsync(DateTime.Now, EnumHelper.LogLevel.Fatal, "关闭异常：" + ExceptionHelper.GetExceptionMessage(ex));
+                this.LogAsync(DateTime.Now, EnumHelper.LogLevel.Exception, "关闭异常：" + ExceptionHelper.GetExceptionMessage(ex));
             }
         }
 
