@@ -1,6 +1,7 @@
 using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
+using Calnoren.Common;
 using Calnoren.Common.Base;
 using Calnoren.Common.Factory;
 using Calnoren.Common.Interface;
@@ -80,6 +81,7 @@ namespace Calnoren.Tests
         public void PlcReadsAndWritesRegistersCoilsInputsAndStringsAndStopsAtClose()
         {
             var plc = OpenPlc();
+            Assert.IsType<PLCRunCtrl>(UIFactory.GetRunCtrl(plc));
             var hr = new PLCItem { RegisterCode = "4", Address = 10, ItemLength = 2, ItemValues = { 7, 8 } };
             Assert.True(plc.WriteItem(hr, out var error), error);
             Assert.Equal(new List<int> { 7, 8 }, plc.Read(10, 2, out error, "4"));
