@@ -23,6 +23,8 @@ namespace Calnoren.Tests
     [Device("UT_Camera", "test camera", DeviceAttributeType.RunCtrl)]
     public class UtCameraRunCtrl : CtrlCameraRunBase { public UtCameraRunCtrl(IDevice device) : base(device) { } }
 
+    // not beside the canvas tests: their element state changes reach the camera panel's canvas
+    [Collection("Canvas")]
     public class RunPanelTests
     {
         static T Field<T>(object o, string name)
@@ -117,6 +119,9 @@ namespace Calnoren.Tests
             Click(panel, "btnContinuous");
             Assert.Equal(new List<CameraOpMode> { CameraOpMode.ContinuousMode, CameraOpMode.SingleSnapShot }, camera.ModeChanges);
             Assert.Equal("连续采集", continuous.Text);
+            // closed as the main window closes it: its canvas, which hears every element's state
+            // change, no longer invokes onto this test's thread
+            panel.Dispose();
         }
 
         /// <summary>PLC whose register areas are arrays in memory</summary>

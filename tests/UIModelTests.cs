@@ -19,6 +19,7 @@ namespace Calnoren.Tests
     /// <summary>A subclass inherits the page's attribute.</summary>
     public class UtMenuPageChild : UtMenuPage { }
 
+    [Collection("Canvas")]
     public class UIModelTests
     {
         // The controls' own protected handlers, as a window message would call them.
