@@ -16,17 +16,18 @@ namespace Calnoren.Tests
     /// <summary>
     /// The PLC stand-in (stubs/pymodbus/plc_server.py, Debian's python3-pymodbus) on a free port
     /// </summary>
-    public sealed class PlcServer : IDisposable
+    public class PlcServer : IDisposable
     {
         public int Port { get; }
         private readonly Process process;
 
-        public PlcServer()
+        public PlcServer() : this(FreePort())
         {
-            var free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            Port = ((IPEndPoint)free.LocalEndpoint).Port;
-            free.Stop();
+        }
+
+        protected PlcServer(int port)
+        {
+            Port = port;
             var root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, ".."));
             process = Process.Start(new ProcessStartInfo("/usr/bin/python3", $"stubs/pymodbus/plc_server.py {Port}") { WorkingDirectory = root, UseShellExecute = false });
             Assert.True(WaitFor(() =>
@@ -36,10 +37,29 @@ namespace Calnoren.Tests
             }));
         }
 
+        private static int FreePort()
+        {
+            var free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            int port = ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            return port;
+        }
+
         public void Dispose()
         {
             process.Kill();
             process.WaitForExit();
+        }
+    }
+
+    /// <summary>
+    /// The PLC stand-in on the port the sample process config gives its PLC
+    /// </summary>
+    public sealed class SamplePlcServer : PlcServer
+    {
+        public SamplePlcServer() : base(15502)
+        {
         }
     }
 
@@ -50,9 +70,9 @@ namespace Calnoren.Tests
         public PLCTests(PlcServer server) => this.server = server;
 
         /// <summary>
-        /// The PLC device and its init config created by the factories from the type code, opened
+        /// PLC init config created by the factory from the type code, pointed at the stand-in
         /// </summary>
-        private PLCBase OpenPlc(Action<PLC_ModbusTcpInitialConfig> setup = null)
+        private PLC_ModbusTcpInitialConfig NewConfig()
         {
             var config = (PLC_ModbusTcpInitialConfig)ConfigFactory.GetInitialConfig("PLC_ModbusTcp");
             config.PLCIpAddress = "127.0.0.1";
@@ -60,7 +80,15 @@ namespace Calnoren.Tests
             config.EventStartAddress = 100;
             config.EventLength = 4;
             config.MonitorInterval = 10;
-            setup?.Invoke(config);
+            return config;
+        }
+
+        /// <summary>
+        /// The PLC device created by the factory from the type code, opened
+        /// </summary>
+        private PLCBase OpenPlc()
+        {
+            var config = NewConfig();
             var plc = (PLCBase)DeviceFactory.GetDeviceInstanceByTypeName("PLC_ModbusTcp");
             plc.InitialConfig = config;
             plc.StateChange(DeviceState.DSInit);
@@ -113,25 +141,28 @@ namespace Calnoren.Tests
         }
 
         [Fact]
-        public void PlcMonitorRunsTheTriggeredOpConfigRepliesAndRaisesAlarms()
+        public void PlcMonitorRunsTheTriggeredOpConfigThroughTheProcessRepliesAndRaisesAlarms()
         {
             var dir = NewTempDir();
-            var trigger = new PLCMonitorSet { TriggerIndex = 0, TriggerValues = { 1 }, ReplyDataAddress = 110, NoticeAddress = 114 };
-            var alarm = new PLCWarningSet { WarningIndex_Word = 1, WarningIndex_Bit = 3, WarningCode = "P1", WarningDescription = "air" };
-            var plc = OpenPlc(c =>
+            var config = NewConfig();
+            config.Name = "Plc1";
+            config.IsEnabled = true;
+            config.LogPath = dir;
+            // the monitor set reads two input registers on the PLC itself and replies with them
+            config.MonitorSetCollection.Add(new PLCMonitorSet
             {
-                c.Name = "Plc1";
-                c.LogPath = dir;
-                c.MonitorSetCollection.Add(trigger);
-                c.WarningSetCollection.Add(alarm);
+                TriggerIndex = 0, TriggerValues = { 1 }, ReplyDataAddress = 110, NoticeAddress = 114, ExecuteDevice = config.Id,
+                OpConfig = Op(PLCOpType.Read, new PLCItem { RegisterCode = "3", Address = 40, ItemLength = 2 }),
             });
-            trigger.ExecuteDevice = plc.Id;
-            trigger.OpConfig = Op(PLCOpType.Read, new PLCItem { RegisterCode = "3", Address = 40, ItemLength = 2 });
-            // joined as the process does: run the monitor set's op config on its execute device
-            var devices = new List<DeviceBase> { plc };
-            plc.OnMonitorInvoke = (t, id, d, ms) => ms.Response = devices.First(u => u.Id == id).Run(ms.OpConfig);
+            config.WarningSetCollection.Add(new PLCWarningSet { WarningIndex_Word = 1, WarningIndex_Bit = 3, WarningCode = "P1", WarningDescription = "air" });
+            var process = ProcessFactory.CreateStationProcess(StationProcess.PROCESSCODE, "Plc", out _);
+            process.IConfig = new StationProcessConfig { IsLogEnabled = false, PLCConfigCollection = { config } };
             var alarms = new List<string>();
-            plc.OnMonitorAlarm = (t, d, ws) => { lock (alarms) alarms.Add(ws.WarningCode + ws.CurrentStatus); };
+            process.OnAlarmRaised += ws => { lock (alarms) alarms.Add(ws.WarningCode + ws.CurrentStatus); };
+            process.InitialProcess();
+            process.Open();
+            var plc = Assert.IsType<PLC_ModbusTcp_Driver>(Assert.Single(process.DeviceCollection));
+            Assert.Equal(DeviceState.DSOpen, plc.CurrentState);
             Assert.True(WaitFor(() => plc.MonitorValues.Count == 4));
 
             // the machine side, another Modbus client, sets the trigger word and alarm bit 3
@@ -146,7 +177,8 @@ namespace Calnoren.Tests
             Assert.True(WaitFor(() => alarms.Contains("P1True")));
             var csv = Path.Combine(dir, $"Alarm_Plc1_{DateTime.Now:yyyyMMdd}.csv");
             Assert.True(WaitFor(() => File.Exists(csv) && File.ReadAllText(csv).Contains("Plc1,P1,air,报警")));
-            plc.StateChange(DeviceState.DSClose);
+            process.Close();
+            Assert.Equal(DeviceState.DSClose, plc.CurrentState);
         }
 
         [Fact]

@@ -10,7 +10,7 @@ using static Calnoren.Tests.CommonTests;
 
 namespace Calnoren.Tests
 {
-    public class ProcessTests
+    public class ProcessTests : IClassFixture<SamplePlcServer>
     {
         internal static string SampleConfigCopy()
         {
