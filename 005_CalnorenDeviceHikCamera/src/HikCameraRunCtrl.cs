@@ -1,7 +1,6 @@
 using Calnoren.Common.Helper;
 using Calnoren.Common.Interface;
 using Calnoren.UI.Device.Winform;
-using SimpleMvvmToolkit;
 using System.Windows.Forms;
 
 namespace Calnoren.Device.HikCamera;
