@@ -17,6 +17,7 @@ namespace Calnoren.Common.Base
         /// </summary>
         public string NetName;
         public string DefectName;
+        public string ScriptName;
 
         /// <summary>
         /// Stores the defect's Id, not its name, so renaming a defect keeps this link intact.

@@ -3,6 +3,14 @@ using System;
 namespace Calnoren.Common.Base
 {
     /// <summary>
+    /// Halcon工具复位来源
+    /// </summary>
+    public enum ResetHalconToolentrance
+    {
+        None = 0,
+    }
+
+    /// <summary>
     /// 图片数据来源枚举
     /// </summary>
     public enum ImageSourceLevel

@@ -107,7 +107,7 @@ namespace Calnoren.Common.Base
                     if (inputImgSet is MLImageSet tmp)
                         msEach.Prefix = tmp.Prefix;
 
-                    RunCropImageEvaluate(detectResults, inputImgSet, msEach, new CropMatrix(), netConfig, timeoutConfirm, extraFolder, "", imagepath).Wait();
+                    RunCropImageEvaluate(detectResults, inputImgSet, msEach, new CropMatrix(), netConfig, timeoutConfirm, "", extraFolder, imagepath).Wait();
                     return detectResults.ToList();
                 }
                 else
@@ -232,7 +232,7 @@ namespace Calnoren.Common.Base
                     int timePreTreatActual = (int)watchsum.ElapsedMilliseconds;
                     sumtime += (int)watchsum.ElapsedMilliseconds;
 
-                    LogAsync(DateTime.Now, EnumHelper.LogLevel.Info, $"{prefix}切图预处理完成，耗时{timePreTreatActual}ms");
+                    LogAsync(DateTime.Now, EnumHelper.LogLevel.Information, $"{prefix}切图预处理完成，耗时{timePreTreatActual}ms");
 
                     // Every network's ImageIndex must name an existing crop. A setting with
                     // ImageIndex -1 never raises the maximum, so it does not trigger this check.
@@ -290,7 +290,7 @@ namespace Calnoren.Common.Base
                         // crop index doubles as the product index.
                         if (i == -1) i = imageIndex;
                         MLImageSet msEach = new MLImageSet(imgList[imageIndex],
-                            netConfig.DefectImageSaveOption, originImgSet.Id, imageIndex: imageIndex, productIndex: i);
+                            netConfig.DefectImageSaveOption, originImgSet.Id, imgIndex: imageIndex, productIndex: i);
                         msEach.PID = pidList[i];
                         // The prefix pads both indices to two digits. For example, prefix "X",
                         // product 1 and crop 3 give "X_P01_I03"; with no prefix the result is
@@ -325,7 +325,7 @@ namespace Calnoren.Common.Base
             }
             catch (ProcessException pErr)
             {
-                LogAsync(DateTime.Now, EnumHelper.LogLevel.Critical, pErr.Message);
+                LogAsync(DateTime.Now, EnumHelper.LogLevel.Exception, pErr.Message);
                 errorMsg = pErr.Message;
                 // IsPreTreatDone is false, so the after-handle step below is skipped for these
                 // products while they still show as NG.
@@ -389,7 +389,7 @@ namespace Calnoren.Common.Base
             // Enabled group filters are grouped by their ResultState and tried in ascending enum
             // order. The first filter that passes ends the search for that product. Afterwards the
             // verdicts of every net result and every product result are recomputed.
-            if (detectConfig.DefectGroupFilter_After.Count(u => u.IsEnabled) > 0)
+            if (detectConfig?.DefectGroupFilter_After.Count(u => u.IsEnabled) > 0)
             {
                 var groupFiltersInGroup = detectConfig.DefectGroupFilter_After.Where(u => u.IsEnabled)
                     .GroupBy(u => u.ResultState).OrderBy(u => u.Key).ToList();
@@ -516,7 +516,7 @@ namespace Calnoren.Common.Base
                 eleList.AddRange(detectEle);
                 DetectionDisplay(detectConfig.Id, detectResults.ToList(), originImgSet.Id, previewImage, pidList, eleList, fileName1);
                 SaveDetectImage(originImgSet, detectResults.ToList(), detectEle, fileName1, isDisposeImage, detectConfig.DefectImageSaveOption,extraFolder,true,imagepath);
-                LogAsync(DateTime.Now, EnumHelper.LogLevel.Info, $"{prefix}显示输出和图片保存，耗时：{swDisplay.ElapsedMilliseconds}ms");
+                LogAsync(DateTime.Now, EnumHelper.LogLevel.Information, $"{prefix}显示输出和图片保存，耗时：{swDisplay.ElapsedMilliseconds}ms");
                 
             });
             // CSV output also runs in the background, and only for configs at Level 1. The date in
@@ -555,7 +555,7 @@ namespace Calnoren.Common.Base
                         });
                     }
                 }
-                LogAsync(DateTime.Now, EnumHelper.LogLevel.Info, $"{prefix}按照产品区分，保存整图的CSV数据，耗时：{swNG.ElapsedMilliseconds}ms");
+                LogAsync(DateTime.Now, EnumHelper.LogLevel.Information, $"{prefix}按照产品区分，保存整图的CSV数据，耗时：{swNG.ElapsedMilliseconds}ms");
             });
             return detectResults.ToList();
         }

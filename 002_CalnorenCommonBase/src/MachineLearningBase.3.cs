@@ -47,7 +47,7 @@ namespace Calnoren.Common.Base
 
                     // Only defects that are kept and not OK are drawn into the mask and annotated
                     // images.
-                    List<DefectDetail> defectsInImage = detectResults.SelectMany(u => u.NetResults.SelectMany(n => n.DetectDetails)).Where(m => !m.IsAbandoned && m.FinalResult != ResultState.Ok).ToList();           
+                    List<DefectDetail> defectsInImage = detectResults.SelectMany(u => u.NetResults.SelectMany(n => n.DetectDetails)).Where(m => !m.IsAbandoned && m.FinalResult != ResultState.OK).ToList();           
                     if (!string.IsNullOrWhiteSpace(saveOption.AddtionalSaveType))
                     {
                         List<string> types = saveOption.AddtionalSaveType.Split(',', StringSplitOptions.RemoveEmptyEntries).ToList();
@@ -210,7 +210,7 @@ namespace Calnoren.Common.Base
             {
                 // Any failure is logged with the file name and not rethrown, so callers never see
                 // save errors.
-                LogAsync(DateTime.Now, LogLevel.FatalError, fileName + "保存异常：" + ExceptionHelper.GetExceptionMessage(ex));
+                LogAsync(DateTime.Now, LogLevel.Exception, fileName + "保存异常：" + ExceptionHelper.GetExceptionMessage(ex));
 
             }
         }
@@ -240,7 +240,7 @@ namespace Calnoren.Common.Base
                     {
                         // Only kept, non-OK defects take part in merging.
                         n.NetResults.SelectMany(u => u.DetectDetails.Where(a => !a.IsAbandoned)).ToList().ForEach(d => {
-                            if (d.FinalResult == ResultState.Ok)
+                            if (d.FinalResult == ResultState.OK)
                                 return;
                             temdetail.Add(d);
                         });
@@ -296,20 +296,20 @@ namespace Calnoren.Common.Base
                                 {
                                     // A failed pair is logged with its running count and the loop
                                     // continues.
-                                    LogAsync(DateTime.Now, LogLevel.Trace, sum.ToString()+ "   "+ex.ToString());
+                                    LogAsync(DateTime.Now, LogLevel.Assist, sum.ToString()+ "   "+ex.ToString());
                                 }
                             }
                         }
                     }
-                    LogAsync(DateTime.Now, LogLevel.Info, $"{prefix}后处理软件过滤完成{sum},耗时{(DateTime.Now-startTime).TotalMilliseconds.ToString()}ms");
+                    LogAsync(DateTime.Now, LogLevel.Information, $"{prefix}后处理软件过滤完成{sum},耗时{(DateTime.Now-startTime).TotalMilliseconds.ToString()}ms");
                 }
 
 
                 // This check runs after merging, so merging alone never triggers the script when
                 // every result is already OK.
-                if (detectResults.All(u => u.ResultState == ResultState.Ok))
+                if (detectResults.All(u => u.ResultState == ResultState.OK))
                 {
-                    LogAsync(DateTime.Now, LogLevel.Debug, prefix + "检测结果OK，不需要执行原图后处理");
+                    LogAsync(DateTime.Now, LogLevel.Detail, prefix + "检测结果OK，不需要执行原图后处理");
                     return;
                 }
 
@@ -319,7 +319,7 @@ namespace Calnoren.Common.Base
                 {
                     n.NetResults.SelectMany(u => u.DetectDetails.Where(a => !a.IsAbandoned)).ToList().ForEach(d =>
                     {
-                        if (d.FinalResult == ResultState.Ok)
+                        if (d.FinalResult == ResultState.OK)
                             return;
                         details.Add(d);
                         defectNames.Add(d.ClassName);
@@ -343,7 +343,7 @@ namespace Calnoren.Common.Base
                 if (string.IsNullOrWhiteSpace(toolPath))
                     return;
 
-                LogAsync(DateTime.Now, LogLevel.Info, prefix + "汇总后处理脚本执行开始");
+                LogAsync(DateTime.Now, LogLevel.Information, prefix + "汇总后处理脚本执行开始");
                 var tool = HalconToolCollection[toolPath].GetCurrentTool(null);
 
                 // Names and points are passed as flat tuples in details order.
@@ -370,7 +370,7 @@ namespace Calnoren.Common.Base
                 // defect is changed in that case.
                 if (!result.Item1)
                 {
-                    LogAsync(DateTime.Now, LogLevel.FatalError, prefix + "汇总原图后处理异常：" + result.Item4);
+                    LogAsync(DateTime.Now, LogLevel.Exception, prefix + "汇总原图后处理异常：" + result.Item4);
                     return;
                 }
 
@@ -380,7 +380,7 @@ namespace Calnoren.Common.Base
                 // untouched.
                 if (flag != 1)
                 {
-                    LogAsync(DateTime.Now, LogLevel.FatalError, $"{prefix}汇总原图后处理失败，反馈{flag}。{(isOutputError ? result.Item2["OUTPUT_Error"].S : "")}");
+                    LogAsync(DateTime.Now, LogLevel.Exception, $"{prefix}汇总原图后处理失败，反馈{flag}。{(isOutputError ? result.Item2["OUTPUT_Error"].S : "")}");
                     return;
                 }
                 List<ScriptResult> ScriptResults = new List<ScriptResult>();
@@ -429,7 +429,7 @@ namespace Calnoren.Common.Base
 
                 // Points are flattened to doubles so they can be walked one value at a time.
                 var pointsResult = HalconHelper.HTupleToDouble(result.Item2["OUTPUT_Points"]);
-                LogAsync(DateTime.Now, LogLevel.Debug, $"{prefix}后处理输出：Results：{string.Join(",", ScriptResults.Select(u => u.GetDisplayText()))}" +
+                LogAsync(DateTime.Now, LogLevel.Detail, $"{prefix}后处理输出：Results：{string.Join(",", ScriptResults.Select(u => u.GetDisplayText()))}" +
                     $"；点位信息：{string.Join(",", pointsResult.Select(u => u.ToString("f2")))}" +
                     $"；附加信息：{string.Join(",", AttachInfo.Select(u => $"{u.Key}:{u.Value}"))}");
 
@@ -504,10 +504,10 @@ namespace Calnoren.Common.Base
                         switch (s.ResultStatus)
                         {
                             case 1:
-                                defectDetail.FinalResult = ResultState.Ok;
+                                defectDetail.FinalResult = ResultState.OK;
                                 break;
                             case -1:
-                                defectDetail.FinalResult = ResultState.Ignore;
+                                defectDetail.FinalResult = ResultState.NA;
                                 break;
                             case -2:
                                 defectDetail.IsAbandoned = true;
@@ -525,11 +525,11 @@ namespace Calnoren.Common.Base
                             defectDetail.AreaInActual = s.AreaInActual;
                         }
 
-                        LogAsync(DateTime.Now, LogLevel.Debug, $"缺陷{defectDetail.Id} {log} 更新为{defectDetail.GetDescription()}");
+                        LogAsync(DateTime.Now, LogLevel.Detail, $"缺陷{defectDetail.Id} {log} 更新为{defectDetail.GetDescription()}");
                     }
                     else
                     {
-                        LogAsync(DateTime.Now, LogLevel.FatalError, $"后处理脚本结果变更输出缺陷索引{s.DefectIndex}超出缺陷队列长度");
+                        LogAsync(DateTime.Now, LogLevel.Exception, $"后处理脚本结果变更输出缺陷索引{s.DefectIndex}超出缺陷队列长度");
                     }
                 });
 
@@ -545,11 +545,11 @@ namespace Calnoren.Common.Base
                         defectDetail.Points = new List<PointF>(s.Points);
                         defectDetail.RefreshRectByPoints();
 
-                        LogAsync(DateTime.Now, LogLevel.Debug, $"缺陷{defectDetail.Id} {defectDetail.ClassName}{log} 更新为{defectDetail.Rect.GetDisplayText()}");
+                        LogAsync(DateTime.Now, LogLevel.Detail, $"缺陷{defectDetail.Id} {defectDetail.ClassName}{log} 更新为{defectDetail.Rect.GetDisplayText()}");
                     }
                     else
                     {
-                        LogAsync(DateTime.Now, LogLevel.FatalError, $"后处理脚本点位变更输出缺陷索引{s.DefectIndex}超出缺陷队列长度");
+                        LogAsync(DateTime.Now, LogLevel.Exception, $"后处理脚本点位变更输出缺陷索引{s.DefectIndex}超出缺陷队列长度");
                     }
                 });
 
@@ -560,11 +560,11 @@ namespace Calnoren.Common.Base
                         var defectDetail = details[s.Key];
                         defectDetail.AttachInfo = s.Value;
 
-                        LogAsync(DateTime.Now, LogLevel.Debug, $"缺陷{defectDetail.Id} {defectDetail.ClassName}附加信息{defectDetail.AttachInfo}");
+                        LogAsync(DateTime.Now, LogLevel.Detail, $"缺陷{defectDetail.Id} {defectDetail.ClassName}附加信息{defectDetail.AttachInfo}");
                     }
                     else
                     {
-                        LogAsync(DateTime.Now, LogLevel.FatalError, $"后处理脚本附加信息输出缺陷索引{s.Key}超出缺陷队列长度");
+                        LogAsync(DateTime.Now, LogLevel.Exception, $"后处理脚本附加信息输出缺陷索引{s.Key}超出缺陷队列长度");
                     }
                 });
 

@@ -1,7 +1,4 @@
 using Autofac;
-using Calnoren.Common.Attributes;
-using Calnoren.Common.Collection;
-using Calnoren.Common.Component;
 using Calnoren.Common.Helper;
 using Calnoren.Common.Interface;
 using Calnoren.Common.Model;
@@ -18,7 +15,6 @@ using System.Drawing.Imaging;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using static Calnoren.Common.Component.IDeviceLogger;
 
 namespace Calnoren.Common.Base;
 
@@ -36,11 +32,14 @@ public abstract partial class MachineLearningBase : DeviceBase, IHalconToolReset
             set.WaitTime = timeoutConfirm;
 
             //获取执行深度学习识别的结果
-            var dur = cropImageSet.Execute(IConfig.Logger, IConfig.ConfigDir, IConfig.PluginDir, set, false);
+            var arranged = new List<DetectResult>();
+            var sw = Stopwatch.StartNew();
+            DetectWithImageSet(originImageSet, cropImageSet, cropMatrix, set, detectName, arranged, timeoutConfirm, extraFolder, imagepath);
+            var dur = (int)sw.ElapsedMilliseconds;
 
             // Pads only when the feature is enabled and execution took longer than DefectTime; in
-            // every other case the wait is zero.
-            if (timeoutConfirm.IsEnabled && dur > timeoutConfirm.DefectTime)
+            // every other case (also without a timeoutConfirm, as from Run) the wait is zero.
+            if (timeoutConfirm?.IsEnabled == true && dur > timeoutConfirm.DefectTime)
             {
                 // Wait length is a random target minus the elapsed time. For example, with a
                 // 800–1000 range, a drawn value of 900 and an execution time of 300, the wait is
@@ -54,7 +53,7 @@ public abstract partial class MachineLearningBase : DeviceBase, IHalconToolReset
             }
 
             //检测算法执行是否已超过最小规定的时间，如果不足则等待
-            if (set.WaitTime.IsEnabled)
+            if (set.WaitTime?.IsEnabled == true)
             {
                 // Thread.Sleep runs only for a positive wait, so zero or negative values from
                 // above never reach it.
@@ -63,7 +62,7 @@ public abstract partial class MachineLearningBase : DeviceBase, IHalconToolReset
                     Thread.Sleep(dur);
                 }
 
-                LogAsync(DateTime.Now, EnumHelper.LogLevel.Info, $"{Name} {detectName} 执行耗时: {dur}ms");
+                LogAsync(DateTime.Now, EnumHelper.LogLevel.Information, $"{Name} {detectName} 执行耗时: {dur}ms");
                 // This compares the computed wait, not the raw execution time, against
                 // TimeoutWaring.
                 if (dur > set.WaitTime.TimeoutWaring)
@@ -74,7 +73,7 @@ public abstract partial class MachineLearningBase : DeviceBase, IHalconToolReset
 
             //整理并保存结果
 
-            detectResults.Add(ArrangeRestult(originImageSet, cropImageSet, cropMatrix, detectName, set));
+            arranged.ForEach(detectResults.Add);
         });
     }
 
@@ -212,7 +211,7 @@ public abstract partial class MachineLearningBase : DeviceBase, IHalconToolReset
             // The logged time covers the display, the image save and the queuing of the CSV
             // writes.
             sw.Stop();
-            LogAsync(DateTime.Now, EnumHelper.LogLevel.Info, $"显示输出/图片保存/CSV保存，耗时：{sw.ElapsedMilliseconds}ms");
+            LogAsync(DateTime.Now, EnumHelper.LogLevel.Information, $"显示输出/图片保存/CSV保存，耗时：{sw.ElapsedMilliseconds}ms");
         });
     }
 }

@@ -80,7 +80,7 @@ namespace Calnoren.Common.Base
             {
                 nascentCurDefectList.ForEach(defectDetail =>
                 {
-                    LogAsync(DateTime.Now, EnumHelper.LogLevel.Info, $"{defectDetail.NetName} {defectDetail.ClassName} {defectDetail.Rect.GetDisplayText()}未能获取匹配缺陷");
+                    LogAsync(DateTime.Now, EnumHelper.LogLevel.Information, $"{defectDetail.NetName} {defectDetail.ClassName} {defectDetail.Rect.GetDisplayText()}未能获取匹配缺陷");
                 });
             }
         }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 
-using Calnoren.Common.Gold;
 using Calnoren.Common.Helper;
 using Calnoren.Common.Interface;
 using Calnoren.Common.Model;
@@ -97,7 +96,7 @@ namespace Calnoren.Common.Base
             {
                 needMatch.ForEach(defectDetail =>
                 {
-                    LogAsync(DateTime.Now, EnumHelper.LogLevel.Warn, $"{defectDetail.NetName} {defectDetail.ClassName} {defectDetail.Rect.GetDisplayText()}未能获取匹配缺陷");
+                    LogAsync(DateTime.Now, EnumHelper.LogLevel.Warning, $"{defectDetail.NetName} {defectDetail.ClassName} {defectDetail.Rect.GetDisplayText()}未能获取匹配缺陷");
                 });
             }
         }

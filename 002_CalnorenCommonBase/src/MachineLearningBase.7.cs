@@ -144,7 +144,7 @@ namespace Calnoren.Common.Base
             var scans2 = rgn2.GetRegionScans(new System.Drawing.Drawing2D.Matrix());
             // This check must run before the intersection test, because identical regions also
             // intersect.
-            if (scans1.SequenceEqual(scans2)) return 1;
+            if (Enumerable.SequenceEqual(scans1, scans2)) return 1;
             numVertices1 = scans1.Length;
             using (System.Drawing.Region _rgn1 = rgn1.Clone())
             {
@@ -200,7 +200,7 @@ namespace Calnoren.Common.Base
                 var sp = new Stopwatch();
                 sp.Start();
                 var imageName = imageSet.Id;
-                NetResult singleNetResult = new NetResult { NetName = net.NetDefinitionName, CurResult = EnumHelper.ResultState.Undetermined };
+                NetResult singleNetResult = new NetResult { NetName = net.NetDefinitionName, CurResult = EnumHelper.ResultState.TBD };
                 // The id is kept so it can be put back on the result that Run returns, and on the
                 // placeholder result if Run returns null.
                 string netResultId = singleNetResult.Id = UIDGenerator.Instance.GetUIDWithKey(KEY_NET, "", false);
@@ -217,12 +217,12 @@ namespace Calnoren.Common.Base
                     {
                         hasExceptionExeOrRetNull = true;
                         sp.Stop();
-                        LogAsync(DateTime.Now, EnumHelper.LogLevel.Fatal, $"异常：{detectionName}执行{singleNetResult.NetName}未能获取对应配置的网络检测工具");
+                        LogAsync(DateTime.Now, EnumHelper.LogLevel.Exception, $"异常：{detectionName}执行{singleNetResult.NetName}未能获取对应配置的网络检测工具");
                     }
                     else
                     {
                         sp.Stop();
-                        LogAsync(DateTime.Now, EnumHelper.LogLevel.Info, $"{detectionName}获取工具{singleNetResult.NetName}{mlVisionTool.GetDisplayText()}{mlVisionTool.Id}，耗时{sp.ElapsedMilliseconds}ms");
+                        LogAsync(DateTime.Now, EnumHelper.LogLevel.Information, $"{detectionName}获取工具{singleNetResult.NetName}{mlVisionTool.GetDisplayText()}{mlVisionTool.Id}，耗时{sp.ElapsedMilliseconds}ms");
                         sp.Restart();
                         try
                         {
@@ -264,7 +264,7 @@ namespace Calnoren.Common.Base
                                                     }
                                                     else
                                                     {
-                                                        LogAsync(DateTime.Now, EnumHelper.LogLevel.Info, $"缺陷" + $"{d.GetDescription()}已被过滤不检出");
+                                                        LogAsync(DateTime.Now, EnumHelper.LogLevel.Information, $"缺陷" + $"{d.GetDescription()}已被过滤不检出");
                                                     }
                                                 }
                                                 else
@@ -274,7 +274,7 @@ namespace Calnoren.Common.Base
                                             }
                                             else
                                             {
-                                                LogAsync(DateTime.Now, EnumHelper.LogLevel.Info, $"缺陷" + $"{defect.ShowName}已被禁用，不检出");
+                                                LogAsync(DateTime.Now, EnumHelper.LogLevel.Information, $"缺陷" + $"{defect.ShowName}已被禁用，不检出");
                                             }
                                         }
                                         else
@@ -301,12 +301,12 @@ namespace Calnoren.Common.Base
                         }
                         if (singleNetResult == null)
                         {
-                            singleNetResult = new NetResult { NetName = net.NetDefinitionName, CurResult = EnumHelper.ResultState.Undetermined, Id = netResultId, ParentId = detectResult.Id };
+                            singleNetResult = new NetResult { NetName = net.NetDefinitionName, CurResult = EnumHelper.ResultState.TBD, Id = netResultId, ParentId = detectResult.Id };
                             LogAsync(DateTime.Now, EnumHelper.LogLevel.Error, $"{imageSetInfo}检测返回 null");
                             hasExceptionExeOrRetNull = true;
                         }
                         sp.Stop();
-                        LogAsync(DateTime.Now, EnumHelper.LogLevel.Operation, $"{mlVisionTool.GetDisplayText()} {detectionName}执行{singleNetResult.NetName}检测耗时{sp.ElapsedMilliseconds}ms");
+                        LogAsync(DateTime.Now, EnumHelper.LogLevel.Action, $"{mlVisionTool.GetDisplayText()} {detectionName}执行{singleNetResult.NetName}检测耗时{sp.ElapsedMilliseconds}ms");
                     }
                     singleNetResult.NetName = net.NetDefinitionName;
                     // The switch filter also runs on the placeholder result when Run failed or
@@ -382,11 +382,11 @@ namespace Calnoren.Common.Base
             var mlVisionTool = mlToolPool.GetCurrentTool();
             if (mlVisionTool == null)
             {
-                LogAsync(DateTime.Now, EnumHelper.LogLevel.Fatal, $"异常：执行{netName}未能获取对应配置的网络检测工具");
+                LogAsync(DateTime.Now, EnumHelper.LogLevel.Exception, $"异常：执行{netName}未能获取对应配置的网络检测工具");
                 return null;
             }
             sp.Stop();
-            LogAsync(DateTime.Now, EnumHelper.LogLevel.Info, $"获取工具{netName}{mlVisionTool.GetDisplayText()}{mlVisionTool.Id}，耗时{sp.ElapsedMilliseconds}ms");
+            LogAsync(DateTime.Now, EnumHelper.LogLevel.Information, $"获取工具{netName}{mlVisionTool.GetDisplayText()}{mlVisionTool.Id}，耗时{sp.ElapsedMilliseconds}ms");
             sp.Restart();
             try
             {
@@ -404,11 +404,11 @@ namespace Calnoren.Common.Base
             }
             if (result == null)
             {
-                result = new NetResult { NetName = netName, CurResult = EnumHelper.ResultState.Undetermined };
+                result = new NetResult { NetName = netName, CurResult = EnumHelper.ResultState.TBD };
                 LogAsync(DateTime.Now, EnumHelper.LogLevel.Error, $"{netName}检测返回 null");
             }
             sp.Stop();
-            LogAsync(DateTime.Now, EnumHelper.LogLevel.Operation, $"{mlVisionTool.GetDisplayText()} 执行{netName}检测耗时{sp.ElapsedMilliseconds}ms");
+            LogAsync(DateTime.Now, EnumHelper.LogLevel.Action, $"{mlVisionTool.GetDisplayText()} 执行{netName}检测耗时{sp.ElapsedMilliseconds}ms");
             return result;
         }
 

@@ -8,11 +8,11 @@ using Calnoren.Common.Model;
 using Calnoren.UI.Model.Winform;
 using System.Diagnostics;
 using System.Drawing;
-using Calnoren.Common.MLNet;
 using Calnoren.UI.Model.Winform.Dialog;
 using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 using DialogResult = System.Windows.Forms.DialogResult;
+using static Calnoren.Common.Helper.EnumHelper;
 
 namespace Calnoren.Common.Base;
 
@@ -84,7 +84,7 @@ public abstract partial class MachineLearningBase : DeviceBase, IHalconToolReset
             ret.Message = $"传入配置类型错误。{JsonConvert.SerializeObject(config)}";
         }
 
-        LogAsync(DateTime.Now, LogLevel.Info, ret.GetDisplayText());
+        LogAsync(DateTime.Now, LogLevel.Information, ret.GetDisplayText());
         return ret;
     }
     /// <summary>
@@ -151,7 +151,7 @@ public abstract partial class MachineLearningBase : DeviceBase, IHalconToolReset
                 attachInfo = u.ClassName;
             }
             var shape = new PolygonResultDisplay(u, attachInfo, color, isFilled, fontSize);
-            shape.State = ElementState.Locked;
+            shape.State = ElementState.Normal;
             // Shapes for a class named OK (any case) are hidden and then removed below, so they
             // never reach the display.
             if (u.ClassName.ToUpper() == "OK")
@@ -238,7 +238,6 @@ public abstract partial class MachineLearningBase : DeviceBase, IHalconToolReset
         new ManualResetEvent(false),
         new ManualResetEvent(false),
         new ManualResetEvent(false),
-        new ManualResetEvent(false),
     };
     List<List<double>> TransmitDatas = new List<List<double>>
     {
@@ -306,7 +305,7 @@ public abstract partial class MachineLearningBase : DeviceBase, IHalconToolReset
                 Thread.Sleep(cameraOpConfig.DelayAfter);
             }
             stopwatch.Stop();
-            LogAsync(DateTime.Now, LogLevel.Info, $"{methodCode}采图耗时:{stopwatch.ElapsedMilliseconds}ms");
+            LogAsync(DateTime.Now, LogLevel.Information, $"{methodCode}采图耗时:{stopwatch.ElapsedMilliseconds}ms");
         }
         return imageSet;
     }

@@ -3,7 +3,6 @@ using Calnoren.Common.Interface;
 using Calnoren.Common.Model;
 using Calnoren.Common.Model.Helper;
 using Calnoren.Common.Helper;
-using Calnoren.UI.Model.Winform.Helper;
 using HalconDotNet;
 using Newtonsoft.Json;
 using System;
@@ -15,10 +14,7 @@ using System.Linq;
 using System.Runtime.ExceptionServices;
 using System.Threading.Tasks;
 using System.Drawing;
-using Calnoren.Common.Device.Helper;
-using static Calnoren.Common.Device.WhiteAlibarationBase;
 using static Calnoren.Common.Helper.EnumHelper;
-using Calnoren.Common.Enum;
 
 namespace Calnoren.Common.Base
 {
@@ -47,7 +43,7 @@ namespace Calnoren.Common.Base
         /// <summary>
         /// 切图检测
         /// </summary>
-        public virtual void DetectWithImageSet(IImageSet imageSet, IImageSet cropImageSet, CropMatrix cropMatrix, DetectionSet set, string detectName, List<DetectResult> detectResults, InhertiedDefectsConfirm timeoutConfirm, string extraFolder, string imagepath)
+        public virtual void DetectWithImageSet(IImageSet imageSet, MLImageSet cropImageSet, CropMatrix cropMatrix, NetExecuteSetting set, string detectName, List<DetectResult> detectResults, AutoWaitConfirm timeoutConfirm, string extraFolder, List<string> imagepath)
         {
             string pid = cropImageSet.Id;
             try
@@ -67,7 +63,7 @@ namespace Calnoren.Common.Base
                     DetectionName = detectName,
                     PID = cropImageSet.PID,
                     ImageIndex = cropImageSet.ImageIndex,
-                    Id = UIDGenerator.Instance.GetUIDWithKey(Key.SHORT_PREFIX_DETECTION, detectName, true),
+                    Id = UIDGenerator.Instance.GetUIDWithKey(KEY_DETECTION, detectName, true),
                 };
                 detectResult.InitialOperationFlag(false);
                 var specResultList = new List<IShapeElement>();
@@ -98,7 +94,7 @@ namespace Calnoren.Common.Base
                 }
                 else
                 {
-                    LogAsync(DateTime.Now, LogLevel.Info, $"{pid}预处理开始");
+                    LogAsync(DateTime.Now, LogLevel.Information, $"{pid}预处理开始");
 
                     FillSpecs(detectResult.Specs, set.OutputSpec_Pre);
 
@@ -136,7 +132,7 @@ namespace Calnoren.Common.Base
                         // Store the data before Set so a waiting input-mode detection sees the new
                         // values when it wakes.
                         TransmitDatas[set.TransmitOptionNum] = HalconHelper.HTupleToDouble(tool.Item2["OUTPUT_TransmitData"]);
-                        LogAsync(DateTime.Now, LogLevel.Debug, $"获取算法输入数据  {string.Join(",", TransmitDatas[set.TransmitOptionNum])}");
+                        LogAsync(DateTime.Now, LogLevel.Detail, $"获取算法输入数据  {string.Join(",", TransmitDatas[set.TransmitOptionNum])}");
                         _TransmitHandle[set.TransmitOptionNum].Set();
                     }
 
@@ -176,7 +172,7 @@ namespace Calnoren.Common.Base
                         }
                         catch (Exception ex)
                         {
-                            LogAsync(DateTime.Now, LogLevel.Fatal, $"{pid}预处理异常,{ExceptionHelper.GetExceptionMessage(ex)}");
+                            LogAsync(DateTime.Now, LogLevel.Exception, $"{pid}预处理异常,{ExceptionHelper.GetExceptionMessage(ex)}");
                             cropImageSet.PreTreatedFlag = false;
                         }
 
@@ -189,7 +185,7 @@ namespace Calnoren.Common.Base
                             FillSpecResults(detectResult.Specs, HalconHelper.HTupleToDouble(tool.Item2["OUTPUT_Results"]));
                             // Only specs with Enable status count; if there are none, All returns
                             // true and the spec step passes.
-                            cropImageSet.PreTreatedFlag = detectResult.Specs.Where(p => p.SpecStatus == SpecStatus.Enable).All(p => p.SpecResult == SpecStatus.OK);
+                            cropImageSet.PreTreatedFlag = detectResult.Specs.Where(p => p.IsEnabled).All(p => p.MeasureResult == true);
                         }
                         // Defects are read only when both tuples are non-empty and preprocessing,
                         // including specs, passed.
@@ -233,7 +229,7 @@ namespace Calnoren.Common.Base
                             }
 
                             var net = new NetResult();
-                            net.Id = UIDGenerator.Instance.GetUIDWithKey(KEY_NET, NEXT.TENS_AND_LATER, false);
+                            net.Id = UIDGenerator.Instance.GetUIDWithKey(KEY_NET, "", false);
                             net.ParentId = detectResult.Id;
                             net.NetName = Path.GetFileNameWithoutExtension(set.HalconAlgorithemPath_Pre);
 
@@ -246,12 +242,12 @@ namespace Calnoren.Common.Base
                                     break;
                                 }
                                 var d = new DefectDetail();
-                                d.Id = UIDGenerator.Instance.GetUIDWithKey(KEY_DEFECT, NEXT.TENS_AND_LATER, false);
+                                d.Id = UIDGenerator.Instance.GetUIDWithKey(KEY_DEFECT, "", false);
                                 d.ParentIds.Add(net.Id);
                                 d.ClassName = tmpNames[i];
 
                                 var defectStatus = IConfig.DefectSwitchCollection
-                                    .FirstOrDefault(p => p.ClassName == d.ClassName);
+                                    .FirstOrDefault(p => p.DefectName == d.ClassName);
 
                                 // A class switched off in DefectSwitchCollection is skipped
                                 // completely; a class with no switch entry is kept.
@@ -260,8 +256,8 @@ namespace Calnoren.Common.Base
                                     continue;
                                 }
                                 // A class name not found in any net definition gets ClassNo 0.
-                                d.ClassNo = IConfig.NetCollections.SelectMany(x => x.DefectDefinitons)
-                                    .FirstOrDefault(p => p.ClassName == d.ClassName)?.ClassNo ?? 0;
+                                d.ClassNo = IConfig.NetCollections.SelectMany(x => x.DefectList)
+                                    .FirstOrDefault(p => p.ShowName == d.ClassName)?.ClassNo ?? 0;
 
                                 d.Points = new List<PointF>();
                                 var pList = pointsList[i];
@@ -285,10 +281,10 @@ namespace Calnoren.Common.Base
                                 }
                                 //缺陷过滤器(面积等指标过滤)
                                 var filterGroups = IConfig.DefectFilterCollection
-                                .Where(p => p.SourceClass == d.ClassName && p.IsEnable &&
+                                .Where(p => p.DefectName == d.ClassName && p.IsModifyFinalResult &&
                                 (string.IsNullOrWhiteSpace(p.NetName) || p.NetName == net.NetName) &&
                                 (string.IsNullOrWhiteSpace(p.ScriptName) || p.ScriptName == set.HalconAlgorithemPath_Pre))
-                                .GroupBy(p => p.FilterClass)
+                                .GroupBy(p => p.ResultState)
                                 .OrderBy(p => p.Key).ToList();
                                 if (filterGroups.Count > 0)
                                 {
@@ -302,7 +298,7 @@ namespace Calnoren.Common.Base
                                     }
                                 }
                                 //DefectFilter比较特殊，虽然也是过滤器，但有新结果生成，需要单独处理
-                                var dfilter = IConfig.DefectFilterCollection.FirstOrDefault(p => p.NewClassName == d.ClassName && p.IsEnable && (string.IsNullOrWhiteSpace(p.NetName) || p.NetName == net.NetName) && (string.IsNullOrWhiteSpace(p.ScriptName) || p.ScriptName == set.HalconAlgorithemPath_Pre));
+                                var dfilter = IConfig.DefectFilterCollection.FirstOrDefault(p => p.DefectName == d.ClassName && p.IsModifyClassName && (string.IsNullOrWhiteSpace(p.NetName) || p.NetName == net.NetName) && (string.IsNullOrWhiteSpace(p.ScriptName) || p.ScriptName == set.HalconAlgorithemPath_Pre));
                                 if (dfilter != null)
                                 {
                                     if (FilterConditionsHelper.FilterOperation(dfilter.FilterConditionsCollection, d))
@@ -325,7 +321,7 @@ namespace Calnoren.Common.Base
                 sw.Stop();
                 var ms = (int)sw.ElapsedMilliseconds;
                 total += ms;
-                LogAsync(DateTime.Now, LogLevel.Trace, $"{pid}预处理 {(cropImageSet.PreTreatedFlag ? "通过" : "失败")}，耗时：{ms}ms。SpecsResults：{string.Join("；", detectResult.Specs.Select(p => p.ToString()))}");
+                LogAsync(DateTime.Now, LogLevel.Assist, $"{pid}预处理 {(cropImageSet.PreTreatedFlag ? "通过" : "失败")}，耗时：{ms}ms。SpecsResults：{string.Join("；", detectResult.Specs.Select(p => p.ToString()))}");
 
                 #region 网络检测
                 // Each stage runs only if the stage before it finished. Only the first failure
@@ -345,7 +341,7 @@ namespace Calnoren.Common.Base
                 if (detectResult.IsPreTreatDone)
                 {
                     detectResult.IsNetCheckDone = true;
-                    LogAsync(DateTime.Now, LogLevel.Info, $"{pid}网络检测开始");
+                    LogAsync(DateTime.Now, LogLevel.Information, $"{pid}网络检测开始");
                     if (set.NetDefinitions.Count > 0)
                     {
                         // One task runs per net definition and the method waits for all of them,
@@ -353,7 +349,7 @@ namespace Calnoren.Common.Base
                         // time.
                         Task.WaitAll(set.NetDefinitions.Select(netDefinition => Task.Run(() =>
                         {
-                            GetNetResult(set, netDefinition, cropImageSet, detectResult);
+                            RunSingleNetEvaluate(set, detectResult, netDefinition, cropImageSet, detectName).Wait();
                         })).ToArray());
                     }
                 }
@@ -363,7 +359,7 @@ namespace Calnoren.Common.Base
                 // still added to total.
                 if (sw.ElapsedMilliseconds > 10)
                 {
-                    LogAsync(DateTime.Now, LogLevel.Trace, $"{pid}网络检测，耗时：{sw.ElapsedMilliseconds}ms");
+                    LogAsync(DateTime.Now, LogLevel.Assist, $"{pid}网络检测，耗时：{sw.ElapsedMilliseconds}ms");
                 }
                 #endregion
 
@@ -378,7 +374,7 @@ namespace Calnoren.Common.Base
                     // abandoned; IsAfterTreatDone then stays true.
                     if (!string.IsNullOrWhiteSpace(set.HalconAlgorithemPath_After) && !detectResult.NetResults.All(p => p.IsAbandoned))
                     {
-                        LogAsync(DateTime.Now, LogLevel.Info, $"{pid}后处理脚本执行开始");
+                        LogAsync(DateTime.Now, LogLevel.Information, $"{pid}后处理脚本执行开始");
                         var defectNames = new List<string>();
                         var defectPoints = new List<double>();
 
@@ -447,7 +443,7 @@ namespace Calnoren.Common.Base
 
                 if (sw.ElapsedMilliseconds > 10)
                 {
-                    LogAsync(DateTime.Now, LogLevel.Trace, $"{pid}后处理脚本执行耗时：{sw.ElapsedMilliseconds}ms");
+                    LogAsync(DateTime.Now, LogLevel.Assist, $"{pid}后处理脚本执行耗时：{sw.ElapsedMilliseconds}ms");
                 }
                 #endregion
                 if (timeoutConfirm?.IsTimeout ?? false) return;
@@ -471,7 +467,7 @@ namespace Calnoren.Common.Base
                             // staying alive.
                             using (var rootScope = GlobalVar.Container.BeginLifetimeScope())
                             {
-                                device2 = rootScope.Resolve<List<IDevice>>().FirstOrDefault(p => p.Id == set.DetectionSelection_After) as MachineLearningBase;
+                                device2 = rootScope.Resolve<List<IDevice>>().FirstOrDefault(p => p.Id == set.MLSelection_After) as MachineLearningBase;
                             }
                             if (device2 == null)
                             {
@@ -480,7 +476,7 @@ namespace Calnoren.Common.Base
                             }
                             else
                             {
-                                var checkItem2 = device2.IConfig.DetectionConfigs.FirstOrDefault(p => p.Name == set.DetectionItem_After);
+                                var checkItem2 = device2.IConfig.DetectionConfigs.FirstOrDefault(p => p.Id == set.DetectionSelection_After);
                                 if (checkItem2 == null)
                                 {
                                     detectResult.IsAfterTreatDone = false;
@@ -488,7 +484,7 @@ namespace Calnoren.Common.Base
                                 }
                                 else
                                 {
-                                    LogAsync(DateTime.Now, LogLevel.Info, $"{pid}二级网络执行检测开始");
+                                    LogAsync(DateTime.Now, LogLevel.Information, $"{pid}二级网络执行检测开始");
                                     var defectNames = new List<string>();
                                     var defectPoints = new List<double>();
                                     var curCropMatrix = new CropMatrix();
@@ -510,7 +506,7 @@ namespace Calnoren.Common.Base
                                     var newResults = device2.RunMLDetectionSync(set.ImageSourceLevel ==  ImageSourceLevel.CurrentImage ? cropImageSet : imageSet,null,set.DetectionSelection_After, false,new Tuple<List<string>, List<double>>(defectNames, defectPoints), timeoutConfirm);
                                     // If any second-stage result fails, the stage is marked not
                                     // done and the first-stage results are left as they are.
-                                    if (newResults.All(p => p.IsDevicePassed))
+                                    if (newResults.All(p => p.IsPreTreatDone && p.IsNetCheckDone && p.IsAfterTreatDone))
                                     {
                                         var newDetails = newResults.SelectMany(p => p.NetResults).SelectMany(p => p.DetectDetails).ToList();
                                         newDetails.ForEach(d => d.ParentIds = defects.Where(p => !p.IsAbandoned).Select(p => p.Id).ToList());
@@ -566,7 +562,7 @@ namespace Calnoren.Common.Base
                 total += (int)sw.ElapsedMilliseconds;
                 if (sw.ElapsedMilliseconds > 10)
                 {
-                    LogAsync(DateTime.Now, LogLevel.Trace, $"{pid}二级网络执行耗时：{sw.ElapsedMilliseconds}ms");
+                    LogAsync(DateTime.Now, LogLevel.Assist, $"{pid}二级网络执行耗时：{sw.ElapsedMilliseconds}ms");
                 }
 
                 sw.Restart();
@@ -585,13 +581,13 @@ namespace Calnoren.Common.Base
                 SaveCropImageAndRecordAsync(set, resultWithoutImage, cropImageSet, specResultList, exceptionMessage, extraFolder, imagepath);
                 sw.Stop();
                 total += (int)sw.ElapsedMilliseconds;
-                LogAsync(DateTime.Now, LogLevel.Trace, $"{pid}完整检测耗时：{total}ms");
+                LogAsync(DateTime.Now, LogLevel.Assist, $"{pid}完整检测耗时：{total}ms");
                 #endregion
 
             }
             catch (Exception ex)
             {
-                LogAsync(DateTime.Now, LogLevel.Fatal, $"{pid}切图检测异常，{ExceptionHelper.GetExceptionMessage(ex)}");
+                LogAsync(DateTime.Now, LogLevel.Exception, $"{pid}切图检测异常，{ExceptionHelper.GetExceptionMessage(ex)}");
             }
 
         }

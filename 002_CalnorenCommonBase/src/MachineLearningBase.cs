@@ -12,16 +12,12 @@ using System.Linq;
 
 namespace Calnoren.Common.Base
 {
-    public abstract class MachineLearningBase : DeviceBase, IHalconToolResetter
+    public abstract partial class MachineLearningBase : DeviceBase, IHalconToolResetter
     {
         protected abstract void InitialMLVisionTools();
         private const string KEY_NET = "NetResult";
         private const string KEY_DEFECT = "Defect";
-
-        protected Dictionary<string, ToolPool<IMLVisionTool>> MLVisionToolCollection;
-        protected Dictionary<string, ToolPool<HDevEngineTool>> HalconToolCollection;
-
-        private CSVHelper CSVHelper;
+        private const string KEY_DETECTION = "Detection";
 
         private const string Product_CSV_Head = "检测时间,产品编号,产品索引,检测项,检测结果,预处理结果,标准检测结果,网络检测结果,缺陷明细";
         private const string Part_CSV_Head = "检测时间,产品编号,缺陷编号,缺陷父级编号,备注,检测项,已放弃,网络名称,图片索引,最终结果,网络检测结果,缺陷名称,长度,高度,可能性,不确定性,缺陷面积,切图检测面积,实际面积,X,Y";
@@ -107,6 +103,23 @@ namespace Calnoren.Common.Base
                         break;
                     }
                 }
+            });
+        }
+
+        /// <summary>
+        /// Builds one script tool pool per HALCON script path of the process config, sized by the
+        /// HalconTool device's pool setting (defaults when there is none). The process registers it
+        /// before the container is built, so that Start can resolve it:
+        /// GlobalVar.Builder.Register(c => MachineLearningBase.CreateHalconToolPools(c.Resolve&lt;IProcessConfig&gt;())).SingleInstance();
+        /// </summary>
+        public static Dictionary<string, ToolPool<HDevEngineTool>> CreateHalconToolPools(IProcessConfig config)
+        {
+            var setting = config.DeviceConfigs.OfType<HalconAlgorithemToolInitialConfig>().FirstOrDefault()?.HalconToolPoolSetting ?? new ToolPoolSetting();
+            return config.GetHalconToolPathList().Distinct().ToDictionary(p => p, p =>
+            {
+                var pool = new ToolPool<HDevEngineTool>();
+                pool.Initial<HDevEngineTool>(setting.InitialNum, setting.MaxNum, setting.RecycleThreshold, setting.IsLockAvaiable, new object[] { new HalconToolParam { AlgorithemPath = p } });
+                return pool;
             });
         }
 

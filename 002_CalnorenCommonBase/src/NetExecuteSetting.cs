@@ -127,6 +127,12 @@ namespace Calnoren.Common.Base
         [ResDisplayName("调用后清空数据")]
         public bool ClearTransmit { get; set; } = true;
 
+        /// <summary>
+        /// 本次执行的停留时间设置，运行时由检测流程写入
+        /// </summary>
+        [Newtonsoft.Json.JsonIgnore, Browsable(false)]
+        public AutoWaitConfirm WaitTime { get; set; }
+
         public override string ToString()
         {
             return GetDisplayText();

@@ -12,5 +12,23 @@ namespace Calnoren.Common.Model
         public object InputObj { get; set; }
         public object ResultObj { get; set; }
         public bool IsTimeout { get; set; } = false;
+
+        /// <summary>
+        /// 是否启用检测最短耗时等待（关闭时不等待）
+        /// </summary>
+        public bool IsEnabled { get; set; } = false;
+        /// <summary>
+        /// 检测耗时判断值，单位ms
+        /// </summary>
+        public int DefectTime { get; set; }
+        /// <summary>
+        /// 检测总耗时随机取值的下限和上限，单位ms
+        /// </summary>
+        public int DefectTimeMin { get; set; }
+        public int DefectTimeMax { get; set; }
+        /// <summary>
+        /// 等待超过该值时记录超时警告，单位ms
+        /// </summary>
+        public int TimeoutWaring { get; set; }
     }
 }

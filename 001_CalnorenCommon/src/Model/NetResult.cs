@@ -53,6 +53,14 @@ namespace Calnoren.Common.Model
         public AutoResetEvent CompleteResultHandle = new AutoResetEvent(false);
 
         /// <summary>
+        /// 结果已保存：通过CompleteResultHandle通知等待该结果的线程
+        /// </summary>
+        public void Save()
+        {
+            CompleteResultHandle.Set();
+        }
+
+        /// <summary>
         /// With no defects, or only abandoned ones, the result is OK. Otherwise the lowest
         /// ResultState value among the remaining defects wins, so the enum's member order decides
         /// which verdict dominates.
