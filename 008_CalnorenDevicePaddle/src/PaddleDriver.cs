@@ -6,9 +6,20 @@ using System.Linq;
 
 namespace Calnoren.Device.Paddle
 {
-    [DeviceAttribute("Paddle", "飞桨平台", EnumHelper.DeviceAttributeType.Driver)]
+    [DeviceAttribute("Paddle", "飞桨平台", EnumHelper.DeviceAttributeType.Device)]
     public class PaddleDriver : MachineLearningBase
     {
+        /// <summary>
+        /// Nothing in this code hands the driver a queue of images to loop over (detection runs
+        /// through RunMLDetectionSync/Async and Run), so the loop versions have no work.
+        /// </summary>
+        public override void CheckImage()
+        {
+        }
+
+        public override void CheckImageWithTimeout()
+        {
+        }
 
         /// <summary>
         /// Rebuilds every pool from the current config. Old tools are closed first so their model

@@ -43,7 +43,7 @@ namespace Calnoren.Device.Paddle
         /// <param name="optim_input_shape">模型最优输入尺寸</param>
         /// <param name="precision">执行精度</param>
         /// <param name="min_subgraph_size">最小子图</param>
-        [DllImport("model_infer.dll", EntryPoint = "InitModel")]
+        [DllImport("model_infer.dll", EntryPoint = "InitModel_TRT")]
         public static extern IntPtr InitModel_TRT(string model_type, string model_filename, string params_filename, string cfg_file, bool use_gpu, int gpu_id, ref Byte paddlex_model_type, IntPtr min_input_shape, IntPtr max_input_shape, IntPtr optim_input_shape, Int32 precision, int min_subgraph_size);
 
         /// <summary>

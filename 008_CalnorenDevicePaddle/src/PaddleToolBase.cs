@@ -21,7 +21,7 @@ namespace Calnoren.Device.Paddle
 
         public abstract NetResult Run(byte[] imgData, int width, int height, int channel);
         /// <summary>
-        /// This array is private and no code shown reads it.
+        /// Load passes it to the library, which writes the kind of a PaddleX model here.
         /// </summary>
         byte[] paddlex_model_type = new byte[10];
 

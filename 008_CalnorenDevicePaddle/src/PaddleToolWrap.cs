@@ -38,7 +38,10 @@ namespace Calnoren.Device.Paddle
 
         public event Action<IPoolTool> OnPriorityChanged;
         public event Action<IPoolTool> OnToolRunDone;
-        public void Close() { ToolBase.Close(); }
+        /// <summary>
+        /// Ends the worker loop, then releases the model once no Run is in flight.
+        /// </summary>
+        public void Close() { lock (_runLock) { IsCreated = false; _runHandleBefore.Set(); ToolBase.Close(); } }
         /// <summary>
         /// The priority event fires only on a real change, so setting the same value twice does not
         /// reorder the pool.
@@ -101,7 +104,17 @@ namespace Calnoren.Device.Paddle
                             // the event lets the loop exit without running on stale data.
                             if (IsCreated)//在WaitOne释放了后
                             {
-                                _result = ToolBase.Run(_runImage, _width, _height, _channel);
+                                // A failed inference gives a null result, like a failed native
+                                // call, and the loop stays alive for the next Run.
+                                try
+                                {
+                                    _result = ToolBase.Run(_runImage, _width, _height, _channel);
+                                }
+                                catch (Exception ex)
+                                {
+                                    _result = null;
+                                    CommonLogger.LogAsync(DateTime.Now, EnumHelper.LogLevel.Exception, $"{NetName} GPU:{GPUNum}推理异常，{ExceptionHelper.GetExceptionMessage(ex)}");
+                                }
                                 _runHandleAfter.Set();//检测推理完成
                             }
                         }
@@ -245,8 +258,7 @@ namespace Calnoren.Device.Paddle
                 _channel = channel;
                 _runHandleAfter.Reset();
                 _runHandleBefore.Set();
-                // This blocks until the worker finishes. If Run throws on the worker, the thread
-                // ends, the event is never set, and this call waits forever.
+                // This blocks until the worker finishes; a Run that throws on the worker gives null.
                 _runHandleAfter.WaitOne();
                 result = _result;
             }

@@ -32,7 +32,7 @@ namespace Calnoren.Device.Paddle
             else
             {
                 stopwatch.Stop();
-                CommonLogger.LogAsync(DateTime.Now, EnumHelper.LogLevel.Info, $"{NetName} GPU:{GPUNum}实际网络检测耗时{stopwatch.ElapsedMilliseconds}ms");
+                CommonLogger.LogAsync(DateTime.Now, EnumHelper.LogLevel.Information, $"{NetName} GPU:{GPUNum}实际网络检测耗时{stopwatch.ElapsedMilliseconds}ms");
                 stopwatch.Restart();
                 DefectDetail detail = new DefectDetail();
                 detail.ClassName = Encoding.Default.GetString(className, 0, className.Length).Split('\0')[0];
@@ -52,7 +52,7 @@ namespace Calnoren.Device.Paddle
                 detail.Points = new List<PointF>(detail.Rect.GetPoints());
                 result.DetectDetails.Add(detail);
                 stopwatch.Stop();
-                CommonLogger.LogAsync(DateTime.Now, EnumHelper.LogLevel.Info, $"{NetName} GPU:{GPUNum}实际网络检测后处理耗时{stopwatch.ElapsedMilliseconds}ms");
+                CommonLogger.LogAsync(DateTime.Now, EnumHelper.LogLevel.Information, $"{NetName} GPU:{GPUNum}实际网络检测后处理耗时{stopwatch.ElapsedMilliseconds}ms");
                 return result;
             }
 

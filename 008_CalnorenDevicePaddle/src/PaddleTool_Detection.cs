@@ -35,9 +35,8 @@ namespace Calnoren.Device.Paddle
             else
             {
                 stopwatch.Stop();
-                CommonLogger.LogAsync(DateTime.Now, EnumHelper.LogLevel.Info, $"{NetName} GPU:{GPUNum}实际网络检测耗时{stopwatch.ElapsedMilliseconds}ms");
+                CommonLogger.LogAsync(DateTime.Now, EnumHelper.LogLevel.Information, $"{NetName} GPU:{GPUNum}实际网络检测耗时{stopwatch.ElapsedMilliseconds}ms");
                 stopwatch.Restart();
-                var buckets = new Dictionary<Rectangle, PointListWithMatchFlag>();
                 List<int> list = new List<int>();
                 for (int i = 0; i < num[0]; i++)
                 {
@@ -56,7 +55,7 @@ namespace Calnoren.Device.Paddle
                     result.DetectDetails.Add(rect);
                 }
                 stopwatch.Stop();
-                CommonLogger.LogAsync(DateTime.Now, EnumHelper.LogLevel.Info, $"{NetName} GPU:{GPUNum}实际网络检测后处理耗时{stopwatch.ElapsedMilliseconds}ms");
+                CommonLogger.LogAsync(DateTime.Now, EnumHelper.LogLevel.Information, $"{NetName} GPU:{GPUNum}实际网络检测后处理耗时{stopwatch.ElapsedMilliseconds}ms");
                 return result;
 
             }
