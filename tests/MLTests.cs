@@ -1,0 +1,204 @@
+using System.Drawing.Imaging;
+using Autofac;
+using Calnoren.Common.Base;
+using Calnoren.Common.Interface;
+using Calnoren.Common.Model;
+using Calnoren.Device.Paddle;
+using Calnoren.UI.Model.Winform;
+using Xunit;
+using NetType = Calnoren.Device.Paddle.NetType;
+using static Calnoren.Common.Helper.EnumHelper;
+using static Calnoren.Tests.CommonTests;
+
+namespace System.Runtime.CompilerServices
+{
+    [AttributeUsage(AttributeTargets.Method)]
+    internal sealed class ModuleInitializerAttribute : Attribute { }
+}
+
+namespace Calnoren.Tests
+{
+    /// <summary>
+    /// Paddle ML device (002 MachineLearningBase, 008 driver) on the model_infer stand-in, which
+    /// marks dark regions (grey below 64) and classifies by mean grey.
+    /// </summary>
+    public class MLTests
+    {
+        /// <summary>
+        /// What the process registers before the container is first built: its devices and the
+        /// HALCON script tool pools (no scripts are configured here).
+        /// </summary>
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void RegisterLikeTheProcess()
+        {
+            GlobalVar.Builder.RegisterInstance(new List<IDevice>());
+            GlobalVar.Builder.RegisterInstance(new Dictionary<string, ToolPool<HDevEngineTool>>());
+        }
+
+        /// <summary>Lets a test hold the pooled tool of a net.</summary>
+        internal class HoldingPaddle : PaddleDriver
+        {
+            public IMLVisionTool Take(string net) => MLVisionToolCollection[net].GetCurrentTool();
+        }
+
+        internal class MemoryCamera : CameraBase
+        {
+            public Bitmap Image;
+            public IOperationConfig Uploaded;
+            public override IImageSet Snapshot(IOperationConfig config)
+            {
+                base.Snapshot(config);
+                return new ImageSet { HImage = Image.ConvertRGBImageToHImage() };
+            }
+            public override void Snapshot() { }
+            public override IOperationConfig GetOperationConfigFromDevice() => Uploaded;
+            public override void UploadOperationConfig(IOperationConfig config) => Uploaded = config;
+            protected override void Init() { }
+            protected override void Pause() { }
+            protected override void Resume() { }
+        }
+
+        /// <summary>Light 64x48 image with dark rectangles 10x8 at (5,5) and 6x6 at (40,30).</summary>
+        internal static Bitmap NewImage(int light = 200)
+        {
+            var bmp = new Bitmap(64, 48, PixelFormat.Format24bppRgb);
+            using var g = Graphics.FromImage(bmp);
+            g.Clear(Color.FromArgb(light, light, light));
+            g.FillRectangle(Brushes.Black, 5, 5, 10, 8);
+            g.FillRectangle(Brushes.Black, 40, 30, 6, 6);
+            return bmp;
+        }
+
+        /// <summary>
+        /// An opened Paddle device with nets Cls, Det, Seg (model files in their folders) and
+        /// Missing (empty folder), one tool each; detection "D1" runs Det on the whole image.
+        /// </summary>
+        internal static HoldingPaddle NewPaddle(string dir, out DetectionConfig detection)
+        {
+            PaddleNetDefinition Net(string name, NetType type, params string[] files)
+            {
+                var folder = Directory.CreateDirectory(Path.Combine(dir, name)).FullName;
+                files.ToList().ForEach(f => File.WriteAllText(Path.Combine(folder, f), ""));
+                return new PaddleNetDefinition
+                {
+                    Name = name, IsEnabled = true, ConfigFolder = folder, DetectionNetType = type, IsPaddleXMode = false,
+                    DefectList = { new DefectDefinition { ClassNo = type == NetType.det ? 0 : 1, DefectName = "Dark" } },
+                };
+            }
+            var model = new[] { "m.pdmodel", "m.pdiparams", "m.yml" };
+            detection = new DetectionConfig
+            {
+                Name = "D1", IsEnabled = true,
+                NetExecuteSettingCollection = { new NetExecuteSetting { Name = "N1", NetDefinitions = { new NetDefinitionWrap { NetDefinitionName = "Det" } } } },
+            };
+            detection.DefectImageSaveOption.IsSaveOriginImage = detection.DefectImageSaveOption.IsSaveImageWithDefects = true;
+            detection.NetExecuteSettingCollection[0].DefectImageSaveOption.IsSaveOriginImage = true;
+            var config = new PaddleInitialConfig
+            {
+                Name = "Paddle1", GPUNums = 0, LogPath = dir, ImageFolder = Path.Combine(dir, "img"), DetectionTimeout = 5000,
+                NetToolPoolSetting = { MaxNum = 1 }, DetectionConfigs = { detection },
+                NetCollections = { Net("Cls", NetType.clas, model), Net("Det", NetType.det, model), Net("Seg", NetType.seg, model), Net("Missing", NetType.det) },
+            };
+            var ml = new HoldingPaddle { InitialConfig = config };
+            ml.StateChange(DeviceState.DSInit);
+            ml.StateChange(DeviceState.DSOpen);
+            return ml;
+        }
+
+        static List<DefectDetail> Defects(List<DetectResult> results) =>
+            results.SelectMany(r => r.NetResults.SelectMany(n => n.DetectDetails)).ToList();
+
+        [Fact]
+        public void StartLoadsTheNetsAndRunNetEvaluateClassifiesDetectsAndSegments()
+        {
+            var ml = NewPaddle(NewTempDir(), out _);
+            Assert.Equal(DeviceState.DSOpen, ml.CurrentState);
+            using var image = NewImage();
+            using var darkImage = NewImage(60);
+            var hImage = image.ConvertRGBImageToHImage();
+            Assert.Equal("OK", Assert.Single(ml.RunNetEvaluate("Cls", hImage).DetectDetails).ClassName);
+            Assert.Equal("Dark", Assert.Single(ml.RunNetEvaluate("Cls", darkImage.ConvertRGBImageToHImage()).DetectDetails).ClassName);
+            var boxes = ml.RunNetEvaluate("Det", hImage).DetectDetails.Select(d => (d.ClassName, d.Rect.X, d.Rect.Y, d.Rect.Width, d.Rect.Height));
+            Assert.Equal(new[] { ("Dark", 5f, 5f, 10f, 8f), ("Dark", 40f, 30f, 6f, 6f) }, boxes);
+            Assert.Equal(10 * 8 + 6 * 6, Assert.Single(ml.RunNetEvaluate("Seg", hImage).DetectDetails).Area);
+
+            // an inference that throws gives null and its tool keeps working
+            var failed = Task.Run(() => ((PaddleToolWrap)ml.Take("Seg")).Run(new byte[0], 0, 0, 1));
+            Assert.True(failed.Wait(10000));
+            Assert.Null(failed.Result);
+            Assert.Single(ml.RunNetEvaluate("Seg", hImage).DetectDetails);
+            // a net without model files has no tool
+            Assert.Null(ml.RunNetEvaluate("Missing", hImage));
+            ml.StateChange(DeviceState.DSClose);
+            Assert.Equal(DeviceState.DSClose, ml.CurrentState);
+        }
+
+        [Fact]
+        public void RunMLDetectionSyncGivesResultsDisplaySavedImagesAndCsvRows()
+        {
+            var dir = NewTempDir();
+            var ml = NewPaddle(dir, out var detection);
+            List<IShapeElement> shapes = null;
+            var shown = new ManualResetEvent(false);
+            ml.OnDetectionDisplay += (id, results, imageId, bitmap, pids, elements, info) => { shapes = elements; shown.Set(); };
+            using var image = NewImage();
+            var result = Assert.Single(ml.RunMLDetectionSync(new ImageSet { HImage = image.ConvertRGBImageToHImage(), PID = "P1" }, detectionId: detection.Id));
+            Assert.Equal(("P1", "D1", ResultState.NG), (result.PID, result.DetectionName, result.ResultState));
+            Assert.Equal(2, Defects(new List<DetectResult> { result }).Count);
+            Assert.True(shown.WaitOne(10000));
+            Assert.Equal(2, shapes.OfType<PolygonResultDisplay>().Count());
+
+            var day = DateTime.Now.ToString("yyyyMMdd");
+            Assert.True(WaitFor(() => Directory.GetFiles(Path.Combine(dir, "img", day), "P1_D1_*_NG*").Length == 3)); // whole image, its copy with the defects drawn, the crop
+            string Csv(string name) { var f = Path.Combine(dir, day, $"Paddle1_{name}_{day}.csv"); return File.Exists(f) ? File.ReadAllText(f) : ""; }
+            Assert.True(WaitFor(() => Csv("ProductResult").Contains(",P1,,D1,NG")));
+            Assert.True(WaitFor(() => Csv("DetectionRecord").Split('\n').Count(l => l.Contains("Dark")) == 2));
+
+            // a net setting id runs that net alone; the extra folder takes its images
+            var single = ml.RunMLDetectionSync(new ImageSet { HImage = image.ConvertRGBImageToHImage(), PID = "P2" }, detectionId: detection.NetExecuteSettingCollection[0].Id, extraFolder: "extra");
+            Assert.Equal("N1", Assert.Single(single).DetectionName);
+            Assert.True(WaitFor(() => Directory.Exists(Path.Combine(dir, "img", day, "extra")) && Directory.GetFiles(Path.Combine(dir, "img", day, "extra"), "P2_*").Length == 1));
+            // a second-level device (another ML device of the process) checks the defects again
+            var second = NewPaddle(NewTempDir(), out var secondDetection);
+            GlobalVar.Container.Resolve<List<IDevice>>().Add(second);
+            detection.NetExecuteSettingCollection[0].MLSelection_After = second.Id;
+            detection.NetExecuteSettingCollection[0].DetectionSelection_After = secondDetection.Id;
+            result = Assert.Single(ml.RunMLDetectionSync(new ImageSet { HImage = image.ConvertRGBImageToHImage() }, detectionId: detection.Id));
+            Assert.Equal(("D1", 2, ResultState.NG), (result.NetResults.Single().NetName, result.NetResults.Single().DetectDetails.Count, result.ResultState));
+            // an unknown detection gives an NG result
+            Assert.Equal(ResultState.NG, Assert.Single(ml.RunMLDetectionSync(new ImageSet { HImage = image.ConvertRGBImageToHImage() }, detectionId: "none")).ResultState);
+        }
+
+        [Fact]
+        public void RunMLDetectionAsyncGivesNullAfterTheConfiguredTimeout()
+        {
+            var ml = NewPaddle(NewTempDir(), out var detection);
+            using var image = NewImage();
+            ml.IConfig.DetectionTimeout = 300;
+            var held = ml.Take("Det");
+            var watch = System.Diagnostics.Stopwatch.StartNew();
+            Assert.Null(ml.RunMLDetectionAsync(new ImageSet { HImage = image.ConvertRGBImageToHImage() }, null, detection.Id).Result);
+            Assert.InRange(watch.ElapsedMilliseconds, 300, 5000);
+            held.Run(image);
+            ml.IConfig.DetectionTimeout = 5000;
+            var results = ml.RunMLDetectionAsync(new ImageSet { HImage = image.ConvertRGBImageToHImage() }, null, detection.Id).Result;
+            Assert.Equal(2, Defects(results).Count);
+        }
+
+        [Fact]
+        public void RunTakesTheImageFromTheCameraOfTheOpConfig()
+        {
+            var ml = NewPaddle(NewTempDir(), out var detection);
+            using var image = NewImage();
+            var camera = new MemoryCamera { InitialConfig = new CameraInitialConfigBase { Name = "Cam" }, Image = image };
+            GlobalVar.Container.Resolve<List<IDevice>>().Add(camera);
+            var cameraOp = new CameraOperationConfigBase();
+            var response = ml.Run(new PaddleOperationConfig { CameraId = camera.Id, CameraOpConfig = cameraOp, DetectionId = detection.Id });
+            Assert.Equal(1, response.Result);
+            Assert.Same(cameraOp, camera.Uploaded);
+            Assert.Equal(2, Defects((List<DetectResult>)response.DataObj).Count);
+            // no such camera: the run fails
+            Assert.Equal(-1, ml.Run(new PaddleOperationConfig { CameraId = "none", DetectionId = detection.Id }).Result);
+        }
+    }
+}
