@@ -10,12 +10,6 @@ using NetType = Calnoren.Device.Paddle.NetType;
 using static Calnoren.Common.Helper.EnumHelper;
 using static Calnoren.Tests.CommonTests;
 
-namespace System.Runtime.CompilerServices
-{
-    [AttributeUsage(AttributeTargets.Method)]
-    internal sealed class ModuleInitializerAttribute : Attribute { }
-}
-
 namespace Calnoren.Tests
 {
     /// <summary>

@@ -102,6 +102,7 @@ namespace Calnoren.Common.Base
                     GlobalVar.Builder.Register(c => current.IConfig).As<IProcessConfig>();
                     GlobalVar.Builder.Register(c => current.DeviceCollection).As<List<IDevice>>();
                     GlobalVar.Builder.Register(c => current.ProcessMethodCollection).As<List<ProcessMethodAttribute>>();
+                    GlobalVar.Builder.Register(c => MachineLearningBase.CreateHalconToolPools(current.IConfig));
                     isRegistered = true;
                 }
             }
