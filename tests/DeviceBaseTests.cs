@@ -40,6 +40,8 @@ namespace Calnoren.Tests
             device.StateChange(DeviceState.DSOpen);
             using var remote = peer.AcceptTcpClient();
             var stream = remote.GetStream();
+            // the connect callback has run (it sets DSOpen itself, which would undo a pause made before it)
+            Assert.True(WaitFor(() => device.WriteAndRead("", out _, out _)));
             device.StateChange(DeviceState.DSPause);
             device.StateChange(DeviceState.DSOpen);
             // resuming does not connect again
