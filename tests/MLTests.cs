@@ -18,17 +18,6 @@ namespace Calnoren.Tests
     /// </summary>
     public class MLTests
     {
-        /// <summary>
-        /// What the process registers before the container is first built: its devices and the
-        /// HALCON script tool pools (no scripts are configured here).
-        /// </summary>
-        [System.Runtime.CompilerServices.ModuleInitializer]
-        internal static void RegisterLikeTheProcess()
-        {
-            GlobalVar.Builder.RegisterInstance(new List<IDevice>());
-            GlobalVar.Builder.RegisterInstance(new Dictionary<string, ToolPool<HDevEngineTool>>());
-        }
-
         /// <summary>Lets a test hold the pooled tool of a net.</summary>
         internal class HoldingPaddle : PaddleDriver
         {
