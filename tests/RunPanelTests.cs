@@ -4,6 +4,7 @@ using Calnoren.Common.Base;
 using Calnoren.Common.Helper;
 using Calnoren.Common.Interface;
 using Calnoren.Common.Model;
+using Calnoren.Device.Paddle;
 using Calnoren.UI.Device.Winform;
 using Calnoren.UI.Model.Winform;
 using Xunit;
@@ -121,6 +122,24 @@ namespace Calnoren.Tests
             Assert.Equal("连续采集", continuous.Text);
             // closed as the main window closes it: its canvas, which hears every element's state
             // change, no longer invokes onto this test's thread
+            panel.Dispose();
+        }
+
+        [Fact]
+        public void MLPanelDetectsAnImageAndShowsTheResultBoxes()
+        {
+            var ml = MLTests.NewPaddle(NewTempDir(), out _);
+            var panel = Assert.IsType<PaddleRunCtrl>(UIFactory.GetRunCtrl(ml));
+            _ = panel.Handle;
+            var canvas = Field<CanvasImage>(panel, "canvas");
+            var message = Field<Label>(panel, "lblMessage");
+            // what the offline button does with the image the operator picked
+            using var image = MLTests.NewImage();
+            typeof(CtrlMLRunBase).GetMethod("Detect", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(panel, new object[] { image.ConvertRGBImageToHImage() });
+            Assert.True(WaitFor(() => { Application.DoEvents(); return canvas.MAP != null && message.Text != ""; }));
+            Assert.Equal("D1 NG", message.Text);
+            Assert.Equal(64, canvas.MAP.Width);
+            Assert.Equal(2, canvas.Elements.OfType<PolygonResultDisplay>().Count());
             panel.Dispose();
         }
 
