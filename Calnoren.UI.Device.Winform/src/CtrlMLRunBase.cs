@@ -50,32 +50,40 @@ namespace Calnoren.UI.Device.Winform
         /// <summary>
         /// 选择离线图片，再用所选检测配置检测
         /// </summary>
-        private async void btnOffline_Click(object sender, EventArgs e)
+        private void btnOffline_Click(object sender, EventArgs e)
         {
             using var frm = new OfflineImageFrm();
             if (frm.ShowDialog(this) == DialogResult.OK)
             {
-                await Detect(frm.HImg);
+                Detect(frm.HImg);
             }
         }
 
         /// <summary>
-        /// 在后台线程检测（检测内部等待的任务不能回到被占住的界面线程），提示每个产品的结果
+        /// 在后台线程检测（检测内部等待的任务不能回到被占住的界面线程），再在界面线程提示每个产品的结果
         /// </summary>
-        private async Task Detect(HImage image)
+        private void Detect(HImage image)
         {
             string detectionId = (cboDetection.SelectedItem as DetectionConfig)?.Id;
             btnOffline.Enabled = false;
-            try
+            Task.Run(() =>
             {
-                var results = await Task.Run(() => ML.RunMLDetectionSync(new ImageSet { HImage = image }, detectionId: detectionId, isDisposeImage: true));
-                lblMessage.Text = string.Join("; ", (results ?? new List<DetectResult>()).Select(r => $"{r.DetectionName} {r.ResultState}"));
-            }
-            catch (Exception ex)
-            {
-                lblMessage.Text = ExceptionHelper.GetExceptionMessage(ex);
-            }
-            btnOffline.Enabled = true;
+                string message;
+                try
+                {
+                    var results = ML.RunMLDetectionSync(new ImageSet { HImage = image }, detectionId: detectionId, isDisposeImage: true);
+                    message = string.Join("; ", (results ?? new List<DetectResult>()).Select(r => $"{r.DetectionName} {r.ResultState}"));
+                }
+                catch (Exception ex)
+                {
+                    message = ExceptionHelper.GetExceptionMessage(ex);
+                }
+                BeginInvoke(new Action(() =>
+                {
+                    lblMessage.Text = message;
+                    btnOffline.Enabled = true;
+                }));
+            });
         }
 
         public override void OnCustomizedDispose()
