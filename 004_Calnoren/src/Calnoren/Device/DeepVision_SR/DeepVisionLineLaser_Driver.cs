@@ -371,9 +371,10 @@ namespace Calnoren.Device.DeepVision_SR
 
             if (imagesetflag)
             {
-                imageSet.HImage = hImage;
                 LaserScanParam laserScanParam = new LaserScanParam() { Resolution_X = xPixth };
                 (imageSet as DualImageSet).ImageData = JsonConvert.SerializeObject(laserScanParam);
+                // Snapshot takes a queued set as ready once its HImage is set, so that comes last.
+                imageSet.HImage = hImage;
                 // Signalled only after HImage is assigned, so a woken Snapshot finds a ready set.
                 _snapHandle.Set();
                 if (IIConfig.AcquisitionMode == AcquisitionMode.PassiveMode)//被动取图需要主动输出
