@@ -377,6 +377,7 @@ namespace Calnoren.Device.InsCamera
 
                 ClearImageBufferQueue();
                 base.Snapshot(config);
+                _snapHandle.Reset();
                 InsCHVSCamera.InsCHVS_Cmd_Start_NET(CamHandle);//触发取图
                 LogAsync(DateTime.Now, EnumHelper.LogLevel.Information, $"{Name}相机软触发取图");
                 LogAsync(DateTime.Now, EnumHelper.LogLevel.Action, $"{Name}图片软触发完成");
@@ -384,9 +385,10 @@ namespace Calnoren.Device.InsCamera
 
             LogAsync(DateTime.Now, EnumHelper.LogLevel.Information, $"{Name}开始主动取图，当前缓存数量{ImageSetQueue.Count}");
 
-            // The handle is reset before the queue is checked, so only a frame arriving after this
-            // point can release the wait below.
-            _snapHandle.Reset();//触碰主动取图动作
+            // The handle is reset before the queue is checked (before the soft trigger, whose frame
+            // may come first), so only a frame arriving after this point can release the wait below.
+            if (this.IIConfig.TriggerSource != InsTriggerSource.Software)
+                _snapHandle.Reset();//触碰主动取图动作
 
             IImageSet iSet = null;
             lock (ImageQueueLock) // 阻塞相机取图
