@@ -61,5 +61,23 @@ namespace Calnoren.Tests
             }
             Assert.All(process.DeviceCollection, d => Assert.Equal(DeviceState.DSClose, d.CurrentState));
         }
+
+        [Fact]
+        public void ADeviceThatFailsInitStaysInExceptionWhileTheOthersOpenAndClose()
+        {
+            // no camera answers at that address, so the camera's Init fails
+            var camera = ConfigFactory.GetInitialConfig("HikCamera");
+            (camera.Id, camera.DriverType, camera.IsEnabled, ((CameraInitialConfigBase)camera).CameraIP) = ("HIK", "HikCamera", true, "127.0.0.2");
+            var card = ConfigFactory.GetInitialConfig("AdlinkIO");
+            (card.Id, card.DriverType, card.IsEnabled) = ("IO", "AdlinkIO", true);
+            var process = ProcessFactory.CreateStationProcess(StationProcess.PROCESSCODE, "Offline", out _);
+            process.IConfig = new StationProcessConfig { IsLogEnabled = false, CameraConfigCollection = { camera }, DeviceConfigs = { card } };
+            process.InitialProcess();
+            process.Open();
+            Assert.Equal(DeviceState.DSExcept, process.DeviceCollection[0].CurrentState);
+            Assert.Equal(DeviceState.DSOpen, process.DeviceCollection[1].CurrentState);
+            process.Close();
+            Assert.Equal(DeviceState.DSClose, process.DeviceCollection[1].CurrentState);
+        }
     }
 }

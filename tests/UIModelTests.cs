@@ -292,6 +292,30 @@ namespace Calnoren.Tests
             Assert.Equal(1, page.Updates);
         }
 
+        [Fact]
+        public void OfflineImageDialogGivenAFileThatIsNoImageEndsCancelled()
+        {
+            var file = Path.Combine(CommonTests.NewTempDir(), "notes.txt");
+            File.WriteAllText(file, "no image");
+            using var frm = new Calnoren.UI.Model.Winform.Dialog.OfflineImageFrm();
+            ((OpenFileDialog)typeof(Calnoren.UI.Model.Winform.Dialog.OfflineImageFrm).GetField("openFileDialog", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(frm)).FileName = file;
+            // the operator accepts the file dialog, then the message that the file is no image
+            var answered = new List<string>();
+            using var timer = new System.Windows.Forms.Timer { Interval = 200 };
+            timer.Tick += (s, e) =>
+            {
+                if (Application.OpenForms.Cast<Form>().LastOrDefault() is Form top && top != frm)
+                {
+                    answered.Add(top.GetType().Name);
+                    top.AcceptButton.PerformClick();
+                }
+            };
+            timer.Start();
+            Assert.Equal(DialogResult.Cancel, frm.ShowDialog());
+            Assert.Null(frm.HImg);
+            Assert.Equal(new[] { "DialogForm", "MessageBoxForm" }, answered);
+        }
+
         private class NullProxy : RealProxy
         {
             public NullProxy() : base(typeof(IProcess)) { }

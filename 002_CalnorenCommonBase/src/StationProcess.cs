@@ -130,7 +130,8 @@ namespace Calnoren.Common.Base
 
         public void Open(bool isServiceMode = false)
         {
-            DeviceCollection.ForEach(d => d.StateChange(DeviceState.DSOpen));
+            // 初始化失败的设备留在异常状态（原因已记入其日志），不妨碍其他设备打开
+            DeviceCollection.Where(d => d.CurrentState != DeviceState.DSExcept).ToList().ForEach(d => d.StateChange(DeviceState.DSOpen));
             SetProcessState(DeviceState.DSOpen);
         }
 

@@ -23,10 +23,13 @@ namespace Calnoren.UI.Device.Winform
         }
 
         /// <summary>
-        /// 在相机线程上拷贝显示图片（相机随后可能保存原图），再交给界面线程显示
+        /// 在相机线程上拷贝显示图片（相机随后可能保存原图），再交给界面线程显示；
+        /// 控件尚无窗口句柄（其页面还未显示）时没有界面线程可交，略过这一张
         /// </summary>
         private void Camera_OnShowImageOutput(IDevice device, IImageSet imageSet)
         {
+            if (!IsHandleCreated)
+                return;
             Bitmap image = new Bitmap(imageSet.ShowImage);
             if (InvokeRequired)
                 BeginInvoke(new Action(() => ShowImage(image)));

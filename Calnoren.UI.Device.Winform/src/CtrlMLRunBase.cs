@@ -28,10 +28,12 @@ namespace Calnoren.UI.Device.Winform
         }
 
         /// <summary>
-        /// 在检测线程上拷贝显示图片，再交给界面线程显示图片和缺陷
+        /// 在检测线程上拷贝显示图片，再交给界面线程显示图片和缺陷；控件尚无窗口句柄时略过
         /// </summary>
         private void ML_OnDetectionDisplay(string detectId, List<DetectResult> results, string imageId, Bitmap image, List<string> pids, List<IShapeElement> defects, string imageInfo)
         {
+            if (!IsHandleCreated)
+                return;
             Bitmap copy = new Bitmap(image);
             if (InvokeRequired)
                 BeginInvoke(new Action(() => ShowResult(copy, defects)));

@@ -5,8 +5,8 @@
 // named by the environment variable CALNOREN_SSZN_IMAGE (a generated gradient of 800 x 600 when
 // unset): the image width is the number of points per profile, its height the number of
 // profiles, each point's height (int) and intensity (byte) is the pixel's grey level. The batch
-// goes to the registered callback on another thread, as the device does. Functions return 0 on
-// success, else a negative error code.
+// goes to the registered callback on another thread, as the device does; a file that is missing
+// or no image fails the trigger. Functions return 0 on success, else a negative error code.
 using System.Collections.Concurrent;
 using System.Drawing.Imaging;
 using System.Runtime.InteropServices;
@@ -37,6 +37,7 @@ namespace Sszn
         private const int ErrorNotOpen = -1;
         private const int ErrorParameter = -2;
         private const int ErrorNotMeasuring = -3;
+        private const int ErrorNoImage = -4;
         /// <summary>The sensor holds programs 0..63.</summary>
         private const int ProgramCount = 64;
         /// <summary>X pitch of the sensor head in mm per point.</summary>
@@ -109,9 +110,20 @@ namespace Sszn
                 return ErrorNotOpen;
             if (!sensor.Measuring || sensor.Callback == null)
                 return ErrorNotMeasuring;
+            byte[] grey;
+            int width, height;
+            try
+            {
+                grey = ReadGreyLevels(out width, out height);
+            }
+            catch (ArgumentException e)
+            {
+                Console.Error.WriteLine("SR7LinkFunc stand-in: no batch: " + e.Message);
+                return ErrorNoImage;
+            }
             uint batchTimes = ++sensor.BatchTimes;
             SR7IF_BatchOneTimeCallBack callback = sensor.Callback;
-            ThreadPool.QueueUserWorkItem(_ => DeliverBatch(callback, batchTimes));
+            ThreadPool.QueueUserWorkItem(_ => DeliverBatch(callback, batchTimes, grey, width, height));
             return 0;
         }
 
@@ -125,9 +137,8 @@ namespace Sszn
             return Head == 0 && _batches.TryGetValue(DataObj, out Batch batch) ? batch.Intensity : IntPtr.Zero;
         }
 
-        private static void DeliverBatch(SR7IF_BatchOneTimeCallBack callback, uint batchTimes)
+        private static void DeliverBatch(SR7IF_BatchOneTimeCallBack callback, uint batchTimes, byte[] grey, int width, int height)
         {
-            byte[] grey = ReadGreyLevels(out int width, out int height);
             int[] heights = Array.ConvertAll(grey, g => (int)g);
             var info = new SR7IF_STR_CALLBACK_INFO
             {

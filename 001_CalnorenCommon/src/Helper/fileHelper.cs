@@ -149,7 +149,7 @@ namespace Calnoren.Common.Helper
                                     {
                                         // The 5 s pause follows every pass, including failed ones,
                                         // which sets both the flush interval and the retry delay.
-                                        Task.Delay(5000).Wait();
+                                        Thread.Sleep(5000);
                                     }
 
                                 }

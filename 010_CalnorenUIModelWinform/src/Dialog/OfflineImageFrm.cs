@@ -8,7 +8,7 @@ using System.Windows.Forms;
 namespace Calnoren.UI.Model.Winform.Dialog
 {
     /// <summary>
-    /// 离线图片：打开时让用户选择一个图片文件，读入 HImg 后以 OK 关闭；取消选择则以 Cancel 关闭
+    /// 离线图片：打开时让用户选择一个图片文件，读入 HImg 后以 OK 关闭；取消选择或所选文件不是图片则以 Cancel 关闭
     /// </summary>
     public class OfflineImageFrm : Form
     {
@@ -32,7 +32,18 @@ namespace Calnoren.UI.Model.Winform.Dialog
             DialogResult = DialogResult.Cancel;
             if (openFileDialog.ShowDialog(this) == DialogResult.OK)
             {
-                using (var image = new Bitmap(openFileDialog.FileName))
+                Bitmap file;
+                try
+                {
+                    file = new Bitmap(openFileDialog.FileName);
+                }
+                catch (ArgumentException)
+                {
+                    // 不是图片的文件：提示后以 Cancel 关闭
+                    MessageBox.Show(this, $"{openFileDialog.FileName}不是图片文件", Text);
+                    return;
+                }
+                using (var image = file)
                 {
                     if (Image.GetPixelFormatSize(image.PixelFormat) == 8)
                     {
