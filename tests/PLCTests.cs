@@ -115,12 +115,12 @@ namespace Calnoren.Tests
             Assert.Equal(new List<int> { 7, 8 }, plc.Read(10, 2, out error, "4"));
             // the stand-in's input register N holds N, discrete input N is on when N is odd
             Assert.Equal(new List<int> { 10, 11 }, plc.Read(10, 2, out error, "3"));
-            Assert.Equal(new List<int> { 0, 1, 0 }, plc.Read(0, 3, out error, "1").Take(3));
+            Assert.Equal(new List<int> { 0, 1, 0 }, plc.Read(4, 3, out error, "1"));
             // a written coil item keeps its code, so reading it again reads the coils
             var coil = new PLCItem { RegisterCode = "0", Address = 2, ItemValues = { 1 } };
             Assert.True(plc.WriteItem(coil, out error), error);
             Assert.True(plc.ReadItem(coil, out error), error);
-            Assert.Equal(new List<int> { 1, 0 }, coil.ItemValues.Take(2));
+            Assert.Equal(new List<int> { 1 }, coil.ItemValues);
 
             Assert.Equal(1, plc.Run(Op(PLCOpType.Write, new PLCItem { RegisterCode = "4", Address = 20, ItemValues = { 300 } })).Result);
             var read = plc.Run(Op(PLCOpType.Read, new PLCItem { RegisterCode = "4", Address = 20 }, new PLCItem { RegisterCode = "3", Address = 20 }));

@@ -109,6 +109,15 @@ namespace Calnoren.Common.Base
         }
 
         /// <summary>
+        /// 执行操作配置：如 Snapshot(config) 主动取图，响应带图片集合；没有图片时失败
+        /// </summary>
+        protected override ResponseMessage RunWrap(IOperationConfig config)
+        {
+            IImageSet imageSet = Snapshot(config);
+            return imageSet == null ? new ResponseMessage(false, $"{Name}未取到图片") : new ResponseMessage { DataObj = imageSet };
+        }
+
+        /// <summary>
         /// 从相机读取当前的操作配置（曝光、增益等）
         /// </summary>
         public abstract IOperationConfig GetOperationConfigFromDevice();

@@ -138,11 +138,11 @@ namespace Calnoren.Common.Base
         }
 
         /// <summary>
-        /// 设备执行操作配置的主体，默认不做任何操作
+        /// 设备执行操作配置的主体；没有操作的设备答复失败
         /// </summary>
         protected virtual ResponseMessage RunWrap(IOperationConfig config)
         {
-            return new ResponseMessage();
+            return new ResponseMessage(false, $"{Name}没有可执行的操作");
         }
 
         public void LogAsync(DateTime dt, LogLevel logLevel, string msg)

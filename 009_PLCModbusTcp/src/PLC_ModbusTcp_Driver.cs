@@ -223,7 +223,9 @@ namespace PLC_ModbusTcp
                 if (string.IsNullOrWhiteSpace(recieveFrame.Error))
                 {
                     item.OpTimeStamp = DateTime.Now;
-                    item.ItemValues = new List<int>(recieveFrame.BodyFrame.OpValue);
+                    // 线圈和离散输入按整字节回复，只取读取项的长度
+                    var values = recieveFrame.BodyFrame.OpValue;
+                    item.ItemValues = (item.RegisterCode == "0" || item.RegisterCode == "1" ? values.Take(item.ItemLength) : values).ToList();
                     return true;
                 }
                 error = recieveFrame.Error;
