@@ -14,7 +14,7 @@ namespace Calnoren.Tests
     /// </summary>
     public class AdlinkIOTests
     {
-        private static IODeviceBase OpenCard(Action<AdlinkIODeviceInitialConfig> setup = null)
+        internal static IODeviceBase OpenCard(Action<AdlinkIODeviceInitialConfig> setup = null)
         {
             var device = (IODeviceBase)DeviceFactory.GetDeviceInstanceByTypeName("AdlinkIO");
             var config = (AdlinkIODeviceInitialConfig)ConfigFactory.GetInitialConfig("AdlinkIO");
@@ -33,12 +33,12 @@ namespace Calnoren.Tests
             return device;
         }
 
-        private static bool Line(IODeviceBase device, int index, IOType type = IOType.INPUT)
+        internal static bool Line(IODeviceBase device, int index, IOType type = IOType.INPUT)
         {
             return device.CurrentIOs.ToList().Any(u => u.IOIndex == index && u.IOType == type && u.IOValue == IOValue.TRUE);
         }
 
-        private static IOOperationItem Item(int index, bool value)
+        internal static IOOperationItem Item(int index, bool value)
         {
             return new IOOperationItem { IOItem = new IOItem { IOIndex = index }, CheckValue = value ? IOValue.TRUE : IOValue.FALSE };
         }

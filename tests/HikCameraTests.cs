@@ -14,7 +14,7 @@ namespace Calnoren.Tests
     /// </summary>
     public class HikCameraTests
     {
-        private static HikCameraDriver NewCamera(string dir)
+        internal static HikCameraDriver NewCamera(string dir)
         {
             var config = (HikCameraInitialConfig)ConfigFactory.GetInitialConfig("HikCamera");
             config.Name = "Hik";
@@ -27,7 +27,7 @@ namespace Calnoren.Tests
             return camera;
         }
 
-        private static string SaveImage(string dir, string name, Func<int, int, Color> pixel)
+        internal static string SaveImage(string dir, string name, Func<int, int, Color> pixel)
         {
             using var bmp = new Bitmap(24, 16);
             for (int y = 0; y < bmp.Height; y++)

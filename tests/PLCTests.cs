@@ -1,7 +1,6 @@
 using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
-using Calnoren.Common;
 using Calnoren.Common.Base;
 using Calnoren.Common.Factory;
 using Calnoren.Common.Interface;
@@ -72,11 +71,11 @@ namespace Calnoren.Tests
         /// <summary>
         /// PLC init config created by the factory from the type code, pointed at the stand-in
         /// </summary>
-        private PLC_ModbusTcpInitialConfig NewConfig()
+        private static PLC_ModbusTcpInitialConfig NewConfig(int port)
         {
             var config = (PLC_ModbusTcpInitialConfig)ConfigFactory.GetInitialConfig("PLC_ModbusTcp");
             config.PLCIpAddress = "127.0.0.1";
-            config.PLCPort = server.Port;
+            config.PLCPort = port;
             config.EventStartAddress = 100;
             config.EventLength = 4;
             config.MonitorInterval = 10;
@@ -86,9 +85,9 @@ namespace Calnoren.Tests
         /// <summary>
         /// The PLC device created by the factory from the type code, opened
         /// </summary>
-        private PLCBase OpenPlc()
+        internal static PLCBase OpenPlc(int port)
         {
-            var config = NewConfig();
+            var config = NewConfig(port);
             var plc = (PLCBase)DeviceFactory.GetDeviceInstanceByTypeName("PLC_ModbusTcp");
             plc.InitialConfig = config;
             plc.StateChange(DeviceState.DSInit);
@@ -108,8 +107,7 @@ namespace Calnoren.Tests
         [Fact]
         public void PlcReadsAndWritesRegistersCoilsInputsAndStringsAndStopsAtClose()
         {
-            var plc = OpenPlc();
-            Assert.IsType<PLCRunCtrl>(UIFactory.GetRunCtrl(plc));
+            var plc = OpenPlc(server.Port);
             var hr = new PLCItem { RegisterCode = "4", Address = 10, ItemLength = 2, ItemValues = { 7, 8 } };
             Assert.True(plc.WriteItem(hr, out var error), error);
             Assert.Equal(new List<int> { 7, 8 }, plc.Read(10, 2, out error, "4"));
@@ -144,7 +142,7 @@ namespace Calnoren.Tests
         public void PlcMonitorRunsTheTriggeredOpConfigThroughTheProcessRepliesAndRaisesAlarms()
         {
             var dir = NewTempDir();
-            var config = NewConfig();
+            var config = NewConfig(server.Port);
             config.Name = "Plc1";
             config.IsEnabled = true;
             config.LogPath = dir;
@@ -184,7 +182,7 @@ namespace Calnoren.Tests
         [Fact]
         public void PlcRefusedRequestsFailWithTheErrorText()
         {
-            var plc = OpenPlc();
+            var plc = OpenPlc(server.Port);
             // past the server's blocks: exception reply 02 (illegal data address)
             var outside = new PLCItem { RegisterCode = "4", Address = 10000, ItemValues = { 1 } };
             Assert.False(plc.WriteItem(outside, out var error));

@@ -18,15 +18,15 @@ namespace Calnoren.Tests
         public void TcpClientRetriesWritesReadsAndAnswersMonitorSetsThroughTheExecutingDevice()
         {
             int port = FreePort();
-            var echo = EchoConfig();
-            var process = NewProcess(echo, new TcpClientInitialConfig
+            var card = CardConfig();
+            var process = NewProcess(card, new TcpClientInitialConfig
             {
                 RemoteIpAddress = "127.0.0.1", RemotePort = port, ReadTimeout = 1000, IsEnableMonitor = true, IsEnabled = true,
                 MonitorSetCollection =
                 {
-                    new TcpMonitorSet { TriggerStr = "go", ExecuteDevice = echo.Id },
-                    new TcpMonitorSet { TriggerStr = @"^scan:\d+$", IsRegularMode = true, ExecuteDevice = echo.Id },
-                    new TcpMonitorSet { TriggerStr = "going", ExecuteDevice = echo.Id, IsEnable = false },
+                    new TcpMonitorSet { TriggerStr = "go", ExecuteDevice = card.Id, OpConfig = Output(1) },
+                    new TcpMonitorSet { TriggerStr = @"^scan:\d+$", IsRegularMode = true, ExecuteDevice = card.Id, OpConfig = Output(2) },
+                    new TcpMonitorSet { TriggerStr = "going", ExecuteDevice = card.Id, IsEnable = false, OpConfig = Output(3) },
                 },
             });
             var client = process.DeviceCollection.OfType<TcpClientWrapBase>().Single();
@@ -51,13 +51,18 @@ namespace Calnoren.Tests
             Assert.Contains("超时", error);
             Assert.Equal("x", Read(remote));
 
-            // exact and pattern triggers run the op config on the executing device and send its answer
+            // exact and pattern triggers run their op config on the executing card (an output each) and send its answer
             Write(remote, "going");
             Write(remote, "scan:x");
             Write(remote, "go");
-            Assert.Equal("ok:go", Read(remote));
+            Assert.Equal("1 | NA", Read(remote));
+            var io = process.DeviceCollection.OfType<IODeviceBase>().Single();
+            Assert.True(WaitFor(() => AdlinkIOTests.Line(io, 1)));
+            Assert.False(AdlinkIOTests.Line(io, 2));
             Write(remote, "scan:12");
-            Assert.Equal("ok:scan:12", Read(remote));
+            Assert.Equal("1 | NA", Read(remote));
+            Assert.True(WaitFor(() => AdlinkIOTests.Line(io, 2)));
+            Assert.False(AdlinkIOTests.Line(io, 3));
             Assert.Equal("b,going,scan:x,go,scan:12", string.Join(",", received));
 
             // a dropped link is connected again
@@ -71,11 +76,11 @@ namespace Calnoren.Tests
         public void TcpServerTracksClientsAnswersTheSenderAndWaitsForFreshReplies()
         {
             int port = FreePort();
-            var echo = EchoConfig();
-            var process = NewProcess(echo, new TcpCommInitialConfigBase
+            var card = CardConfig();
+            var process = NewProcess(card, new TcpCommInitialConfigBase
             {
                 LocalIpAddress = "127.0.0.1", LocalPort = port, ReadTimeout = 3000, IsEnableMonitor = true, IsEnabled = true,
-                MonitorSetCollection = { new TcpMonitorSet { TriggerStr = "^ping", IsRegularMode = true, ExecuteDevice = echo.Id } },
+                MonitorSetCollection = { new TcpMonitorSet { TriggerStr = "^ping", IsRegularMode = true, ExecuteDevice = card.Id, OpConfig = Output(1) } },
             });
             var server = process.DeviceCollection.OfType<TcpListenerWrap>().Single();
             var events = new List<string>();
@@ -91,7 +96,7 @@ namespace Calnoren.Tests
 
             // the answer goes to the sender only
             Write(c1, "ping1");
-            Assert.Equal("ok:ping1", Read(c1));
+            Assert.Equal("1 | NA", Read(c1));
             Assert.True(server.WriteAndRead("all", out _, out _));
             Assert.Equal("all", Read(c1));
             Assert.Equal("all", Read(c2));
@@ -186,7 +191,17 @@ namespace Calnoren.Tests
             return process;
         }
 
-        private static IInitialConfig EchoConfig() => new InitialConfigBase { DriverType = "UT_Echo", IsEnabled = true };
+        /// <summary>
+        /// 调用设备：凌华IO板卡，板卡替身的输出线接回同号输入线
+        /// </summary>
+        private static IInitialConfig CardConfig()
+        {
+            var card = (IOInitialConfigBase)ConfigFactory.GetInitialConfig("AdlinkIO");
+            (card.DriverType, card.IsEnabled, card.IsOutputReversed) = ("AdlinkIO", true, false);
+            return card;
+        }
+
+        private static IOOperationConfigBase Output(int index) => new IOOperationConfigBase { IOOutputCollection = { AdlinkIOTests.Item(index, true) } };
 
         private static int FreePort()
         {
@@ -235,20 +250,6 @@ namespace Calnoren.Tests
             public override ResponseMessage WriteOutput(int index, bool isOpen, int elaspedTime = -1) => new ResponseMessage();
             protected override void Init() { }
             protected override void Stop() { }
-        }
-
-        /// <summary>
-        /// 调用设备：回复触发它的文本
-        /// </summary>
-        [Device("UT_Echo", "test echo", DeviceAttributeType.Device)]
-        private class EchoDevice : DeviceBase
-        {
-            protected override ResponseMessage RunWrap(IOperationConfig config) => new ResponseMessage { DataStr = "ok:" + config.TriggerStr };
-            protected override void Init() { }
-            protected override void Start() { }
-            protected override void Stop() { }
-            protected override void Pause() { }
-            protected override void Resume() { }
         }
     }
 }
