@@ -36,7 +36,7 @@ namespace Calnoren.Tests
             }));
         }
 
-        private static int FreePort()
+        internal static int FreePort()
         {
             var free = new TcpListener(IPAddress.Loopback, 0);
             free.Start();

@@ -17,7 +17,7 @@ namespace Calnoren.Tests
         [Fact]
         public void TcpClientRetriesWritesReadsAndAnswersMonitorSetsThroughTheExecutingDevice()
         {
-            int port = FreePort();
+            int port = PlcServer.FreePort();
             var card = CardConfig();
             var process = NewProcess(card, new TcpClientInitialConfig
             {
@@ -75,7 +75,7 @@ namespace Calnoren.Tests
         [Fact]
         public void TcpServerTracksClientsAnswersTheSenderAndWaitsForFreshReplies()
         {
-            int port = FreePort();
+            int port = PlcServer.FreePort();
             var card = CardConfig();
             var process = NewProcess(card, new TcpCommInitialConfigBase
             {
@@ -202,15 +202,6 @@ namespace Calnoren.Tests
         }
 
         private static IOOperationConfigBase Output(int index) => new IOOperationConfigBase { IOOutputCollection = { AdlinkIOTests.Item(index, true) } };
-
-        private static int FreePort()
-        {
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
-        }
 
         private static TcpClient Accept(TcpListener listener)
         {
