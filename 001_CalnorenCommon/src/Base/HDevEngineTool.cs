@@ -97,6 +97,12 @@ namespace Calnoren.Common.Base
         private object _runLock = new object();
 
         /// <summary>
+        /// Held by the worker for one run, while inputs are written, and while handles are freed.
+        /// </summary>
+        private object _execLock = new object();
+        private int _workerVersion;
+
+        /// <summary>
         /// 执行次数
         /// </summary>
         public int ExecuteTimes { get; set; } = 1;
@@ -228,17 +234,20 @@ namespace Calnoren.Common.Base
         {
             lock (_runLock)
             {
-                // Cleared first so that a timed-out call returns null rather than a stale result.
-                _result = null;
-                _isResultTuple = true;
-                // Reset before signalling the worker, so an earlier completion is not taken as
-                // this one.
-                _handleAfter.Reset();
-                _inputHTupleDict = inputHTupleDict;
-                _inputImgDict = inputImgDict;
-                _outputHTuples = outputHTuples;
-                _outputObjs = outputObjs;
-                _handleBefore.Set();
+                lock (_execLock)
+                {
+                    // Cleared first so that a timed-out call returns null rather than a stale result.
+                    _result = null;
+                    _isResultTuple = true;
+                    // Reset before signalling the worker, so an earlier completion is not taken as
+                    // this one.
+                    _handleAfter.Reset();
+                    _inputHTupleDict = inputHTupleDict;
+                    _inputImgDict = inputImgDict;
+                    _outputHTuples = outputHTuples;
+                    _outputObjs = outputObjs;
+                    _handleBefore.Set();
+                }
                 // Waits ToolParam.TimeOut ms (10000 by default). After a timeout the worker may
                 // still finish and write _result later.
                 _handleAfter.WaitOne(ToolParam.TimeOut);
@@ -254,13 +263,16 @@ namespace Calnoren.Common.Base
             lock (_runLock)
             {
                 // Waits with no limit; ToolParam.TimeOut is not used here.
-                _isResultTuple = false;
-                _handleAfter.Reset();
-                _inputHTupleDict = runParam.InputTuples;
-                _inputImgDict = runParam.InputObjs;
-                _outputHTuples = runParam.OutputTuples;
-                _outputObjs = runParam.OutputObjs;
-                _handleBefore.Set();
+                lock (_execLock)
+                {
+                    _isResultTuple = false;
+                    _handleAfter.Reset();
+                    _inputHTupleDict = runParam.InputTuples;
+                    _inputImgDict = runParam.InputObjs;
+                    _outputHTuples = runParam.OutputTuples;
+                    _outputObjs = runParam.OutputObjs;
+                    _handleBefore.Set();
+                }
                 _handleAfter.WaitOne();
                 var res = new HalconResult();
                 res = _halconResult;
@@ -275,35 +287,39 @@ namespace Calnoren.Common.Base
             // MyEngine ends as null, so only ResetEngine makes the tool usable again.
             _handleAfter.Set();
             _isRunning = false;
+            _workerVersion++;
             _handleBefore.Set();
-            ToolParam.HandleDetails.ForEach(d =>
+            lock (_execLock)
             {
-                if (d.HandleTuple == 0) return;
-                switch (d.HandleType)
+                ToolParam.HandleDetails.ForEach(d =>
                 {
-                    case HalconHandleType.MetrologyHandle:
-                        HOperatorSet.ClearMetrologyObject(d.HandleTuple, "all");
-                        HOperatorSet.ClearMetrologyModel(d.HandleTuple);
-                        break;
-                    case HalconHandleType.BarcodeHandle:
-                        HOperatorSet.ClearDataCode2dModel(d.HandleTuple);
-                        break;
-                    case HalconHandleType.ShapeHandle:
-                        HOperatorSet.ClearShapeModel(d.HandleTuple);
-                        break;
-                }
-                // Zeroed so that a later cleanup skips it.
-                d.HandleTuple = 0;
+                    if (d.HandleTuple == 0) return;
+                    switch (d.HandleType)
+                    {
+                        case HalconHandleType.MetrologyHandle:
+                            HOperatorSet.ClearMetrologyObject(d.HandleTuple, "all");
+                            HOperatorSet.ClearMetrologyModel(d.HandleTuple);
+                            break;
+                        case HalconHandleType.BarcodeHandle:
+                            HOperatorSet.ClearDataCode2dModel(d.HandleTuple);
+                            break;
+                        case HalconHandleType.ShapeHandle:
+                            HOperatorSet.ClearShapeModel(d.HandleTuple);
+                            break;
+                    }
+                    // Zeroed so that a later cleanup skips it.
+                    d.HandleTuple = 0;
 
 
-            });
-            procedureCall?.Dispose();
-            procedure?.Dispose();
-            procedureCall = null;
-            procedure = null;
-            MyEngine.UnloadProcedure(ProcedureName);
-            MyEngine.Dispose();
-            MyEngine = null;
+                });
+                procedureCall?.Dispose();
+                procedure?.Dispose();
+                procedureCall = null;
+                procedure = null;
+                MyEngine.UnloadProcedure(ProcedureName);
+                MyEngine.Dispose();
+                MyEngine = null;
+            }
         }
 
         #region 工具池接口应用
@@ -350,6 +366,8 @@ namespace Calnoren.Common.Base
         {
             // Runs one execution per _handleBefore signal until Dispose clears _isRunning.
             _isRunning = true;
+            int version = ++_workerVersion;
+            _handleBefore.Reset();
             await Task.Run(() =>
             {
                 // Handles are bound once as INPUT_<HandleName> on the reused call object. A
@@ -364,9 +382,11 @@ namespace Calnoren.Common.Base
                 {
                     _spinWait.SpinOnce();
                     _handleBefore.WaitOne();
+                    Monitor.Enter(_execLock);
                     // Dispose clears the flag before signalling, so this is checked after every
                     // wake-up.
-                    if (!_isRunning) {
+                    if (!_isRunning || version != _workerVersion) {
+                        Monitor.Exit(_execLock);
                         return;
                     }
                     // Reset here so the next pass blocks until the next request.
@@ -490,6 +510,7 @@ namespace Calnoren.Common.Base
                     // The caller is released only after the result is stored and cleanup is done.
                     // Recycling and OnToolRunDone follow after release.
                     _handleAfter.Set();
+                    Monitor.Exit(_execLock);
 
                     RecycleTimes++;
                     // Collects every RecycleThreshold runs when it is above zero, and in any case
