@@ -219,10 +219,11 @@ namespace Calnoren.Device.Paddle
             // Channels come from bits per pixel, for example 24 gives 3 and 32 gives 4.
             int channel = pixelSize / 8;
             BitmapData bitmapData = image.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.ReadOnly, image.PixelFormat);
-            // The buffer includes the stride padding, while the width passed on is the pixel
-            // width. When stride is larger than width*channel, rows look shifted to the model.
-            byte[] imageData = new byte[bitmapData.Stride * height];
-            Marshal.Copy(bitmapData.Scan0, imageData, 0, imageData.Length);
+            // Rows are copied without the stride padding, so the model gets width*channel bytes
+            // per row.
+            byte[] imageData = new byte[width * channel * height];
+            for (int row = 0; row < height; row++)
+                Marshal.Copy(bitmapData.Scan0 + row * bitmapData.Stride, imageData, row * width * channel, width * channel);
             image.UnlockBits(bitmapData);
             return this.Run(imageData, width, height, channel);
 

@@ -42,13 +42,13 @@ namespace Calnoren.Common.Base
 
                 //锁定内存地址，直接进行内存转移
                 Rectangle rect = new Rectangle(0, 0, bmp.Width, bmp.Height);//Bitmap.LockBits方法的参数中用来指定需要锁定的矩形区域，如果是全部图片，则需要指定0,0,width,height；如果只是部分区域，则需要做相应调整
-                // The lock uses the bitmap's own pixel format, so the bytes handed over are
-                // exactly as stored.
-                BitmapData bitmapData = bmp.LockBits(rect, ImageLockMode.ReadOnly, bmp.PixelFormat);
+                // The lock requests a 24-bit layout, so the bytes handed over are always three
+                // per pixel.
+                BitmapData bitmapData = bmp.LockBits(rect, ImageLockMode.ReadOnly, PixelFormat.Format24bppRgb);
                 // Reads the locked buffer as interleaved "bgr" bytes, matching the byte order of
-                // desktop 24-bit bitmaps; the 0 alignment and 8 bits per channel describe one byte
-                // per sample.
-                hImage.GenImageInterleaved(bitmapData.Scan0, "bgr", bmp.Width, bmp.Height, 0, "byte", bmp.Width, bmp.Height, 0, 0, 8, 0);
+                // desktop 24-bit bitmaps; the alignment of 4 matches the padded bitmap rows and
+                // 8 bits per channel describe one byte per sample.
+                hImage.GenImageInterleaved(bitmapData.Scan0, "bgr", bmp.Width, bmp.Height, 4, "byte", bmp.Width, bmp.Height, 0, 0, 8, 0);
                 // Unlocked only after the image is generated, because the generation reads
                 // straight from Scan0.
                 bmp.UnlockBits(bitmapData);
@@ -75,7 +75,20 @@ namespace Calnoren.Common.Base
                 // The lock forces an 8-bit indexed layout, so each pixel is one byte and GenImage1
                 // can read it as a "byte" image.
                 BitmapData bitmapData = bmp.LockBits(rect, ImageLockMode.ReadOnly, PixelFormat.Format8bppIndexed);
-                hImage.GenImage1("byte", bmp.Width, bmp.Height, bitmapData.Scan0);
+                byte[] pixels = new byte[bmp.Width * bmp.Height];
+                for (int row = 0; row < bmp.Height; row++)
+                {
+                    System.Runtime.InteropServices.Marshal.Copy(new IntPtr((long)bitmapData.Scan0 + (long)bitmapData.Stride * row), pixels, row * bmp.Width, bmp.Width);
+                }
+                System.Runtime.InteropServices.GCHandle handle = System.Runtime.InteropServices.GCHandle.Alloc(pixels, System.Runtime.InteropServices.GCHandleType.Pinned);
+                try
+                {
+                    hImage.GenImage1("byte", bmp.Width, bmp.Height, handle.AddrOfPinnedObject());
+                }
+                finally
+                {
+                    handle.Free();
+                }
                 bmp.UnlockBits(bitmapData);
                 return hImage;
             }
