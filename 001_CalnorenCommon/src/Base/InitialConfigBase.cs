@@ -78,7 +78,7 @@ namespace Calnoren.Common.Base
         public void Set<T>(ref T field, T newValue,[CallerMemberName] string propName = null)
         {
             // Notifies only on a real change. propName is filled with the calling property's name.
-            if (!field.Equals(newValue))
+            if (!Equals(field, newValue))
             {
                 field = newValue;
                 this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propName));
