@@ -93,9 +93,14 @@ namespace Calnoren.Common.Factory
 
                     if (deviceAttrp != null)
                     {
-                        // The whole TypeCode of the base class is passed, so a base class that
-                        // lists several codes only matches a type with that same single entry.
-                        return GetTypeByAtrributeTypeName(deviceAttrp!.TypeCode, attrType, isInCludeInherit);
+                        // Each code listed on the base class is tried in turn, and the first
+                        // match is returned.
+                        foreach (var baseCode in deviceAttrp!.TypeCode.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
+                        {
+                            var baseMatch = GetTypeByAtrributeTypeName(baseCode, attrType, isInCludeInherit);
+                            if (baseMatch != null)
+                                return baseMatch;
+                        }
                     }
                 }
             }
