@@ -35,7 +35,7 @@ namespace Calnoren.Common.Helper
                     ToolbarVisible = false
                 };
                 //检查Value的类型字符串
-                var typeStr = (value as T).DriverType;
+                var typeStr = (value as T)?.DriverType;
                 if (!string.IsNullOrWhiteSpace(typeStr))
                 {
                     // When DriverType is set, the value is swapped for the concrete config from
