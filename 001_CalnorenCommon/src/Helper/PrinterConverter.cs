@@ -46,6 +46,11 @@ public class PrinterConverter : StringConverter
         return new TypeConverter.StandardValuesCollection(items);
     }
 
+    public override bool GetStandardValuesSupported(ITypeDescriptorContext? context)
+    {
+        return true;
+    }
+
     public override bool GetStandardValuesExclusive(ITypeDescriptorContext? context)
     {
         return true;
