@@ -37,8 +37,8 @@ namespace Calnoren.Common.Helper
                 {
                     var read = sr.ReadToEnd();
                     // Bad JSON throws from the static constructor, which makes SettingHelper
-                    // unusable. The literal JSON "null" leaves SettingInfo null.
-                    SettingInfo = JsonConvert.DeserializeObject<SettingInfo>(read);
+                    // unusable. An empty file or the literal JSON "null" gives default settings.
+                    SettingInfo = JsonConvert.DeserializeObject<SettingInfo>(read) ?? new SettingInfo();
                 }
             }
             else
