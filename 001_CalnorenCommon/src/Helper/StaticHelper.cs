@@ -354,7 +354,7 @@ namespace Calnoren.Common.Helper
         {
             // Drawing onto a 24bpp canvas lets JPEG be written whatever the source format is,
             // including indexed or alpha images.
-            Bitmap bitmap = new Bitmap(image.Width, image.Height, PixelFormat.Format24bppRgb);
+            using Bitmap bitmap = new Bitmap(image.Width, image.Height, PixelFormat.Format24bppRgb);
 
             using (Graphics g = Graphics.FromImage(bitmap))
             {
@@ -385,7 +385,7 @@ namespace Calnoren.Common.Helper
             // observers get one Move notification per item.
             List<T> sortedList = collection.OrderByDescending(x => x).ToList();
             for (int i = 0; i < sortedList.Count(); i++)
-                collection.Move(collection.IndexOf(sortedList[i]), i);
+                collection.Move(collection.Skip(i).ToList().IndexOf(sortedList[i]) + i, i);
         }
 
         public static int ToInt(this object obj)
