@@ -64,7 +64,7 @@ namespace Calnoren.Common.Interface {
         ///     拷贝一份出来的检测图片，用于区分图像处理等 后续处理和界面上的显示 在 SaveOrigin = true
         ///     或者在保存检测图的时候调用到这个图像对象的时候为非空
         /// </summary>
-        public HImage HImage_2 { get; set; } = null;
+        public virtual HImage HImage_2 { get; set; } = null;
 
         /// <summary>
         ///     显示图片
@@ -337,7 +337,7 @@ namespace Calnoren.Common.Interface {
         /// <summary>
         ///     拷贝的检测图片
         /// </summary>
-        public new HImage HImage_2 { get; set; } = null;
+        public override HImage HImage_2 { get; set; } = null;
 
         /// <summary>
         ///     融合图片
@@ -352,10 +352,10 @@ namespace Calnoren.Common.Interface {
         /// <param name="imageName">图片名称</param>
         /// <param name="imageFormat">图片格式</param>
         /// <param name="isDisposeHImage2">退出保存时候Dispose掉HImage_2</param>
-        public virtual void SaveImage(string imageDir, Bitmap image = null, string imageName = "",
+        public override void SaveImage(string imageDir, Bitmap image = null, string imageName = "",
             System.Drawing.Imaging.ImageFormat imageFormat = null, bool isDisposeHImage2 = true) {
-            // This overload hides the base overloads rather than overriding them, so a call
-            // through an ImageSet reference runs the base save.
+            // This overload overrides the base one, so a call through an ImageSet reference
+            // also runs this save.
             SaveImage(imageDir, out _, image, imageName, imageFormat, isDisposeHImage2);
         }
 
@@ -367,7 +367,7 @@ namespace Calnoren.Common.Interface {
         /// <param name="imageName">图片名称</param>
         /// <param name="imageFormat">图片格式</param>
         /// <param name="isDisposeHImage2">退出保存时候Dispose掉HImage_2</param>
-        public virtual void SaveImage(string imageDir, out string filePath, Bitmap image = null,
+        public override void SaveImage(string imageDir, out string filePath, Bitmap image = null,
             string imageName = "", System.Drawing.Imaging.ImageFormat imageFormat = null,
             bool isDisposeHImage2 = true) {
             if (string.IsNullOrWhiteSpace(imageName))
@@ -431,7 +431,7 @@ namespace Calnoren.Common.Interface {
         /// <summary>
         ///     获取界面显示的图片
         /// </summary>
-        public virtual Bitmap GetDisplayImage() {
+        public override Bitmap GetDisplayImage() {
             if (ShowImage == null) {
                 if (HImage_2 != null) {
                     lock (_hImage2OpLock) {
@@ -447,7 +447,7 @@ namespace Calnoren.Common.Interface {
         }
 
         /// <see cref="ImageSet.Dispose" />
-        public virtual void Dispose() {
+        public override void Dispose() {
             // When originals are being saved, both HImage_2 and the fusion images are kept for the
             // save path to release.
             if (ImageSaveOption.IsSaveOriginImage)
@@ -459,7 +459,7 @@ namespace Calnoren.Common.Interface {
         /// <summary>
         ///     释放图片内存2
         /// </summary>
-        public virtual void DisposeHImage_2() {
+        public override void DisposeHImage_2() {
             if (HImage_2 != null) {
                 lock (_hImage2OpLock) {
                     if (HImage_2 != null) {
