@@ -161,8 +161,8 @@ namespace Calnoren.Common.Interface
                                 if (directoryInfos.Count > deleteOption.FolderNumLimit)
                                 {
                                     // The oldest folder is removed against baseDi even when it
-                                    // lives under Folder2, so its move path is worked out from
-                                    // Folder.
+                                    // lives under Folder2; its move path is worked out from
+                                    // whichever of Folder or Folder2 holds it.
                                     if (!DeleteFolderContent(deleteOption, baseDi, directoryInfos[0])) return;
                                 }
                             } while (directoryInfos.Count > deleteOption.FolderNumLimit);
@@ -208,9 +208,10 @@ namespace Calnoren.Common.Interface
             DirectoryInfo? moveDir = null;
             if (!string.IsNullOrWhiteSpace(deleteOption.DestinationFolder))
             {
-                // The Folder prefix is swapped for DestinationFolder, so the relative structure is
-                // kept. This relies on the path text containing Folder exactly.
-                moveDir = new DirectoryInfo(deleteDir.FullName.Replace(deleteOption.Folder!, deleteOption.DestinationFolder));
+                // The Folder (or Folder2) prefix is swapped for DestinationFolder, so the relative
+                // structure is kept. This relies on the path text containing that folder exactly.
+                string sourceRoot = deleteDir.FullName.Contains(deleteOption.Folder!) || string.IsNullOrEmpty(deleteOption.Folder2) ? deleteOption.Folder! : deleteOption.Folder2;
+                moveDir = new DirectoryInfo(deleteDir.FullName.Replace(sourceRoot, deleteOption.DestinationFolder));
                 if (!moveDir.Exists)
                 {
                     moveDir.Create();
@@ -258,19 +259,22 @@ namespace Calnoren.Common.Interface
         }
         private int GetFolderSize(DirectoryInfo baseDir)
         {
-            int totalSize = 0;
+            // Bytes are summed first and rounded down to whole MB once at the end.
+            return (int)(GetFolderBytes(baseDir) / 1024 / 1024);
+        }
+        private long GetFolderBytes(DirectoryInfo baseDir)
+        {
+            long totalSize = 0;
 
             totalSize += Directory.GetFiles(baseDir.FullName).Sum(u =>
             {
                 FileInfo fi = new FileInfo(u);
-                // Each file is rounded down to whole MB before summing, so many files under 1 MB
-                // count as 0, and the total can fall short of the real size.
-                return (int)(fi.Length / 1024 / 1024);
+                return fi.Length;
             });
             var dirs = Directory.GetDirectories(baseDir.FullName, "*", SearchOption.TopDirectoryOnly).ToList();
             dirs.ForEach(u =>
             {
-                totalSize += GetFolderSize(new DirectoryInfo(u));
+                totalSize += GetFolderBytes(new DirectoryInfo(u));
             });
             return totalSize;
         }
