@@ -199,7 +199,9 @@ namespace Calnoren.Common.Model
         {
             // Exact double comparison: points that differ by any amount are not 0.
             if (X == other.X && Y == other.Y) return 0;
-            return 1;
+            int result = X.CompareTo(other.X);
+            if (result != 0) return result;
+            return Y.CompareTo(other.Y);
         }
 
         /// <summary>
