@@ -129,6 +129,7 @@ namespace Calnoren.Common.Model
                 {
                     // An ItemLength of 1 or less selects the single write. Other write codes keep
                     // Read_Coil.
+                    case "0":
                     case "1": if (item.ItemLength <= 1) _order = ModbusOrder.Write_SingleOutput; else _order = ModbusOrder.Write_MultipleOutputs; break;
                     case "4": if (item.ItemLength <= 1) _order = ModbusOrder.Write_SingleRegister; else _order = ModbusOrder.Write_MultipleRegister; break;
                     default: break;
