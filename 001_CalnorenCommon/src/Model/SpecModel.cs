@@ -88,10 +88,14 @@ namespace Calnoren.Common.Model
             newspec.IsEnableCompensation = this.IsEnableCompensation;
             newspec.CompensationValue = this.CompensationValue;
             newspec.OutputIndex = this.OutputIndex;
-            // When T is Spec, this assignment runs Spec's setter, so compensation is applied again
-            // to an already compensated value and MeasureResult is recomputed from that.
+            // Compensation is switched off while the value is assigned, so a setter such as Spec's
+            // does not apply it again to an already compensated value.
             if (isWithActualValue)
+            {
+                newspec.IsEnableCompensation = false;
                 newspec.ActualValue = this.ActualValue;
+                newspec.IsEnableCompensation = this.IsEnableCompensation;
+            }
 
             return newspec;
         }
@@ -234,8 +238,8 @@ namespace Calnoren.Common.Model
         protected double? actualValue = null;
 
         /// <summary>
-        /// Setting ActualValue on the copy goes through the setter above, which adds compensation a
-        /// second time to the already compensated value.
+        /// The copy takes the stored value and result directly, so the setter above does not add
+        /// compensation a second time to the already compensated value.
         /// </summary>
         public override ISpec Copy(bool isWithActualValue = false)
         {
@@ -251,7 +255,8 @@ namespace Calnoren.Common.Model
             newspec.OutputIndex = this.OutputIndex;
             if (isWithActualValue)
             {
-                newspec.ActualValue = this.ActualValue;
+                newspec.actualValue = this.actualValue;
+                newspec.MeasureResult = this.MeasureResult;
 
             }
             return newspec;
