@@ -90,10 +90,14 @@ namespace Calnoren.Common.PubSub
             if (tag == null) return;
             Subscribers subscribers = GetSubscribers(tag);
             if (subscribers == null) return;
-            // This walks the live subscriber list. A handler that subscribes or unsubscribes
-            // during a synchronous publish changes that list, and the next MoveNext throws.
+            // This walks a copy of the subscriber list taken before any handler runs, so a handler
+            // that subscribes or unsubscribes during a synchronous publish does not disturb the walk.
             IEnumerator<ISubscriber> enumerator = subscribers.GetEnumerator();
             if (enumerator == null) return;
+            List<ISubscriber> snapshot = new List<ISubscriber>();
+            while (enumerator.MoveNext())
+                snapshot.Add(enumerator.Current);
+            enumerator = snapshot.GetEnumerator();
 
             while (enumerator.MoveNext())
             {
