@@ -35,6 +35,7 @@ namespace Calnoren.Common.Base
                  {
                      // Only details not already judged NG are considered, at every level (result,
                      // net result, detail), so a rule never revisits an NG verdict.
+                     List<DefectDetail> branchDetails = new List<DefectDetail>();
                      var c = detectResults.Where(u => u.ResultState != EnumHelper.ResultState.NG)
                      .SelectMany(u => u.NetResults.Where(d => !d.IsAbandoned && d.CurResult != EnumHelper.ResultState.NG))
                      .SelectMany(d => d.DetectDetails.Where(m => !m.IsAbandoned && m.FinalResult != EnumHelper.ResultState.NG))
@@ -48,29 +49,33 @@ namespace Calnoren.Common.Base
                             var s = FilterConditionsHelper.FilterOperation(k.FilterConditionsCollection, u);
                             if (s)
                             {
-                                // Matches are gathered across all groups and all tried OR
-                                // branches, including branches whose count then falls outside the
-                                // range.
-                                matchedDetails.Add(u);
+                                // Matches are gathered per OR branch and kept only when that
+                                // branch's count falls inside the range.
+                                branchDetails.Add(u);
                             }
                             return s;
                         }
                         else { return false; }
                      });
-                    // The query is lazy; Count() runs the Where lambda here, so matchedDetails
+                    // The query is lazy; Count() runs the Where lambda here, so branchDetails
                     // fills at this point, and again each time this condition is evaluated.
                     var count = c.Count();
                     // Both bounds are inclusive; with the defaults 0..1, zero or one matching
                     // defect passes and two fail.
-                    return count >= k.MinAmount && count <= k.MaxAmount;
+                    var inRange = count >= k.MinAmount && count <= k.MaxAmount;
+                    if (inRange)
+                    {
+                        matchedDetails.AddRange(branchDetails);
+                    }
+                    return inRange;
                  });
             });
             // Verdicts are written only after the whole rule has passed, so a failed rule leaves
             // every detail's FinalResult unchanged.
             if (b)
             {
-                // Every collected detail takes this rule's verdict, including ones found by OR
-                // branches that did not satisfy their count range.
+                // Every collected detail takes this rule's verdict; only OR branches that
+                // satisfied their count range contribute details.
                 matchedDetails.ForEach(u => u.FinalResult = this.ResultState);
             }
             return b;
