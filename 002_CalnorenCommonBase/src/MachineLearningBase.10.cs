@@ -107,7 +107,7 @@ namespace Calnoren.Common.Base
             }
 
             // 仅当导出参数不包含详细信息时，将netResult.DetectDetails置为空
-            netResult.DetectDetails = set.ResultData.DefectDetailedInfo ? cropDefects : new List<DefectDetail>();
+            netResult.DetectDetails = set.ResultData.DefectDetailedInfo ? (cropMatrix.HasTrans() ? cropDefects : netResult.DetectDetails) : new List<DefectDetail>();
             long fullNetWorkTime2 = TimeCounter.DateTimeNowMs();
 
             // The result for a network Id is replaced rather than added, so running the same
