@@ -76,9 +76,18 @@ namespace Calnoren.Common.Base
                         }
 
                         // With additional types configured and none matching this image, nothing
-                        // is saved and the image is not disposed either.
+                        // is saved.
                         if (pathList.Count == 0)
+                        {
+                            originImgSet.DisposeHImage_2();
+                            if (isDisposeImage)
+                            {
+                                originImgSet.HImage?.Dispose();
+                                originImgSet.HImage = null;
+                                ((IDisposable)originImgSet).Dispose();
+                            }
                             return;
+                        }
                     }
 
                     if (saveOption.IsCategoryByDefectType)
@@ -137,7 +146,7 @@ namespace Calnoren.Common.Base
                             originBitmap = originImgSet.GetDisplayImage();
                             if (saveOption.IsSaveDefectImage && defectsInImage.Count > 0)
                             {
-                                Bitmap bitmap2 = new Bitmap(originBitmap.Width, originBitmap.Height, System.Drawing.Imaging.PixelFormat.Format24bppRgb);
+                                using Bitmap bitmap2 = new Bitmap(originBitmap.Width, originBitmap.Height, System.Drawing.Imaging.PixelFormat.Format24bppRgb);
                                 using (Graphics g = Graphics.FromImage(bitmap2))
                                 {
                                     g.Clear(Color.White);
@@ -159,7 +168,8 @@ namespace Calnoren.Common.Base
 
                                 // The mask is gray, so one channel of the RGB conversion holds the
                                 // class values.
-                                HImage h = HalconHelper.ConvertRGBImageToHImage(bitmap2).AccessChannel(1);
+                                using HImage rgbImage = HalconHelper.ConvertRGBImageToHImage(bitmap2);
+                                HImage h = rgbImage.AccessChannel(1);
 
                                 // JPEG compression can shift gray levels near defect edges in the
                                 // saved mask.
