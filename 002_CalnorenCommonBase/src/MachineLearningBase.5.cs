@@ -46,7 +46,10 @@ namespace Calnoren.Common.Base
                         CurDefect = cur,
                         OriginDefect = origin
                     });
+                    regionIntersection.Dispose();
+                    regionCurrent.Dispose();
                 });
+                regionOrigin.Dispose();
             });
             // Greedy one-to-one matching: the pair with the highest combined overlap is taken
             // first.

@@ -49,7 +49,10 @@ namespace Calnoren.Common.Base
                     double scoreRatioOrigin = intersectionArea.D / originArea.D;
                     double scoreRatioCur = intersectionArea.D / curArea.D;
                     matchDetails.Add(new { Score = scoreRatioCur + scoreRatioOrigin, RatioOrigin = scoreRatioOrigin, RatioCur = scoreRatioCur, CurDefect = cur, OriginDefect = origin });
+                    regionIntersection.Dispose();
+                    regionCur.Dispose();
                 });
+                regionOrigin.Dispose();
             });
 
             // Greedy one-to-one pairing: the best-overlapping pair is taken first, and every other

@@ -54,7 +54,10 @@ namespace Calnoren.Common.Base
                         CurDefect = cur,
                         OriginDefect = origin
                     });
+                    regionOverlap.Dispose();
+                    region.Dispose();
                 });
+                regionOrigin.Dispose();
             });
             // The score is the sum of both overlap ratios, so the range is 0 to 2. Example: an
             // overlap of 40 px between a 50 px origin and an 80 px current gives 0.8 + 0.5 = 1.3.
