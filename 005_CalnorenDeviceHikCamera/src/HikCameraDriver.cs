@@ -392,6 +392,7 @@ namespace Calnoren.Device.HikCamera
             device.MV_CC_SetEnumValue_NET("ExposureAuto", 0);
 
             // A default exposure of zero leaves the camera's current exposure unchanged.
+            _lastExposure = 0;
             if (IConfig.DefaultExposure != default(float))
             {
                 //Set exposure
@@ -400,6 +401,7 @@ namespace Calnoren.Device.HikCamera
                 {
                     throw new Exception($"Exposure set failed:{nRet}");
                 }
+                _lastExposure = IConfig.DefaultExposure;
             }
 
             //监听配置变化
@@ -679,10 +681,12 @@ namespace Calnoren.Device.HikCamera
                 {
                     //指针转换为数组
                     byte[] pdatabyte = null;
+                    GCHandle pdataHandle = default;
                     if (pFrameInfo.enPixelType != MyCamera.MvGvspPixelType.PixelType_Gvsp_BGR8_Packed)
                     {
                         pdatabyte = new byte[nWidth * nHeight * 3];
-                        bitmapBuffer = Marshal.UnsafeAddrOfPinnedArrayElement(pdatabyte, 0);
+                        pdataHandle = GCHandle.Alloc(pdatabyte, GCHandleType.Pinned);
+                        bitmapBuffer = pdataHandle.AddrOfPinnedObject();
                         ConvertToBGR(pData, nHeight, nWidth, pFrameInfo.enPixelType, bitmapBuffer);
                     }
                     else
@@ -697,6 +701,8 @@ namespace Calnoren.Device.HikCamera
                         hImage.GenImageInterleaved(bitmapBuffer, "bgr", nWidth, nHeight, 0, "byte",
         nWidth, nHeight, 0, 0, -1, 0);
                     }
+                    if (pdataHandle.IsAllocated)
+                        pdataHandle.Free();
                 }
             }
             else
@@ -758,22 +764,30 @@ namespace Calnoren.Device.HikCamera
                 {
                     lock (_imageBufferLock)
                     {
-                        // The shared buffer is sized from the first colour frame and reused for
-                        // every later one. The lock lets only one background conversion use it at
+                        // The shared buffer is reallocated when the frame size changes and reused
+                        // otherwise. The lock lets only one background conversion use it at
                         // a time.
-                        if (_imageBuffer == null)
+                        if (_imageBuffer == null || _imageBuffer.Length != nWidth * nHeight * 3)
                         {
                             _imageBuffer = new byte[nWidth * nHeight * 3];
-                            _imageBufferPtr = Marshal.UnsafeAddrOfPinnedArrayElement(_imageBuffer, 0);
                         }
-                        // The source pointer is copied into the closure and read when this task
-                        // runs, not when the callback runs.
-                        ConvertToBGR(pData, nHeight, nWidth, cloneType, _imageBufferPtr);
+                        GCHandle bufferHandle = GCHandle.Alloc(_imageBuffer, GCHandleType.Pinned);
+                        try
+                        {
+                            _imageBufferPtr = bufferHandle.AddrOfPinnedObject();
+                            // The source pointer is copied into the closure and read when this task
+                            // runs, while the callback waits for it.
+                            ConvertToBGR(pData, nHeight, nWidth, cloneType, _imageBufferPtr);
+                        }
+                        finally
+                        {
+                            bufferHandle.Free();
+                        }
 
                         GenerateBGRImageByArray(nWidth, nHeight, _imageBuffer, curImageSet);
                     }
 
-                });
+                }).Wait();
             }
         }
 
