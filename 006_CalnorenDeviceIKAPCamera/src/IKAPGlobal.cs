@@ -48,11 +48,16 @@ namespace Calnoren.Device.IKAPCamera
         /// </summary>
         public static void DisconnectCamera()
         {
-            Interlocked.Decrement(ref connectedCameras);
-            if (connectedCameras == 0)
+            if (Interlocked.Decrement(ref connectedCameras) == 0)
             {
-                IKapCLib.ItkManTerminate();
-                isInitialed = false;
+                lock (initialLock)
+                {
+                    if (Volatile.Read(ref connectedCameras) == 0 && isInitialed)
+                    {
+                        IKapCLib.ItkManTerminate();
+                        isInitialed = false;
+                    }
+                }
             }
         }
     }
