@@ -29,10 +29,10 @@ namespace PLC_ModbusTcp
 
         private NetworkStream scanStream = null;
         /// <summary>
-        /// Static, so it is shared by every driver instance; it only guards the check-and-reset of
+        /// Per driver instance; it only guards the check-and-reset of
         /// opClientHandle.
         /// </summary>
-        private static readonly object opClientLock = new object();
+        private readonly object opClientLock = new object();
         /// <summary>
         /// Starts signalled so the first read or write can go ahead; it is reset while a request is
         /// waiting for its reply.
@@ -104,8 +104,8 @@ namespace PLC_ModbusTcp
         }
 
         /// <summary>
-        /// Reads the whole reply in one Read call, so a reply split across TCP segments is only
-        /// partly parsed.
+        /// Reads until the whole reply given by the MBAP length has arrived, even when it is split
+        /// across TCP segments.
         /// </summary>
         public override List<int> GetMonitorValues(int startAddress, int length)
         {
@@ -142,7 +142,7 @@ namespace PLC_ModbusTcp
             {
                 scanStream.Write(monitorFrame.Frame, 0, monitorFrame.Frame.Length);
 
-                count = scanStream.Read(scanBuffer, 0, scanBuffer.Length);
+                count = ReadFrame(scanStream, scanBuffer);
             }
             else
             {
@@ -150,7 +150,7 @@ namespace PLC_ModbusTcp
                 {
                     scanStream.Write(monitorFrame.Frame, 0, monitorFrame.Frame.Length);
 
-                    count = scanStream.Read(scanBuffer, 0, scanBuffer.Length);
+                    count = ReadFrame(scanStream, scanBuffer);
                 }
             }
             //3  解析返回值
@@ -161,6 +161,22 @@ namespace PLC_ModbusTcp
             }
             // An empty list means the PLC closed the connection or returned no bytes.
             return new List<int>();//PLC返回数据为空
+        }
+
+        private static int ReadFrame(NetworkStream stream, byte[] buffer)
+        {
+            int count = 0;
+            int total = 6;
+            while (count < total)
+            {
+                int n = stream.Read(buffer, count, buffer.Length - count);
+                if (n <= 0)
+                    break;
+                count += n;
+                if (count >= 6)
+                    total = Math.Min(6 + ((buffer[4] << 8) | buffer[5]), buffer.Length);
+            }
+            return count;
         }
 
         #endregion 本机方法
@@ -196,7 +212,7 @@ namespace PLC_ModbusTcp
                         opClientHandle.Reset();
                     }
                     opStream.Write(requestFrame.Frame, 0, requestFrame.Frame.Length);
-                    count = opStream.Read(buffer, 0, buffer.Length);
+                    count = ReadFrame(opStream, buffer);
                     // Signalled again on success here and in the catch below, so later callers are
                     // never left blocked.
                     opClientHandle.Set();
@@ -206,7 +222,7 @@ namespace PLC_ModbusTcp
                     lock (_opLock)
                     {
                         scanStream.Write(requestFrame.Frame, 0, requestFrame.Frame.Length);
-                        count = scanStream.Read(buffer, 0, buffer.Length);
+                        count = ReadFrame(scanStream, buffer);
                     }
                 }
             }
@@ -324,7 +340,7 @@ namespace PLC_ModbusTcp
                         lock (_opLock)
                         {
                             scanStream.Write(requestFrame.Frame, 0, requestFrame.Frame.Length);
-                            count = scanStream.Read(buffer, 0, buffer.Length);
+                            count = ReadFrame(scanStream, buffer);
                         }
                         if (count > 0)
                         {
@@ -360,7 +376,7 @@ namespace PLC_ModbusTcp
             try
             {
                 byte[] buffer = new byte[1024];
-                var count = opStream.Read(buffer, 0, buffer.Length);
+                var count = ReadFrame(opStream, buffer);
                 // Signalled straight after the reply arrives, before it is parsed, so the next
                 // request can start.
                 opClientHandle.Set();
