@@ -68,6 +68,7 @@ namespace Calnoren.UI.Model.Winform
         private void CenterPoint_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             SetNormalPen();
+            CalculateBaseRectangle();
             RaisePropertyChanged(nameof(CenterPoint));
         }
 
@@ -146,7 +147,7 @@ namespace Calnoren.UI.Model.Winform
         public void CalculateBaseRectangle()
         {
             // Hit area is the full arm span, not the inner box: HalfLength 30 at (100, 100) gives
-            // a 60x60 square from (70, 70). It is not recomputed when sizes or the point change.
+            // a 60x60 square from (70, 70). It is recomputed when the point changes or moves.
             this.BaseRectangle = new Rectangle(new Point((int)this.CenterPoint.U - this.HalfLength, (int)this.CenterPoint.V - this.HalfLength), new Size(this.HalfLength * 2, this.HalfLength * 2));
         }
 
@@ -176,13 +177,13 @@ namespace Calnoren.UI.Model.Winform
         }
 
         /// <summary>
-        /// Moves only U and V; BaseRectangle keeps its old position until CalculateBaseRectangle
-        /// runs again.
+        /// Moves U and V and recomputes BaseRectangle to follow them.
         /// </summary>
         public override void Translate(float x, float y)
         {
             CenterPoint.U += x;
             CenterPoint.V += y;
+            CalculateBaseRectangle();
         }
 
 
