@@ -59,13 +59,15 @@ namespace Calnoren.UI.Model.Winform
             {
                 ImageDisplay = image.GetThumbnailImage(adaptedSize.Value.Width, adaptedSize.Value.Height, null, new IntPtr()) as Bitmap;
             }
+            image.Dispose();
         }      
         public override object Clone()
         {
             var displayNew = new MapDisplay();
-            // Only the image is copied; the clone keeps the default Location of (0,0) and an empty
+            // The image and Location are copied; the clone keeps an empty
             // Name.
             displayNew.ImageDisplay = ImageDisplay.CopyBitmap();
+            displayNew.Location = new PointF(Location.X, Location.Y);
             return displayNew;
 
         }
