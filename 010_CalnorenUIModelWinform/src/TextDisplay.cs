@@ -79,7 +79,7 @@ namespace Calnoren.UI.Model.Winform
             float topLeftY = StartY;
             float startX = StartX;
 
-            if (StartLineForAnotherColumns > 0)
+            if (StartLineForAnotherColumns > 0 && Text.Count > 0)
             {
                 List<string> list = Text.Take<string>(this.StartLineForAnotherColumns).ToList<string>();
                 List<SizeF> sizeFList = list.Select<string, SizeF>(u => g.MeasureString(u, new Font(this.Font.FontFamily, (float)this.FontSize))).ToList<SizeF>();
