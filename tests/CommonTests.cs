@@ -109,11 +109,26 @@ namespace Calnoren.Tests
                 File.WriteAllText(Path.Combine(sub.FullName, "f.txt"), "x");
                 sub.LastWriteTime = DateTime.Now.AddDays(i - 10);
             }
-            var set = new TestDeleteSet { DeleteOptions = new List<AutoDeleteSetOption> { new AutoDeleteSetOption { Folder = dir, FolderNumLimit = 2, IsDeleteWhenStart = true } } };
+            // a second folder's oldest subfolder moves to the destination
+            string folder2 = NewTempDir(), destination = NewTempDir();
+            foreach (var name in new[] { "old", "new" })
+                File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(folder2, name)).FullName, "f.txt"), name);
+            Directory.SetLastWriteTime(Path.Combine(folder2, "old"), DateTime.Now.AddDays(-1));
+            // 2.4 MB in files under 1 MB each, over a limit of 1 MB
+            var sized = NewTempDir();
+            for (int i = 0; i < 4; i++)
+                File.WriteAllBytes(Path.Combine(Directory.CreateDirectory(Path.Combine(sized, "s" + i / 2)).FullName, i + ".log"), new byte[600 * 1024]);
+            var set = new TestDeleteSet { DeleteOptions = new List<AutoDeleteSetOption> {
+                new AutoDeleteSetOption { Folder = dir, FolderNumLimit = 2, IsDeleteWhenStart = true },
+                new AutoDeleteSetOption { Folder = NewTempDir(), Folder2 = folder2, DestinationFolder = destination, FolderNumLimit = 1, IsDeleteWhenStart = true },
+                new AutoDeleteSetOption { Folder = sized, FolderSizeLimit = 1, IsDeleteWhenStart = true } } };
             AutoDeleteHelper.Instance.SetDeleteOption(set);
             AutoDeleteHelper.Instance.Start();
             Assert.True(WaitFor(() => Directory.GetDirectories(dir).Length == 2));
             Assert.Equal(new[] { "d2", "d3" }, Directory.GetDirectories(dir).Select(Path.GetFileName).OrderBy(n => n));
+            Assert.True(WaitFor(() => Directory.GetDirectories(folder2).Length == 1));
+            Assert.Equal("old", File.ReadAllText(Path.Combine(destination, "old", "f.txt")));
+            Assert.True(WaitFor(() => Directory.GetFiles(sized, "*", SearchOption.AllDirectories).Length == 2));
             AutoDeleteHelper.Instance.Close();
         }
 

@@ -82,6 +82,10 @@ namespace Calnoren.Tests
                 Assert.Equal(grey, Pixels(set.FusionImages[0]));
                 Assert.Equal(blue, Pixels(set.FusionImages[5]));
                 Assert.Equal(6, set.FusionImages.Count(f => f == null));
+                // saved through the image-set interface, as the ML save does: the image and both fusion outputs
+                var dir = CommonTests.NewTempDir();
+                ((IImageSet)set).SaveImage(dir);
+                Assert.Equal(new[] { ".fusion0", ".fusion5", ".org1" }, Directory.GetFiles(dir).Select(Path.GetExtension).OrderBy(e => e));
             }
             finally
             {

@@ -1,4 +1,5 @@
 using System.Drawing.Imaging;
+using System.Runtime.InteropServices;
 using Autofac;
 using Calnoren.Common.Base;
 using Calnoren.Common.Interface;
@@ -114,6 +115,45 @@ namespace Calnoren.Tests
             Assert.Null(ml.RunNetEvaluate("Missing", hImage));
             ml.StateChange(DeviceState.DSClose);
             Assert.Equal(DeviceState.DSClose, ml.CurrentState);
+        }
+
+        [Fact]
+        public void BitmapsWithPaddedRowsConvertPixelForPixel()
+        {
+            // 3 pixels wide: 24-bit rows are padded to 12 bytes and 8-bit rows to 4; a 32-bit pixel has 4 bytes
+            byte[] Plane(HalconDotNet.HTuple pointer) { var bytes = new byte[6]; Marshal.Copy((IntPtr)pointer, bytes, 0, 6); return bytes; }
+            var levels = new byte[] { 0, 40, 80, 120, 160, 200 };
+            foreach (var format in new[] { PixelFormat.Format24bppRgb, PixelFormat.Format32bppArgb })
+            {
+                using var bmp = new Bitmap(3, 2, format);
+                for (int i = 0; i < 6; i++)
+                    bmp.SetPixel(i % 3, i / 3, Color.FromArgb(levels[i], 7, 255 - levels[i]));
+                bmp.ConvertBitmapToHImage().GetImagePointer3(out var red, out _, out var blue, out _, out _, out _);
+                Assert.Equal(levels, Plane(red));
+                Assert.Equal(levels.Select(l => (byte)(255 - l)), Plane(blue));
+            }
+            using var grey = new Bitmap(3, 2, PixelFormat.Format8bppIndexed);
+            var data = grey.LockBits(new Rectangle(0, 0, 3, 2), ImageLockMode.WriteOnly, grey.PixelFormat);
+            for (int i = 0; i < 6; i++)
+                Marshal.WriteByte(data.Scan0 + i / 3 * data.Stride + i % 3, levels[i]);
+            grey.UnlockBits(data);
+            HalconDotNet.HOperatorSet.GetImagePointer1(grey.ConvertBitmapToHImage(), out var pointer, out _, out _, out _);
+            Assert.Equal(levels, Plane(pointer));
+        }
+
+        [Fact]
+        public void GroupFilterStampsOnlyTheDefectsOfTheOrBranchThatHolds()
+        {
+            var dark = new DefectDetail { ClassName = "Dark", FinalResult = ResultState.TBD };
+            var result = new DetectResult();
+            result.AddNetResult(new NetResult { DetectDetails = { dark } });
+            // no Dark defect, or at most one Light one: the Dark branch fails, the Light branch holds
+            var filter = new DefectsGroupFilter { ResultState = ResultState.OK };
+            filter.GroupFilterConditionsCollection.Add(new DefectsGroupFilter.DefectGroupFilterConditions { FilterConditionCollection = {
+                new DefectsGroupFilter.DefectGroupFilterCondition { DefectName = "Dark", MaxAmount = 0 },
+                new DefectsGroupFilter.DefectGroupFilterCondition { DefectName = "Light" } } });
+            Assert.True(filter.FilterOperation(new List<DetectResult> { result }));
+            Assert.Equal(ResultState.TBD, dark.FinalResult);
         }
 
         [Fact]

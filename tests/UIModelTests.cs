@@ -185,6 +185,7 @@ namespace Calnoren.Tests
                 new RectResultDisplay(defect, "scratch", Color.Red, false, 10),
                 new PolygonResultDisplay(polygonDefect, "dent", Color.Orange, true, 10) { State = ElementState.Selected },
                 new TextDisplay("OK", 150, 0, 10, Color.White, Color.Yellow),
+                new TextDisplay { StartLineForAnotherColumns = 1 },
                 new CrossHair(new PointF(170, 100)),
                 new DistanceIndicator { StartPoint = new CustomizedPoint(10, 70), EndPoint = new CustomizedPoint(90, 70), Offset = 10, DistanceText = "80" },
                 new MapDisplay(thumb, new PointF(185, 135)) }.Concat(indicators))
