@@ -602,7 +602,7 @@ namespace Calnoren.Device.InsCamera
 
                         HImage img2 = new HImage();
                         img2.GenImage1("byte", (int)iWidth, (int)iHeight, stProcessBuf.p_data2);
-                        ((IImageSet)multiImageSet).HImage_2 = img2;
+                        multiImageSet.HImage_2 = img2;
                         Generate8GrayImageByPointer((int)iWidth, (int)iHeight, stProcessBuf.p_data2, multiImageSet);//将第i个相机采集到的图像数据添加到图像队列中
 
                     }
