@@ -195,7 +195,7 @@ namespace Calnoren.Common.Base
                         HOperatorSet.CreateMetrologyModel(out t.HandleTuple);
                         break;
                     case HalconHandleType.BarcodeHandle:
-                        var axisType = "";
+                        var codeType = "";
                         var hOptions = new List<string>();
                         var hValues = new List<string>();
                         // OptionParams[0] is the code type, and the entries after it are
@@ -203,14 +203,14 @@ namespace Calnoren.Common.Base
                         // gives options ["polarity"] and values ["light_on_dark"].
                         if (t.OptionParams.Count > 0)
                         {
-                            axisType = t.OptionParams[0];
+                            codeType = t.OptionParams[0];
                         }
                         for (int j = 1; j < t.OptionParams.Count; j += 2)
                         {
                             hOptions.Add(t.OptionParams[j]);
                             hValues.Add(t.OptionParams[j + 1]);
                         }
-                        HOperatorSet.CreateDataCode2dModel(axisType, hOptions.ToArray(), hValues.ToArray(), out t.HandleTuple);
+                        HOperatorSet.CreateDataCode2dModel(codeType, hOptions.ToArray(), hValues.ToArray(), out t.HandleTuple);
                         break;
                     case HalconHandleType.ShapeHandle:
                         // Only the first file is read. When it is unset, the handle stays 0 and is
@@ -274,9 +274,7 @@ namespace Calnoren.Common.Base
                     _handleBefore.Set();
                 }
                 _handleAfter.WaitOne();
-                var res = new HalconResult();
-                res = _halconResult;
-                return res;
+                return _halconResult;
             }
         }
 

@@ -334,7 +334,7 @@ namespace Calnoren.Common.Base
                 List<byte> byteSections = new List<byte>() { 5, 30, 60, 90, 120, 150, 180, 210, 240, 255 };
                 // Reverses the scaling: height = (grey - add) / (mult * zResolution). If two
                 // levels give the same height, ToDictionary throws.
-                Dictionary<double, Color> colorSections = byteSections.ToDictionary(u => (double)(u - add) / (mult * zResolution), u =>
+                Dictionary<double, Color> colorSections = byteSections.ToDictionary(u => (u - add) / (mult * zResolution), u =>
                 {
                     byte[] result = ConvertByteToColorfulArray(u);
                     // The colour array is ordered B, G, R, so it is reversed for Color.FromArgb.
@@ -344,7 +344,7 @@ namespace Calnoren.Common.Base
                 {
                     // Each legend band is one fiftieth of the image height, since there are 10
                     // bands times 5.
-                    int heightPerSection = (int)(map.Height / (5 * colorSections.Count));
+                    int heightPerSection = map.Height / (5 * colorSections.Count);
                     Font font = new Font("宋体", (int)(heightPerSection * 0.75), GraphicsUnit.Pixel);
                     string tipStr = colorSections.ElementAt(0).Key.ToString("f3");
                     SizeF strSize = graphics.MeasureString(tipStr, font);

@@ -29,7 +29,7 @@ public class EnumDescriptionConverter<TEnum> : EnumConverter where TEnum : struc
         {
             foreach (TEnum e in Enum.GetValues(typeof(TEnum)))
             {
-                if ((e as Enum).GetEnumDescription() == text)
+                if (e.GetEnumDescription() == text)
                 {
                     return e;
                 }

@@ -581,16 +581,16 @@ namespace Calnoren.Common.Helper
             Help = 99,
         }
 
-        public static List<object> GetEnumListByName(string enumName, string assemblyName = "Common.Helper.EnumHelper+")
+        public static List<object> GetEnumListByName(string enumName, string typeNamePrefix = "Common.Helper.EnumHelper+")
         {
             List<object> list = new List<object>();
-            string fullTypeName = assemblyName + enumName;
+            string fullTypeName = typeNamePrefix + enumName;
             Type t = typeof(EnumHelper).Assembly.GetType(fullTypeName);
             t.GetEnumNames().ToList().ForEach(e =>
             {
                 int v = Convert.ToInt32(Enum.Parse(t, e));
                 string d = GetEnumDescription((Enum)Enum.Parse(t, e));
-                l<int, string, string> info = new l<int, string, string>(v, d, e);
+                EnumListItem<int, string, string> info = new EnumListItem<int, string, string>(v, d, e);
                 list.Add(info);
             });
             return list;
@@ -603,7 +603,7 @@ namespace Calnoren.Common.Helper
             {
                 int v = Convert.ToInt32(Enum.Parse(enumType, e));
                 string d = GetEnumDescription((Enum)Enum.Parse(enumType, e));
-                l<int, string, string> info = new l<int, string, string>(v, d, e);
+                EnumListItem<int, string, string> info = new EnumListItem<int, string, string>(v, d, e);
                 list.Add(info);
             });
             return list;

@@ -318,13 +318,12 @@ namespace Calnoren.Common.Helper
                                     color = indexColorDict[index];
                                 }
                                 // Format32bppArgb is stored in memory as B, G, R, A, so byte 0
-                                // gets color.B and byte 2 gets color.R, despite the variable
-                                // names.
-                                byte b1 = color.R; byte g1 = color.G; byte r1 = color.B;
+                                // gets color.B and byte 2 gets color.R.
+                                byte red = color.R; byte green = color.G; byte blue = color.B;
 
-                                pDest[index2] = r1;
-                                pDest[index2 + 1] = g1;
-                                pDest[index2 + 2] = b1;
+                                pDest[index2] = blue;
+                                pDest[index2 + 1] = green;
+                                pDest[index2 + 2] = red;
                                 pDest[index2 + 3] = 100;
                             }
                             else

@@ -35,8 +35,8 @@ namespace Calnoren.Common.Helper
         /// </summary>
         void InitialTimer()
         {
-            // A due time of -1 creates the timer idle until Start is called.
-            MonitorTimer = new System.Threading.Timer(new TimerCallback(OnTimeTick), null, -1, TIMEINTERVAL);
+            // An infinite due time creates the timer idle until Start is called.
+            MonitorTimer = new System.Threading.Timer(new TimerCallback(OnTimeTick), null, Timeout.Infinite, TIMEINTERVAL);
         }
 
         private void OnTimeTick(dynamic state)
@@ -91,7 +91,7 @@ namespace Calnoren.Common.Helper
         /// </summary>
         public void Stop()
         {
-            MonitorTimer.Change(-1, -1);
+            MonitorTimer.Change(Timeout.Infinite, Timeout.Infinite);
         }
 
         #endregion - constructor function -

@@ -58,10 +58,7 @@ namespace Calnoren.Common.Helper
             System.Net.Http.HttpClient httpClient = new System.Net.Http.HttpClient();
             //请求API接口
             httpClient.Timeout = new TimeSpan(0,0, TimeOut/1000);
-            var da = httpClient.PostAsync(actionUrl, content);
-            var ret=da.Result;
-            var as1=ret.Content.ReadAsStringAsync();
-            return as1.Result;
+            return httpClient.PostAsync(actionUrl, content).Result.Content.ReadAsStringAsync().Result;
         }
 
         public string dooPost(string actionUrl, string paras)
@@ -110,8 +107,7 @@ namespace Calnoren.Common.Helper
             httpClient.Timeout = new TimeSpan(0, 0, TimeOut / 1000);
             var da = httpClient.GetAsync(actionUrl);
             var ret = da.Result;
-            var data = ret.Content.ReadAsStringAsync().Result;
-            return data;
+            return ret.Content.ReadAsStringAsync().Result;
         }
 
 

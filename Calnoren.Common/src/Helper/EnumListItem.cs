@@ -3,9 +3,9 @@ namespace Calnoren.Common.Helper
     /// <summary>
     /// 三值组合，枚举列表项用它保存（值，描述，名称）
     /// </summary>
-    public class l<T1, T2, T3>
+    public class EnumListItem<T1, T2, T3>
     {
-        public l(T1 value, T2 description, T3 name)
+        public EnumListItem(T1 value, T2 description, T3 name)
         {
             Value = value;
             Description = description;
