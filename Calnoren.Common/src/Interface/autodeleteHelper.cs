@@ -225,10 +225,10 @@ namespace Calnoren.Common.Interface
                     return false;
                 if (moveDir != null)
                 {
-                    var filename1 = files[i].Replace(deleteDir.FullName, moveDir.FullName);
+                    var destFile = files[i].Replace(deleteDir.FullName, moveDir.FullName);
                     // Moving overwrites an existing file of the same name at the destination.
-                    if (File.Exists(filename1)) File.Delete(filename1);
-                    File.Move(files[i], filename1);
+                    if (File.Exists(destFile)) File.Delete(destFile);
+                    File.Move(files[i], destFile);
                 }
                 else
                 {

@@ -64,10 +64,10 @@ namespace Calnoren.Common.Model
         /// </summary>
         public string GetDisplayText()
         {
-            string ss = "Options:" + string.Join(";", AxisOptions.Select(a => a.GetDisplayText()));
-            string sss = "Limits:" + string.Join(";", AxisLimits.Select(a => a.GetDisplayText()));
+            string optionsText = "Options:" + string.Join(";", AxisOptions.Select(a => a.GetDisplayText()));
+            string limitsText = "Limits:" + string.Join(";", AxisLimits.Select(a => a.GetDisplayText()));
 
-            return ss + "|" + sss;
+            return optionsText + "|" + limitsText;
         }
     }
 

@@ -11,7 +11,7 @@ namespace Calnoren.Common.Model
 
     public class CustomizedPoint : IComplexDisplay, ICSVOutput, INotifyPropertyChanged, IComparable<CustomizedPoint>
     {
-        #region PlanCheckError
+        #region 坐标
         private double x = 0;
         /// <summary>
         /// 模型点X坐标
@@ -228,14 +228,12 @@ namespace Calnoren.Common.Model
         /// </summary>
         public static CustomizedPoint operator /(CustomizedPoint p1, double ratio)
         {
-            var new_point = new CustomizedPoint(p1.X / ratio, p1.Y / ratio);
-            return new_point;
+            return new CustomizedPoint(p1.X / ratio, p1.Y / ratio);
         }
 
         public static CustomizedPoint operator *(CustomizedPoint p1, double ratio)
         {
-            var new_point = new CustomizedPoint(p1.X * ratio, p1.Y * ratio);
-            return new_point;
+            return new CustomizedPoint(p1.X * ratio, p1.Y * ratio);
         }
         #endregion
     }

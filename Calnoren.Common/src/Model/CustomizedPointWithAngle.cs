@@ -118,14 +118,13 @@ namespace Calnoren.Common.Model
         {
             // Copies position, angle and IsAvailable only. IsUsed starts false in the copy, and
             // event subscribers are not carried over.
-            AvailablePoint point = new AvailablePoint()
+            return new AvailablePoint()
             {
                 X = this.X,
                 Y = this.Y,
                 Angle = this.Angle,
                 IsAvailable = this.IsAvailable
             };
-            return point;
         }
     }
 }

@@ -83,8 +83,8 @@ namespace Calnoren.Common.Model
                     if (IsCoil) //线圈功能码比较特殊，需要按照8的倍数压缩成字节发送。
                     {
                         int dataLength = valueList.Count / 8;
-                        int cache = valueList.Count % 8;
-                        if (cache > 0)
+                        int remainder = valueList.Count % 8;
+                        if (remainder > 0)
                         {
                             dataLength++;
                         }

@@ -59,7 +59,7 @@ namespace Calnoren.Common.Model
                 return false;
             }
             Order = (ModbusOrder)Frame[0];
-            var attr = ((FrameAttribue)((MemberInfo)Order.GetType().GetField(Order.ToString()))?.GetCustomAttribute(typeof(FrameAttribue)));
+            var attr = ((FrameAttribue)Order.GetType().GetField(Order.ToString())?.GetCustomAttribute(typeof(FrameAttribue)));
             if (attr != null)
             {
                 var isok = attr.AnalyzeReceiveFrame(Frame, out List<int> values, out int address, out int length, out error);

@@ -100,7 +100,7 @@ namespace Calnoren.Common.Model
             {
                 // The frame layout comes from the FrameAttribue on the enum member named by Order.
                 // Without one, Frame keeps its previous bytes.
-                var attr = ((FrameAttribue)((MemberInfo)Order.GetType().GetField(Order.ToString())).GetCustomAttribute(typeof(FrameAttribue)));
+                var attr = ((FrameAttribue)Order.GetType().GetField(Order.ToString()).GetCustomAttribute(typeof(FrameAttribue)));
                 if (attr != null)
                 {
                     Frame = attr.GetSendFrame(Address, Length, OpValue);

@@ -40,13 +40,13 @@ namespace Calnoren.Common.Model
         /// </summary>
         public bool AnalyzeFrame(out string error)
         {
-            byte[] t1 = new byte[2];
-            Array.Copy(Frame, 0, t1, 0, 2);
-            Head = StaticHelper.BytesToInt(t1, true);
+            byte[] headBytes = new byte[2];
+            Array.Copy(Frame, 0, headBytes, 0, 2);
+            Head = StaticHelper.BytesToInt(headBytes, true);
 
-            byte[] t2 = new byte[2];
-            Array.Copy(Frame, 4, t2, 0, 2);
-            Length = StaticHelper.BytesToInt(t2, true);
+            byte[] lengthBytes = new byte[2];
+            Array.Copy(Frame, 4, lengthBytes, 0, 2);
+            Length = StaticHelper.BytesToInt(lengthBytes, true);
 
             UnitNum = Frame[6];
             BodyFrame = new ModbusDataFrame_Receive(Frame.Skip(7).ToArray());

@@ -135,10 +135,9 @@ namespace Calnoren.Common.Model
                     default: break;
                 }
             }
-            int _address = item.Address;
             Head = _headId;
             UnitNum = _unitNum;
-            BodyFrame = new ModbusDataFrame_Send(_order, _address, item.ItemLength, item.ItemValues);
+            BodyFrame = new ModbusDataFrame_Send(_order, item.Address, item.ItemLength, item.ItemValues);
         }
 
         public void SetFrame()

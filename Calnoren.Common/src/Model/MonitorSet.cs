@@ -261,8 +261,8 @@ namespace Calnoren.Common.Model
         public override string GetDisplayText()
         {
             string outStr = base.GetDisplayText();
-            // IOType value 0 is shown as input. Every other value is shown as output.
-            string triggerStr = $"监听{((int)IOType == 0?"输入":"输出")} {TriggerIndex}\t触发值：{TriggerValue.GetEnumDescription()}";
+            // INPUT is shown as input. Every other value is shown as output.
+            string triggerStr = $"监听{(IOType == EnumHelper.IOType.INPUT?"输入":"输出")} {TriggerIndex}\t触发值：{TriggerValue.GetEnumDescription()}";
             outStr += $"\t{triggerStr}";
             return outStr;
         }

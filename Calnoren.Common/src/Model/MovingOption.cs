@@ -226,16 +226,16 @@ namespace Calnoren.Common.Model
         /// </summary>
         public string GetDisplayText()
         {
-            string aa = "";
+            string channelText = "";
             if (ComparePositions_1 != null && ComparePositions_1.Count > 0)
             {
-                aa += "通道1：" + string.Join(" ", ComparePositions_1) + "； ";
+                channelText += "通道1：" + string.Join(" ", ComparePositions_1) + "； ";
             }
             if (ComparePositions_2 != null && ComparePositions_2.Count > 0)
             {
-                aa += "通道2：" + string.Join(" ", ComparePositions_2) + " ";
+                channelText += "通道2：" + string.Join(" ", ComparePositions_2) + " ";
             }
-            return $"轴{AxisIndex}{(IsAbsoluteCompare ? "绝对位置" : "相对位置")}：{aa}";
+            return $"轴{AxisIndex}{(IsAbsoluteCompare ? "绝对位置" : "相对位置")}：{channelText}";
         }
         #endregion
     }
