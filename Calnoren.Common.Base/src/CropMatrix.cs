@@ -34,8 +34,7 @@ namespace Calnoren.Common.Base
         public CropMatrix(List<double> list)
         {
             Matrix = new HTuple(list.ToArray());
-            HTuple output = new HTuple();
-            HOperatorSet.HomMat2dInvert(Matrix, out output);
+            HOperatorSet.HomMat2dInvert(Matrix, out HTuple output);
             MatrixInvert = new HTuple(output);
         }
 

@@ -23,7 +23,7 @@ namespace Calnoren.Common.Base
         /// </summary>
         public string GetDisplayText()
         {
-            string DefectName = "未指定";
+            string detectionName = "未指定";
             using (var childScope = GlobalVar.Container.BeginLifetimeScope())
             {
                 IProcessConfig cfg = childScope.Resolve<IProcessConfig>();
@@ -34,14 +34,13 @@ namespace Calnoren.Common.Base
                         var detection = iConfig.DetectionConfigs.FirstOrDefault(u => u.Id == DetectionId);
                         if (detection != null)
                         {
-                            DefectName = detection.Name;
+                            detectionName = detection.Name;
                             break;
                         }
                     }
                 }
             }
-            string result = DefectName + " " + base.GetDisplayText();
-            return result;
+            return detectionName + " " + base.GetDisplayText();
         }
     }
 }

@@ -66,7 +66,7 @@ namespace Calnoren.Common.Base
         /// </summary>
         public string GetDisplayText()
         {
-            var FilterConditions = FilterConditionsHelper.GetDisplayText(FilterConditionsCollection);
+            var conditionsText = FilterConditionsHelper.GetDisplayText(FilterConditionsCollection);
             string defectName = "";
             if (!string.IsNullOrWhiteSpace(DefectId))
             {
@@ -102,13 +102,13 @@ namespace Calnoren.Common.Base
             // prefix.
             if (!IsModifyFinalResult && !IsModifyClassName)
             {
-                result = $"禁用 " + defectName + " " + FilterConditions;
+                result = $"禁用 " + defectName + " " + conditionsText;
             }
             else
             {
                 // Parts that are switched off become empty strings, so the text may contain
                 // doubled spaces.
-                result = $"{defectName} {(IsModifyClassName ? NewClassName : "")} {(IsModifyFinalResult ? (ResultState.GetEnumDescription()) : "")} {FilterConditions}";
+                result = $"{defectName} {(IsModifyClassName ? NewClassName : "")} {(IsModifyFinalResult ? (ResultState.GetEnumDescription()) : "")} {conditionsText}";
             }
             return result;
         }

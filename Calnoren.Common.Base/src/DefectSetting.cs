@@ -118,8 +118,7 @@ namespace Calnoren.Common.Base
                     }
                 }
             }
-            string result = $"{defectName} {Probability} {Uncertainty} {MinDefectSize.GetDisplayText()}";
-            return result;
+            return $"{defectName} {Probability} {Uncertainty} {MinDefectSize.GetDisplayText()}";
         }
     }
 }

@@ -29,14 +29,14 @@ namespace Calnoren.Common.Base
         public bool FilterOperation(List<DetectResult> detectResults)
         {
             List<DefectDetail> matchedDetails = new List<DefectDetail>();
-            var b = GroupFilterConditionsCollection.All(f =>
+            var allGroupsMatch = GroupFilterConditionsCollection.All(f =>
             {
                 return f.FilterConditionCollection.Any(k =>
                  {
                      // Only details not already judged NG are considered, at every level (result,
                      // net result, detail), so a rule never revisits an NG verdict.
                      List<DefectDetail> branchDetails = new List<DefectDetail>();
-                     var c = detectResults.Where(u => u.ResultState != EnumHelper.ResultState.NG)
+                     var matches = detectResults.Where(u => u.ResultState != EnumHelper.ResultState.NG)
                      .SelectMany(u => u.NetResults.Where(d => !d.IsAbandoned && d.CurResult != EnumHelper.ResultState.NG))
                      .SelectMany(d => d.DetectDetails.Where(m => !m.IsAbandoned && m.FinalResult != EnumHelper.ResultState.NG))
                      .Where(u =>
@@ -46,20 +46,20 @@ namespace Calnoren.Common.Base
                         // filters.
                         if (u.ClassName == k.DefectName)
                         {
-                            var s = FilterConditionsHelper.FilterOperation(k.FilterConditionsCollection, u);
-                            if (s)
+                            var isMatch = FilterConditionsHelper.FilterOperation(k.FilterConditionsCollection, u);
+                            if (isMatch)
                             {
                                 // Matches are gathered per OR branch and kept only when that
                                 // branch's count falls inside the range.
                                 branchDetails.Add(u);
                             }
-                            return s;
+                            return isMatch;
                         }
                         else { return false; }
                      });
                     // The query is lazy; Count() runs the Where lambda here, so branchDetails
                     // fills at this point, and again each time this condition is evaluated.
-                    var count = c.Count();
+                    var count = matches.Count();
                     // Both bounds are inclusive; with the defaults 0..1, zero or one matching
                     // defect passes and two fail.
                     var inRange = count >= k.MinAmount && count <= k.MaxAmount;
@@ -72,13 +72,13 @@ namespace Calnoren.Common.Base
             });
             // Verdicts are written only after the whole rule has passed, so a failed rule leaves
             // every detail's FinalResult unchanged.
-            if (b)
+            if (allGroupsMatch)
             {
                 // Every collected detail takes this rule's verdict; only OR branches that
                 // satisfied their count range contribute details.
                 matchedDetails.ForEach(u => u.FinalResult = this.ResultState);
             }
-            return b;
+            return allGroupsMatch;
         }
 
         /// <summary>

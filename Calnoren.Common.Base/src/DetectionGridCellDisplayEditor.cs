@@ -64,7 +64,7 @@ namespace Calnoren.Common.Base
                             cellParent = cellParentDS;
                             // Net cells do not get this rename, so a saved net cell keeps its old
                             // name.
-                            cellParent.Name = d.Name; // 每次更新配置都覆写名称，防止配置名更换了但配置信息没变化，导致xml保存下来的还是原配置名
+                            cellParent.Name = d.Name; // 每次更新配置都覆写名称，防止配置名更换了但配置信息没变化，导致json保存下来的还是原配置名
                         }
                         else
                         {

@@ -195,7 +195,7 @@ namespace Calnoren.Common.Base
             Parallel.ForEach(IConfig.MonitorSetCollection, (mSet) =>
             {
                 IOMonitorSet monitorSet = mSet as IOMonitorSet;
-                if (((MonitorSetBase)monitorSet).IsEnable && monitorSet.TriggerIndex >= 0)
+                if (monitorSet.IsEnable && monitorSet.TriggerIndex >= 0)
                 {
                     // Sets whose trigger index exceeds the sample count are skipped before lookup.
                     if (monitorSet.TriggerIndex > tempNew.Count)
@@ -246,8 +246,8 @@ namespace Calnoren.Common.Base
         {
             IOMonitorSet monitorSet = ms as IOMonitorSet;
             ResponseMessage resValues = monitorSet.Response;
-            // A result of -999 skips all reply writes.
-            if (resValues.Result == -999)
+            // An IGNORE result skips all reply writes.
+            if (resValues.Result == (int)ReturnValue.IGNORE)
             {
                 return;
             }

@@ -84,10 +84,10 @@ public abstract partial class MachineLearningBase : DeviceBase, IHalconToolReset
             var sw = new Stopwatch();
             sw.Start();
             var pid = imageSet.PID;
-            var hImage = imageSet.GetDisplayImage();
+            var displayImage = imageSet.GetDisplayImage();
 
             //文本元素
-            var fontSize = (int)(hImage.Width * _fontSizeRatio);
+            var fontSize = (int)(displayImage.Width * _fontSizeRatio);
             // Font size never goes below 15, so text on narrow images stays legible.
             if (fontSize <= 15)
             {
@@ -96,7 +96,7 @@ public abstract partial class MachineLearningBase : DeviceBase, IHalconToolReset
 
             // The text block starts 3% of the image width in from the corner. For example, a 4000
             // px wide image gives a 120 px margin.
-            var margin = (int)(hImage.Width * 0.03);
+            var margin = (int)(displayImage.Width * 0.03);
             var selectedFontColor = EnumHelper.GetEnumSelectedFontColor(detectResult.ResultState);
             var txt = new TextDisplay($"{pid} {detectResult.ResultState}", margin, margin, fontSize, selectedFontColor[0], selectedFontColor[1]);
             if (!string.IsNullOrWhiteSpace(detectResult.Barcode))
@@ -170,7 +170,7 @@ public abstract partial class MachineLearningBase : DeviceBase, IHalconToolReset
             var saveName = $"{(string.IsNullOrWhiteSpace(pid) ? "" : pid + "_")}{detectResult.DetectionName}_{imageSet.Id}" +
                     $"_{(imageSet as MLImageSet).Prefix}_{rs}";
 
-            DetectionDisplay(set.Id, new List<DetectResult> { detectResult }, imageSet.Id, hImage, new List<string> { imageSet.PID }, eleList, saveName);
+            DetectionDisplay(set.Id, new List<DetectResult> { detectResult }, imageSet.Id, displayImage, new List<string> { imageSet.PID }, eleList, saveName);
             SaveDetectImage(imageSet, new List<DetectResult> { detectResult }, fs, saveName, true, null, extraFolder, false, imagepath);
 
             //保存表格

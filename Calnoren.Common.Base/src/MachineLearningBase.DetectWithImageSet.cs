@@ -465,9 +465,9 @@ namespace Calnoren.Common.Base
                             // The device is resolved inside a short lifetime scope. The instance
                             // is used after the scope ends, so it must not depend on the scope
                             // staying alive.
-                            using (var rootScope = GlobalVar.Container.BeginLifetimeScope())
+                            using (var scope = GlobalVar.Container.BeginLifetimeScope())
                             {
-                                device2 = rootScope.Resolve<List<IDevice>>().FirstOrDefault(p => p.Id == set.MLSelection_After) as MachineLearningBase;
+                                device2 = scope.Resolve<List<IDevice>>().FirstOrDefault(p => p.Id == set.MLSelection_After) as MachineLearningBase;
                             }
                             if (device2 == null)
                             {

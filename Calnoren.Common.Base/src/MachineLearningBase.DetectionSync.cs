@@ -199,12 +199,12 @@ namespace Calnoren.Common.Base
                             var outputimgs = dic.Item3["OUTPUT_Images"];
                             var objcount = outputimgs.CountObj();
                             // 获取合并参数
-                            bool flag1;
-                            // flag1 reports that the procedure returned fewer matrices than crops.
+                            bool isMatrixMissing;
+                            // isMatrixMissing reports that the procedure returned fewer matrices than crops.
                             // Identity matrices fill the gap, so cropParams always has objcount
                             // entries.
-                            cropParams = CropMatrix.GenerateCropMatrixs(HalconHelper.HTupleToDouble(dic.Item2["OUTPUT_Params"]), objcount, out flag1);
-                            if (flag1)
+                            cropParams = CropMatrix.GenerateCropMatrixs(HalconHelper.HTupleToDouble(dic.Item2["OUTPUT_Params"]), objcount, out isMatrixMissing);
+                            if (isMatrixMissing)
                             {
                                 LogAsync(DateTime.Now, EnumHelper.LogLevel.Error, $"输出的切图转换矩阵不全，以单位矩阵替代");
                             }
@@ -256,12 +256,12 @@ namespace Calnoren.Common.Base
                     // single pid is split into numbered ids: pid "A" with three product groups
                     // becomes "A_1", "A_2" and "A_3". pidList[i] below needs every ProductIndex to
                     // be lower than this count.
-                    int numNet = detectConfig.NetExecuteSettingCollection.GroupBy(u => u.ProductIndex).Count();
-                    if (numNet > 1 && pidList.Count == 1)
+                    int productCount = detectConfig.NetExecuteSettingCollection.GroupBy(u => u.ProductIndex).Count();
+                    if (productCount > 1 && pidList.Count == 1)
                     {
                         string pidCurr = pidList[0];
                         pidList.Clear();
-                        for (int i = 1; i <= numNet; i++)
+                        for (int i = 1; i <= productCount; i++)
                             pidList.Add($"{pidCurr}_{i}");
                     }
 
@@ -425,7 +425,7 @@ namespace Calnoren.Common.Base
                 swDisplay.Start();
                 // A single non-OK result anywhere marks the file name as NG.
                 bool isOk = detectResults.All(u => u.ResultState == EnumHelper.ResultState.OK);
-                string fileName1 = $"{String.Join("-", pidList)}_{detectConfig.Name}_{originImgSet.Id}_{(isOk ? "OK" : "NG")}";
+                string fileName = $"{String.Join("-", pidList)}_{detectConfig.Name}_{originImgSet.Id}_{(isOk ? "OK" : "NG")}";
                 Bitmap previewImage = inputImgSet.GetDisplayImage();
                 if (previewImage == null)
                 {
@@ -514,8 +514,8 @@ namespace Calnoren.Common.Base
                     detectResults.SelectMany(u => u.NetResults.SelectMany(n => n.DetectDetails.Where(a => !a.IsAbandoned)))
                     .ToList(), fontSize, detectEleDisplayOption);
                 eleList.AddRange(detectEle);
-                DetectionDisplay(detectConfig.Id, detectResults.ToList(), originImgSet.Id, previewImage, pidList, eleList, fileName1);
-                SaveDetectImage(originImgSet, detectResults.ToList(), detectEle, fileName1, isDisposeImage, detectConfig.DefectImageSaveOption,extraFolder,true,imagepath);
+                DetectionDisplay(detectConfig.Id, detectResults.ToList(), originImgSet.Id, previewImage, pidList, eleList, fileName);
+                SaveDetectImage(originImgSet, detectResults.ToList(), detectEle, fileName, isDisposeImage, detectConfig.DefectImageSaveOption,extraFolder,true,imagepath);
                 LogAsync(DateTime.Now, EnumHelper.LogLevel.Information, $"{prefix}显示输出和图片保存，耗时：{swDisplay.ElapsedMilliseconds}ms");
                 
             });
@@ -523,10 +523,10 @@ namespace Calnoren.Common.Base
             // the file name gives one file per day for product results and one for spec data.
             Task.Run(() =>
             {
-                Stopwatch swNG = new Stopwatch();
+                Stopwatch csvStopwatch = new Stopwatch();
                 if (detectConfig.Level == 1 && resultDictByPid != null)
                 {
-                    string desktopPathPDC = Name + "_ProductResult_" + DateTime.Now.ToString("yyyyMMdd") + ".csv";
+                    string productCsvFileName = Name + "_ProductResult_" + DateTime.Now.ToString("yyyyMMdd") + ".csv";
                     foreach (var pair in resultDictByPid)
                     {
                         var mainResState = pair.Value.GroupBy(u => u.ResultState).OrderBy(u => u.Key).First().First().ResultState;
@@ -535,11 +535,11 @@ namespace Calnoren.Common.Base
                         // three values.
                         var isPreTreatOK = detectResults.All(u => u.IsPreTreatDone);
                         var isSpecOK = detectResults.All(u => u.IsSpecsOK);
-                        var isNetCheckOK = detectResults.GroupBy(u => u.NetDetectResult).OrderBy(u => u.Key).First().First().NetDetectResult;
+                        var netCheckResult = detectResults.GroupBy(u => u.NetDetectResult).OrderBy(u => u.Key).First().First().NetDetectResult;
                         // The third column is written empty.
                         string str_csv_pdc = $"{DateTime.Now.ToString("HH:mm:ss.fff")},{pair.Key},{""},{detectConfig.Name}," +
-                            $"{mainResState},{(isPreTreatOK ? "OK" : "NG")},{(isSpecOK ? "OK" : "NG")},{isNetCheckOK},{String.Join(" ", pair.Value.GetDefectDescList().ToList())}";
-                        CSVHelper.CSVOutputAsync(desktopPathPDC, str_csv_pdc, Product_CSV_Head);
+                            $"{mainResState},{(isPreTreatOK ? "OK" : "NG")},{(isSpecOK ? "OK" : "NG")},{netCheckResult},{String.Join(" ", pair.Value.GetDefectDescList().ToList())}";
+                        CSVHelper.CSVOutputAsync(productCsvFileName, str_csv_pdc, Product_CSV_Head);
 
                         // 按产品区分，保存FAI数据
                         string specFileName = Name + "_Specs_" + DateTime.Now.ToString("yyyyMMdd") + ".csv";
@@ -555,7 +555,7 @@ namespace Calnoren.Common.Base
                         });
                     }
                 }
-                LogAsync(DateTime.Now, EnumHelper.LogLevel.Information, $"{prefix}按照产品区分，保存整图的CSV数据，耗时：{swNG.ElapsedMilliseconds}ms");
+                LogAsync(DateTime.Now, EnumHelper.LogLevel.Information, $"{prefix}按照产品区分，保存整图的CSV数据，耗时：{csvStopwatch.ElapsedMilliseconds}ms");
             });
             return detectResults.ToList();
         }

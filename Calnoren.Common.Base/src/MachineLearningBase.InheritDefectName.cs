@@ -20,7 +20,7 @@ namespace Calnoren.Common.Base
         {
             // Copy so matched defects can be struck off without changing the caller's list; what
             // remains is the unmatched set.
-            var nascentCurDefectList = new List<DefectDetail>(curDefectList);
+            var unmatchedCurDefects = new List<DefectDetail>(curDefectList);
             var matchDetails = new List<dynamic>();
             originDefectList.ForEach(origin =>
             {
@@ -65,7 +65,7 @@ namespace Calnoren.Common.Base
                     matchDetails.Remove(curMax);
                     // Neither defect of a matched pair may take part in another pair.
                     matchDetails.RemoveAll(u => u.CurDefect == curMax.CurDefect || u.OriginDefect == curMax.OriginDefect);
-                    nascentCurDefectList.Remove(curMax.CurDefect);
+                    unmatchedCurDefects.Remove(curMax.CurDefect);
                     curMax.CurDefect.ClassName = curMax.OriginDefect.ClassName;
                     curMax.CurDefect.ClassNo = curMax.OriginDefect.ClassNo;
                     curMax.CurDefect.Points = new List<PointF>(curMax.OriginDefect.Points);
@@ -79,9 +79,9 @@ namespace Calnoren.Common.Base
                     break;
                 }
             }
-            if (nascentCurDefectList.Count > 0)
+            if (unmatchedCurDefects.Count > 0)
             {
-                nascentCurDefectList.ForEach(defectDetail =>
+                unmatchedCurDefects.ForEach(defectDetail =>
                 {
                     LogAsync(DateTime.Now, EnumHelper.LogLevel.Information, $"{defectDetail.NetName} {defectDetail.ClassName} {defectDetail.Rect.GetDisplayText()}未能获取匹配缺陷");
                 });

@@ -31,16 +31,16 @@ namespace Calnoren.Common.Base
                 HalconDotNet.HOperatorSet.GenRegionPolygonFilled(out HObject regionOrigin,
                    new HTuple(origin.Rect.GetPoints().Select(u => u.Y).ToArray()),
                    new HTuple(origin.Rect.GetPoints().Select(u => u.X).ToArray()));
-                HTuple originArea, xx, yy;
-                HOperatorSet.AreaCenter(regionOrigin, out originArea, out xx, out yy);
+                HTuple originArea;
+                HOperatorSet.AreaCenter(regionOrigin, out originArea, out _, out _);
                 defects2nd.ForEach(cur =>
                 {
                     HOperatorSet.GenRegionPolygonFilled(out HObject region,
                 new HTuple(cur.Rect.GetPoints().Select(u => u.Y).ToArray()),
                 new HTuple(cur.Rect.GetPoints().Select(u => u.X).ToArray()));
-                    HOperatorSet.AreaCenter(region, out HTuple curArea, out yy, out xx);
+                    HOperatorSet.AreaCenter(region, out HTuple curArea, out _, out _);
                     HOperatorSet.Intersection(regionOrigin, region, out HObject regionOverlap);
-                    HOperatorSet.AreaCenter(regionOverlap, out HTuple areaOverlap, out yy, out xx);
+                    HOperatorSet.AreaCenter(regionOverlap, out HTuple areaOverlap, out _, out _);
                     // A zero-area polygon, such as a degenerate rect, makes this divide by zero.
                     // The result is then NaN or infinity, and that changes how the pair sorts and
                     // passes the threshold.
@@ -433,7 +433,7 @@ namespace Calnoren.Common.Base
         public virtual async Task<List<DetectResult>> RunMLDetectionAsync(IImageSet _originImgSet, List<string> _pidsInput = null, string _detectionId = null, bool _isDisposeImage = false, Tuple<List<string>, List<double>> _cropImageParams = null)
         {
             var autoWaitConfirm = new AutoWaitConfirm();
-            ParameterizedThreadStart thread = new ParameterizedThreadStart(o =>
+            ParameterizedThreadStart detectionWork = new ParameterizedThreadStart(o =>
             {
                 object[] oArr = o as object[];
                 var autoWaitConfirm = oArr[0] as AutoWaitConfirm;
@@ -464,9 +464,9 @@ namespace Calnoren.Common.Base
                 // null ResultObj instead of waiting for the timeout.
                 autoWaitConfirm.WaitHandle.Set();
             });
-            var _thread = new Thread(thread);
-            _thread.Priority = ThreadPriority.Highest;
-            _thread.Start(new object[] { autoWaitConfirm, _originImgSet, _pidsInput, _detectionId, _isDisposeImage, _cropImageParams });
+            var detectionThread = new Thread(detectionWork);
+            detectionThread.Priority = ThreadPriority.Highest;
+            detectionThread.Start(new object[] { autoWaitConfirm, _originImgSet, _pidsInput, _detectionId, _isDisposeImage, _cropImageParams });
             return await Factory.StartNew(o =>
             {
                 var autoWaitConfirm = o as AutoWaitConfirm;

@@ -245,24 +245,24 @@ namespace Calnoren.Common.Base
                     // 记录比较过的缺陷组合数
                     int sum=0;
                     DateTime startTime = DateTime.Now;
-                    List<DefectDetail> temdetail = new List<DefectDetail>();
+                    List<DefectDetail> nonOkDetails = new List<DefectDetail>();
                     detectResults.ForEach(n =>
                     {
                         // Only kept, non-OK defects take part in merging.
                         n.NetResults.SelectMany(u => u.DetectDetails.Where(a => !a.IsAbandoned)).ToList().ForEach(d => {
                             if (d.FinalResult == ResultState.OK)
                                 return;
-                            temdetail.Add(d);
+                            nonOkDetails.Add(d);
                         });
                     });
                     //按类型分组
-                    Dictionary<string, List<DefectDetail>> dict = temdetail.GroupBy(u=>u.ClassName).ToDictionary(u => u.Key, u => u.ToList());
+                    Dictionary<string, List<DefectDetail>> dict = nonOkDetails.GroupBy(u=>u.ClassName).ToDictionary(u => u.Key, u => u.ToList());
                     foreach (KeyValuePair<string, List<DefectDetail>> keyValuePairs in dict)
                     {
-                        List<DefectDetail> temptemdetail = keyValuePairs.Value;
-                        for (int i = 0; i < temptemdetail.Count; i++)
+                        List<DefectDetail> sameClassDetails = keyValuePairs.Value;
+                        for (int i = 0; i < sameClassDetails.Count; i++)
                         {
-                            for (int j = i + 1; j < temptemdetail.Count; j++)
+                            for (int j = i + 1; j < sameClassDetails.Count; j++)
                             {
                                 sum++;
                                 try
@@ -273,10 +273,10 @@ namespace Calnoren.Common.Base
                                     // HALCON takes rows before columns, so Y is passed first and X
                                     // second. An empty point list throws here, which the catch
                                     // logs before moving on to the next pair.
-                                    HOperatorSet.GenContourPolygonXld(out HObject ho_ContourPolygon, new HTuple(temptemdetail[i].Points.Select(x => x.Y).ToArray()), new HTuple(temptemdetail[i].Points.Select(x => x.X).ToArray()));
+                                    HOperatorSet.GenContourPolygonXld(out HObject ho_ContourPolygon, new HTuple(sameClassDetails[i].Points.Select(x => x.Y).ToArray()), new HTuple(sameClassDetails[i].Points.Select(x => x.X).ToArray()));
                                     HOperatorSet.CloseContoursXld(ho_ContourPolygon, out HObject ho_ContourPolygon1);
                                     HOperatorSet.GenRegionContourXld(ho_ContourPolygon1, out ho_ContRight, "filled");
-                                    HOperatorSet.GenContourPolygonXld(out HObject ho_ContourPolygonLeft, new HTuple(temptemdetail[j].Points.Select(x => x.Y).ToArray()), new HTuple(temptemdetail[j].Points.Select(x => x.X).ToArray()));
+                                    HOperatorSet.GenContourPolygonXld(out HObject ho_ContourPolygonLeft, new HTuple(sameClassDetails[j].Points.Select(x => x.Y).ToArray()), new HTuple(sameClassDetails[j].Points.Select(x => x.X).ToArray()));
                                     HOperatorSet.CloseContoursXld(ho_ContourPolygonLeft, out HObject ho_ContourPolygon2);
                                     HOperatorSet.GenRegionContourXld(ho_ContourPolygon2, out ho_ContLeft, "filled");
                                     HOperatorSet.Intersection(ho_ContRight, ho_ContLeft, out HObject ho_Intersection);
@@ -293,12 +293,12 @@ namespace Calnoren.Common.Base
                                         // abandoned. Because j is compared again with later items,
                                         // a chain of overlapping defects ends up merged into the
                                         // last one.
-                                        temptemdetail[j].Points.Clear();
+                                        sameClassDetails[j].Points.Clear();
                                         for (int k = 0; k < hv_Row.DArr.Length; k++)
                                         {
-                                            temptemdetail[j].Points.Add(new PointF((float)hv_Column.DArr[k], (float)hv_Row.DArr[k]));
+                                            sameClassDetails[j].Points.Add(new PointF((float)hv_Column.DArr[k], (float)hv_Row.DArr[k]));
                                         }
-                                        temptemdetail[i].IsAbandoned = true;
+                                        sameClassDetails[i].IsAbandoned = true;
                                     }
 
                                 }
@@ -333,8 +333,7 @@ namespace Calnoren.Common.Base
                             return;
                         details.Add(d);
                         defectNames.Add(d.ClassName);
-                        List<double> dPoints = GetDefectPointsForHalconInput(d, null);
-                        defectPoints.AddRange(dPoints);
+                        defectPoints.AddRange(GetDefectPointsForHalconInput(d, null));
                     });
                 });
 

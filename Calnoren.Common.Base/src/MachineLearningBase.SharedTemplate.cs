@@ -440,16 +440,16 @@ namespace Calnoren.Common.Base
             if (matchedDefect == null) return true;
 
             bool shiledByFilters = false;
-            var DetectDefects = GetDefectSizeRange(st, d);
+            var sizeRanges = GetDefectSizeRange(st, d);
             // With no size range (no enabled grades), the defect is kept. With grades present, it
             // starts out abandoned and the size mode decides.
-            if (DetectDefects != null)
+            if (sizeRanges != null)
             {
                 shiledByFilters = true;
                 // 缺陷包含
                 if (matchedDefect.SizeMode == DefectSizeMode.Include)
                 {
-                    foreach (var item in DetectDefects)
+                    foreach (var item in sizeRanges)
                     {
                         // In Include mode the defect is kept once any configured range passes for
                         // any grade. In Exclude mode the defect stays abandoned.
@@ -461,7 +461,7 @@ namespace Calnoren.Common.Base
                 // 缺陷排除
                 if (matchedDefect.SizeMode == DefectSizeMode.Exclude)
                 {
-                    foreach (var item in DetectDefects)
+                    foreach (var item in sizeRanges)
                     {
                         if (matchedDefect.GetDefectSizeRanges().Where(r => r.Max - r.Min <= item.Min).Any())
                             shiledByFilters = true;

@@ -165,18 +165,18 @@ namespace Calnoren.Common.Base
             if (end > buffer.Length)
                 return 0;
 
-            byte a = 0;
+            byte lrc = 0;
             //从起始位置开始 到校验值低位
             for (int i = start; i < end; i += 2)
             {
                 byte[] b = new byte[2] { buffer[i], buffer[i + 1] };
                 // The pair must be hex digit characters, or Convert throws FormatException.
                 int c = Convert.ToInt32("0x" + Encoding.ASCII.GetString(b), 16);
-                a += (byte)c;
+                lrc += (byte)c;
             }
-            a = (byte)(~a + 1);//反码 
+            lrc = (byte)(~lrc + 1);//反码 
 
-            return a;
+            return lrc;
         }
 
         #endregion

@@ -58,10 +58,10 @@ namespace Calnoren.Common.Base
         /// </summary>
         public override object EditValue(ITypeDescriptorContext context, IServiceProvider provider, object value)
         {
-            var opconfig = context.Instance as IOperationConfig;
-            if (opconfig != null && value is List<MotionCardOperationSet> set)
+            var ownerConfig = context.Instance as IOperationConfig;
+            if (ownerConfig != null && value is List<MotionCardOperationSet> set)
             {
-                opConfig = opconfig;
+                opConfig = ownerConfig;
                 set.ForEach(set => set.ExecuteDeviceId = opConfig.ExecuteDeviceId);
             }
 

@@ -51,8 +51,7 @@ namespace Calnoren.Common.Base
                     os.ForEach(o => o.SetAxisSetting(motionCard.IConfig.AxisSettings));
                 }
             }
-            object v = base.EditValue(context, provider, value);
-            return v;
+            return base.EditValue(context, provider, value);
         }
 
 

@@ -311,7 +311,7 @@ namespace Calnoren.Common.Base
         {
             PLCMonitorSet deviceMS = ms as PLCMonitorSet;
             ResponseMessage response = deviceMS.Response;
-            if (response.Result == -999) return;
+            if (response.Result == (int)EnumHelper.ReturnValue.IGNORE) return;
             Stopwatch sw = new Stopwatch();
             sw.Start();
             // -1 disables the data reply. Each data item must parse as an int.

@@ -53,8 +53,7 @@ namespace Calnoren.Common.Base
                 fm.ShowDialog();
                 // The dialog result is ignored: whatever the grid holds when the form closes is
                 // returned, so cancelling does not undo edits.
-                value = editor.SelectedObject;
-                return value;
+                return editor.SelectedObject;
             }
             // Without a forms editor service the base editor runs, which leaves the value
             // unchanged.

@@ -366,10 +366,9 @@ namespace Calnoren.Common.Base
                 {
                     //需要接收反馈数据，则等待，直到所有数据都接收反馈再返回
                     List<Task<string>> taskList = ipList.ConvertAll(u => WaitForReply(u));
-                    Task[] tasks = taskList.ToArray();
                     // All waits run in parallel, so the total wait is about one ReadTimeout, not
                     // one per client.
-                    Task.WaitAll(tasks);
+                    Task.WaitAll(taskList.ToArray());
                     msg = string.Join("；", taskList.Select(u => u.Result));
                     if (!string.IsNullOrWhiteSpace(msg))
                     {
