@@ -209,18 +209,18 @@ namespace Calnoren.UI.Model.Winform
                         if (GridValue > 0)
                         {
                             // The spacing is 100 / GridValue pixels, at least 1, whatever the
-                            // image size. Example: GridValue 5 gives 20. stepY spaces
-                            // the vertical lines and stepX the horizontal ones. Each do-while
+                            // image size. Example: GridValue 5 gives 20. stepX spaces
+                            // the vertical lines and stepY the horizontal ones. Each do-while
                             // draws at least one line, starting again from the centre line.
-                            var stepY = Math.Max(1, _minGridStep * 10 / GridValue);
-                            var stepX = stepY;
+                            var stepX = Math.Max(1, _minGridStep * 10 / GridValue);
+                            var stepY = stepX;
 
                             var value = centerY;
                             do
                             {
                                 p1 = new Point[2] { new Point(0, value), new Point(MAP.Width, value) };
                                 g2.DrawLine(this.Pen_Grid, p1[0], p1[1]);
-                                value = value - stepX;
+                                value = value - stepY;
                             } while (value > 0);
 
                             value = centerY;
@@ -228,7 +228,7 @@ namespace Calnoren.UI.Model.Winform
                             {
                                 p1 = new Point[2] { new Point(0, value), new Point(MAP.Width, value) };
                                 g2.DrawLine(this.Pen_Grid, p1[0], p1[1]);
-                                value = value + stepX;
+                                value = value + stepY;
                             } while (value < MAP.Height);
 
 
@@ -237,7 +237,7 @@ namespace Calnoren.UI.Model.Winform
                             {
                                 p2 = new Point[2] { new Point(value, 0), new Point(value, MAP.Height) };
                                 g2.DrawLine(this.Pen_Grid, p2[0], p2[1]);
-                                value = value - stepY;
+                                value = value - stepX;
                             } while (value > 0);
 
                             value = centerX;
@@ -245,7 +245,7 @@ namespace Calnoren.UI.Model.Winform
                             {
                                 p2 = new Point[2] { new Point(value, 0), new Point(value, MAP.Height) };
                                 g2.DrawLine(this.Pen_Grid, p2[0], p2[1]);
-                                value = value + stepY;
+                                value = value + stepX;
                             } while (value < MAP.Width);
 
                         }
@@ -331,7 +331,7 @@ namespace Calnoren.UI.Model.Winform
 
 
 
-            (DrawTemplate as ElementBase).Initial();
+            DrawTemplate.Initial();
         }
 
         private void OnElementChangeMouseState(IShapeElement ele, EnumHelper.ElementState preState, EnumHelper.ElementState curState)

@@ -61,10 +61,10 @@ public partial class ImagePanel : UserControl
         pbImage.Height = (int)(pbImage.Height * (e.Delta > 0 ? 1.1 : 0.9)); //改变控件高
 
         // Shift by the growth of the cursor's offset so the point under it stays put: width 400 to
-        // 440 with cursor x 100 gives z = 10, moving 10 left. z is horizontal, x is vertical.
-        var z = (int)((pbImage.Width / (double)width - 1) * currentX);
-        var x = (int)((pbImage.Height / (double)height - 1) * currentY);
-        pbImage.Location = new Point(pbImage.Location.X - z, pbImage.Location.Y - x);
+        // 440 with cursor x 100 gives shiftX = 10, moving 10 left.
+        var shiftX = (int)((pbImage.Width / (double)width - 1) * currentX);
+        var shiftY = (int)((pbImage.Height / (double)height - 1) * currentY);
+        pbImage.Location = new Point(pbImage.Location.X - shiftX, pbImage.Location.Y - shiftY);
     }
 
     private void PbImage_MouseMove(object sender, MouseEventArgs e)

@@ -29,8 +29,7 @@ namespace Calnoren.UI.Model.Winform
                 if (hTuple.Count > 0 && (int)item.Key.IndicatorType == (int)hTuple[0])
                 {
                     // The target type needs a constructor that takes a List<double>.
-                    var p = Activator.CreateInstance(item.Value, hTuple.Skip(1).ToList()) as UIIndicator;
-                    return p;
+                    return Activator.CreateInstance(item.Value, hTuple.Skip(1).ToList()) as UIIndicator;
                 }
             }
             return null;

@@ -62,22 +62,22 @@ namespace Calnoren.UI.Model.Winform
             var angle = System.Math.Atan2(EndPoint.Y - StartPoint.Y, EndPoint.X - StartPoint.X);
             // Chevron arms point 165 degrees off the line direction, so they trail back from the
             // midpoint.
-            var p1 = angle + 165 * Math.PI / 180;
-            var p2 = angle - 165 * Math.PI / 180;
+            var armAngle1 = angle + 165 * Math.PI / 180;
+            var armAngle2 = angle - 165 * Math.PI / 180;
             double length = 100;
-            var lo = Math.Sqrt((StartPoint.X - EndPoint.X) * (StartPoint.X - EndPoint.X) + (StartPoint.Y - EndPoint.Y) * (StartPoint.Y - EndPoint.Y));
+            var lineLength = Math.Sqrt((StartPoint.X - EndPoint.X) * (StartPoint.X - EndPoint.X) + (StartPoint.Y - EndPoint.Y) * (StartPoint.Y - EndPoint.Y));
 
             // Arm length is 10% of the line length, capped at 100 and never under 30: a 500-pixel
             // line gets 50.
-            length = new List<double>() { length, lo * 0.1 }.Min();
+            length = new List<double>() { length, lineLength * 0.1 }.Min();
 
             if (length < 30)
             {
                 length = 30;
             }
 
-            g.DrawLine(Pen, (float)center.X, (float)center.Y, (float)(center.X + System.Math.Cos(p1) * length), (float)(center.Y + System.Math.Sin(p1) * length));
-            g.DrawLine(Pen, (float)center.X, (float)center.Y, (float)(center.X + System.Math.Cos(p2) * length), (float)(center.Y + System.Math.Sin(p2) * length));
+            g.DrawLine(Pen, (float)center.X, (float)center.Y, (float)(center.X + System.Math.Cos(armAngle1) * length), (float)(center.Y + System.Math.Sin(armAngle1) * length));
+            g.DrawLine(Pen, (float)center.X, (float)center.Y, (float)(center.X + System.Math.Cos(armAngle2) * length), (float)(center.Y + System.Math.Sin(armAngle2) * length));
         }
 
         public override string GetDisplayText()

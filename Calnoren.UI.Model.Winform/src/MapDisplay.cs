@@ -53,7 +53,7 @@ namespace Calnoren.UI.Model.Winform
             Bitmap image = new Bitmap(filePath);
             if (adaptedSize == null)
             {
-                ImageDisplay = ((Bitmap)image).CopyBitmap();
+                ImageDisplay = image.CopyBitmap();
             }
             else
             {

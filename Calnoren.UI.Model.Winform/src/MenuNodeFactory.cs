@@ -39,8 +39,7 @@ public static class MenuNodeFactory
                     {
                         if (t.GetInterfaces().Contains(typeof(IMenuNode)))
                         {
-                            var attr = t.GetCustomAttribute<MenuNodeAttribute>(false);
-                            return attr != null;
+                            return t.GetCustomAttribute<MenuNodeAttribute>(false) != null;
                         }
                         return false;
                     })
@@ -77,8 +76,7 @@ public static class MenuNodeFactory
         if (type == null)
             return null;
 
-        var form = Activator.CreateInstance(type) as IMenuNode;
-        return form;
+        return Activator.CreateInstance(type) as IMenuNode;
     }
 
     /// <summary>

@@ -26,8 +26,7 @@ namespace Calnoren.UI.Model.Winform
         {
             // The defect details are cloned so moving the copy does not shift the original's
             // points.
-            PolygonResultDisplay cloned = new PolygonResultDisplay(this.DefectInfo.Clone(), this.DisplayTxt, this.FillColor, this.IsFilled, this.FontSize);
-            return cloned;
+            return new PolygonResultDisplay(this.DefectInfo.Clone(), this.DisplayTxt, this.FillColor, this.IsFilled, this.FontSize);
         }
 
         public override void Draw(Graphics g)
@@ -75,9 +74,9 @@ namespace Calnoren.UI.Model.Winform
 
             // The largest Y is taken, so the label sits 5 pixels below the polygon's lowest point,
             // centred on the mean X.
-            float minY = this.DefectInfo.Points.OrderBy(u => u.Y).Last().Y;
+            float maxY = this.DefectInfo.Points.OrderBy(u => u.Y).Last().Y;
             float avgX = this.DefectInfo.Points.Average(u => u.X);
-            g.DrawString(this.DisplayTxt, font, new SolidBrush(this.FillColor), avgX - width.Width / 2, minY + 5);
+            g.DrawString(this.DisplayTxt, font, new SolidBrush(this.FillColor), avgX - width.Width / 2, maxY + 5);
 
         }
 

@@ -58,9 +58,9 @@ namespace Calnoren.UI.Model.Winform
                     var width = g.MeasureString(Name, Font);
                     // The label is placed 5 pixels below the lowest vertex (largest Y), centred on
                     // the mean X.
-                    float minY = this.CreatePoints.OrderBy(u => u.Y).Last().Y;
+                    float maxY = this.CreatePoints.OrderBy(u => u.Y).Last().Y;
                     float avgX = this.CreatePoints.Average(u => u.X);
-                    g.DrawString(Name, Font, new SolidBrush(FillColor), avgX - width.Width / 2, minY + 5);
+                    g.DrawString(Name, Font, new SolidBrush(FillColor), avgX - width.Width / 2, maxY + 5);
                 }
 
             }

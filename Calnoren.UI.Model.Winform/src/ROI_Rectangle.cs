@@ -33,12 +33,12 @@ namespace Calnoren.UI.Model.Winform
         /// <summary>
         /// 用来显示的方形RectangleF 
         /// </summary>
-        public virtual RectangleF DisplayRect { get => ac; set => ac = value; }
+        public virtual RectangleF DisplayRect { get => displayRect; set => displayRect = value; }
         [Browsable(false)]
         public override Font Font { get; set; } = new Font(new FontFamily("Tahoma"), 12, FontStyle.Bold, GraphicsUnit.World);
 
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private RectangleF ac = new();
+        private RectangleF displayRect = new();
         private PointF _mouseMovePoint = PointF.Empty;
 
         public ROI_Rectangle() { }
@@ -53,7 +53,7 @@ namespace Calnoren.UI.Model.Winform
         /// </summary>
         public override object Clone()
         {
-            var r = new ROI_Rectangle()
+            return new ROI_Rectangle()
             {
                 ID = ID,
                 DisplayRect = DisplayRect,
@@ -64,7 +64,6 @@ namespace Calnoren.UI.Model.Winform
                 IsFilled = IsFilled,
                 FillColor = FillColor
             };
-            return r;
         }
 
         /// <summary>
@@ -167,8 +166,7 @@ namespace Calnoren.UI.Model.Winform
         {
             var topLeft = new PointF(Math.Min(p1.X, p2.X), Math.Min(p1.Y, p2.Y));
             var bottomRight = new PointF(Math.Max(p1.X, p2.X), Math.Max(p1.Y, p2.Y));
-            var rect = new RectangleF(topLeft.X, topLeft.Y, bottomRight.X - topLeft.X, bottomRight.Y - topLeft.Y);
-            return rect;
+            return new RectangleF(topLeft.X, topLeft.Y, bottomRight.X - topLeft.X, bottomRight.Y - topLeft.Y);
         }
 
         public override void OnMouseUpWhenNew(PointF p)

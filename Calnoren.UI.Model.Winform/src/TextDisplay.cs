@@ -82,7 +82,7 @@ namespace Calnoren.UI.Model.Winform
             if (StartLineForAnotherColumns > 0 && Text.Count > 0)
             {
                 List<string> list = Text.Take<string>(this.StartLineForAnotherColumns).ToList<string>();
-                List<SizeF> sizeFList = list.Select<string, SizeF>(u => g.MeasureString(u, new Font(this.Font.FontFamily, (float)this.FontSize))).ToList<SizeF>();
+                List<SizeF> sizeFList = list.Select<string, SizeF>(u => g.MeasureString(u, new Font(this.Font.FontFamily, this.FontSize))).ToList<SizeF>();
                 // Row height comes from the first line only and is used for every line in the
                 // column.
                 float height = sizeFList[0].Height;
@@ -101,7 +101,7 @@ namespace Calnoren.UI.Model.Winform
                 if (list.Count > 0)
                 {
                     topLeftY = columnStartY;
-                    List<SizeF> sizeFList = list.Select<string, SizeF>(u => g.MeasureString(u, new Font(this.Font.FontFamily, (float)this.FontSize))).ToList<SizeF>();
+                    List<SizeF> sizeFList = list.Select<string, SizeF>(u => g.MeasureString(u, new Font(this.Font.FontFamily, this.FontSize))).ToList<SizeF>();
                     float height = sizeFList[0].Height;
                     float maxWidth = sizeFList.Max(u => u.Width);
                     DrawTextColumn(g, ref currentIndex, ref topLeftY, startX, list, height, maxWidth);
@@ -142,7 +142,7 @@ namespace Calnoren.UI.Model.Winform
                 topLeftY = topLeftY + height + 8f;
                 if (backColor.HasValue)
                     g.FillRectangle(new SolidBrush(backColor.Value), topLeftX - 5f, topLeftY - 4f, maxWidth + 10f, height + 8f);
-                g.DrawString(text, new Font(this.Font.FontFamily, (float)this.FontSize), new SolidBrush(fontColor), new PointF(topLeftX, topLeftY + 5f));
+                g.DrawString(text, new Font(this.Font.FontFamily, this.FontSize), new SolidBrush(fontColor), new PointF(topLeftX, topLeftY + 5f));
                 // The index runs across all columns, so colours follow the line's overall
                 // position.
                 ++index;
