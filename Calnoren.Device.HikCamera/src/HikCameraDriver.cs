@@ -30,7 +30,7 @@ namespace Calnoren.Device.HikCamera
         float _lastGain = 0;
         #endregion
 
-        int defaultChannel = -1;
+        int lastLineChannel = -1;
 
         /// <summary>
         /// 相机曝光时间戳与毫秒转化系数
@@ -478,7 +478,7 @@ namespace Calnoren.Device.HikCamera
             {
                 throw new Exception($"Destroy device failed:{nRet:x8}");
             }
-            defaultChannel = -1;
+            lastLineChannel = -1;
         }
 
         public override void SetOutput(int channel, bool status, int elapsedTime, bool isWaiting)
@@ -487,14 +487,14 @@ namespace Calnoren.Device.HikCamera
                 return;
             // 设置 Line 输出
             // 输出线通道选择 
-            if (channel != defaultChannel)
+            if (channel != lastLineChannel)
             {
                 nRet = device.MV_CC_SetEnumValue_NET("LineSelector", (uint)channel);
                 if (nRet != MyCamera.MV_OK)
                 {
                     throw new Exception($"相机输出{channel}选择失败:{nRet}");
                 }
-                defaultChannel = channel;
+                lastLineChannel = channel;
             }
 
             // 是否触发输出脉冲

@@ -24,16 +24,16 @@ namespace Calnoren.Device.IKAPCamera
         private bool _isStreamStarted = false;
 
         #region IKAPCamera参数
-        private nint m_hCamera = (nint)(-1);
-        private nint m_hStream = (nint)(-1);
+        private nint m_hCamera = -1;
+        private nint m_hStream = -1;
 
-        private nint m_hBoard = (nint)(-1);
+        private nint m_hBoard = -1;
         private bool _isGrayImage = true;
         private ImageType _imageType = (ImageType)IMAGE_TYPE_MONO;
         private List<nint> m_hBufferList = new List<nint>(); /// 帧缓存
         private int m_nCurFrameIndex = 0;                    /// 当前缓存帧索引
         private int m_nBufferCountOfStream = 1;              /// 数据流帧缓存数量
-        private nint m_bufferData = (nint)(-1);              /// 图像缓存区Data指针
+        private nint m_bufferData = -1;              /// 图像缓存区Data指针
         #endregion 
 
         #region IKAP常量
@@ -304,7 +304,7 @@ namespace Calnoren.Device.IKAPCamera
                     m_hBoard = IKapOpenCXP(0, boardInfo.BoardIndex, boardInfo);
                     // A board handle of -1 means the open failed. The non-1 value sends it through
                     // IKAPBaoardResult, which throws.
-                    if (m_hBoard == (nint)(-1))
+                    if (m_hBoard == -1)
                     {
                         IKAPBaoardResult = 5;
                     }
@@ -313,7 +313,7 @@ namespace Calnoren.Device.IKAPCamera
                     IKapCLib.ITK_CL_DEV_INFO clInfo = new IKapCLib.ITK_CL_DEV_INFO();
                     IKAPResult = IKapCLib.ItkManGetCLDeviceInfo((uint)deviceIndex, ref clInfo);
                     m_hBoard = IKapOpen(clInfo.HostInterface, clInfo.BoardIndex);
-                    if (m_hBoard == (nint)(-1))
+                    if (m_hBoard == -1)
                     {
                         IKAPBaoardResult = 5;
                     }
@@ -388,13 +388,13 @@ namespace Calnoren.Device.IKAPCamera
                 {
                     // Only GigE has a stream handle and only CXP or Camera Link has a board, so
                     // each branch releases just the resources its interface created.
-                    if (m_hStream != (nint)(-1))
+                    if (m_hStream != -1)
                     {
                         IKapCLib.ItkStreamStop(m_hStream);
                         UnRegisterGigeCallback();
                         CloseGigeDevice();
                     }
-                    if (m_hBoard != (nint)(-1))
+                    if (m_hBoard != -1)
                     {
                         IKAPBaoardResult = IKapStopGrab(m_hBoard);
                         UnRegisterCXPCallback();
@@ -493,14 +493,14 @@ namespace Calnoren.Device.IKAPCamera
             }
         }
         /// <summary>
-        /// Board calls report success as 1. Any other value pulls the board's last error, logs it
-        /// and throws. Assigning 5 on a failed open is what forces this path.
+        /// Board calls report success as IKAP_TRUE. Any other value pulls the board's last error,
+        /// logs it and throws. Assigning 5 on a failed open is what forces this path.
         /// </summary>
         private int IKAPBaoardResult
         {
             set
             {
-                if (value != 1)
+                if (value != IKAP_TRUE)
                 {
                     string msg = "";
                     IKAPERRORINFO IKAPErrInfo = new IKAPERRORINFO();
@@ -640,19 +640,17 @@ namespace Calnoren.Device.IKAPCamera
         private void ConfigureStream()
         {
             //Allocate 4 bytes memory.
-            nint ptrImageAcquisitionType = Marshal.AllocHGlobal(sizeof(uint));
-            // STREAM_FRAME_COUNT goes to FRAMECOUNT and ITKSTREAM_CONTINUOUS to ACQTYPE; the
-            // variable names are swapped, but the values go to those parameters.
-            Marshal.WriteInt32(ptrImageAcquisitionType, 0, STREAM_FRAME_COUNT);
+            nint ptrFrameCount = Marshal.AllocHGlobal(sizeof(uint));
+            Marshal.WriteInt32(ptrFrameCount, 0, STREAM_FRAME_COUNT);
             nint ptrImageAcquisitionMode = Marshal.AllocHGlobal(sizeof(uint));
             Marshal.WriteInt32(ptrImageAcquisitionMode, 0, STREAM_ACQ_MODE_NORMAL);
 
-            nint ptrImageAcquisitionCount = Marshal.AllocHGlobal(sizeof(uint));
-            Marshal.WriteInt32(ptrImageAcquisitionCount, 0, (int)IKapCLib.ITKSTREAM_CONTINUOUS);
+            nint ptrAcquisitionType = Marshal.AllocHGlobal(sizeof(uint));
+            Marshal.WriteInt32(ptrAcquisitionType, 0, (int)IKapCLib.ITKSTREAM_CONTINUOUS);
 
             IKAPResult = IKapCLib.ItkStreamSetPrm(m_hStream, STREAM_PRM_ACQMODE, ptrImageAcquisitionMode);
-            IKAPResult = IKapCLib.ItkStreamSetPrm(m_hStream, STREAM_PRM_FRAMECOUNT, ptrImageAcquisitionType);
-            IKAPResult = IKapCLib.ItkStreamSetPrm(m_hStream, STREAM_PRM_ACQTYPE, ptrImageAcquisitionCount);
+            IKAPResult = IKapCLib.ItkStreamSetPrm(m_hStream, STREAM_PRM_FRAMECOUNT, ptrFrameCount);
+            IKAPResult = IKapCLib.ItkStreamSetPrm(m_hStream, STREAM_PRM_ACQTYPE, ptrAcquisitionType);
 
             //Allocate 4 bytes memory 
             nint nPtrTrigTimeout = Marshal.AllocHGlobal(sizeof(uint));
@@ -699,10 +697,9 @@ namespace Calnoren.Device.IKAPCamera
         public void cbOnEndOfFrameFunc(uint eventType, nint pContext)
         {
             // Retrieve buffer pointer of current captured frame from stream buffer list
-            var t1 = DateTime.Now;
-            this.LogAsync(t1, EnumHelper.LogLevel.Detail, "获取帧结束，图片回调触发1");
+            this.LogAsync(DateTime.Now, EnumHelper.LogLevel.Detail, "获取帧结束，图片回调触发1");
             uint frameIndexInAcq = 0;
-            nint pData_frameIndexInAcq = Marshal.AllocHGlobal(sizeof(int));
+            nint pBufferState = Marshal.AllocHGlobal(sizeof(int));
             nint pData_ActualLen = Marshal.AllocHGlobal(sizeof(ulong));
             // The buffer is picked by a running index, not by anything the stream reports, so this
             // relies on the stream filling buffers in list order, one callback per frame; a missed
@@ -711,8 +708,8 @@ namespace Calnoren.Device.IKAPCamera
             uint BufferState = 0;
             uint nActualDataLen = 0;
 
-            IKAPResult = IKapCLib.ItkBufferGetPrm(hBuffer, BUFFER_PRM_STATE, pData_frameIndexInAcq);
-            BufferState = (uint)Marshal.ReadInt32(pData_frameIndexInAcq);
+            IKAPResult = IKapCLib.ItkBufferGetPrm(hBuffer, BUFFER_PRM_STATE, pBufferState);
+            BufferState = (uint)Marshal.ReadInt32(pBufferState);
             if (BufferState != BUFFER_STATE_FILLED)
             {
                 this.LogAsync(DateTime.Now, EnumHelper.LogLevel.Error, $"{Name}图片输出状态{BufferState.ToString()}，{(IIConfig.IsInCompleteFrameOutput ? "" : "不做图片输出")}");
@@ -804,7 +801,7 @@ namespace Calnoren.Device.IKAPCamera
 
             // Both scratch blocks are freed on every path, because the try/catch above takes in
             // any failure from reading or conversion.
-            Marshal.FreeHGlobal(pData_frameIndexInAcq);
+            Marshal.FreeHGlobal(pBufferState);
             Marshal.FreeHGlobal(pData_ActualLen);
 
             m_nCurFrameIndex++;
@@ -868,13 +865,13 @@ namespace Calnoren.Device.IKAPCamera
             IKapCLib.ItkDevFreeStream(m_hStream);
 
             // Close the camera connection
-            if (m_hCamera != (nint)(-1))
+            if (m_hCamera != -1)
             {
                 IKapCLib.ItkDevClose(m_hCamera);
-                m_hCamera = (nint)(-1);
+                m_hCamera = -1;
             }
             // Free the image display buffer
-            if (m_bufferData != (nint)(-1))
+            if (m_bufferData != -1)
             {
                 Marshal.FreeHGlobal(m_bufferData);
             }
@@ -1013,8 +1010,7 @@ namespace Calnoren.Device.IKAPCamera
         }
         public void OnFrameReadyFunc(nint pParam)
         {
-            var time1 = DateTime.Now;
-            this.LogAsync(time1, EnumHelper.LogLevel.Detail, "获取帧结束，图片回调触发2");
+            this.LogAsync(DateTime.Now, EnumHelper.LogLevel.Detail, "获取帧结束，图片回调触发2");
             nint hBoard = pParam;
             nint pData_Buff = 0;
             int nChannelId = 0;
@@ -1158,16 +1154,16 @@ namespace Calnoren.Device.IKAPCamera
         private void CloseCXPDevice()
         {
             // Close board
-            if (m_hBoard != (nint)(-1))
+            if (m_hBoard != -1)
             {
                 IKAPBaoardResult = IKapClose(m_hBoard);
-                m_hBoard = (nint)(-1);
+                m_hBoard = -1;
             }
             // Close camera connection
-            if (m_hCamera != (nint)(-1))
+            if (m_hCamera != -1)
             {
                 IKapCLib.ItkDevClose(m_hCamera);
-                m_hCamera = (nint)(-1);
+                m_hCamera = -1;
             }
         }
         #endregion

@@ -83,7 +83,7 @@ namespace Calnoren.Device.IKAPCamera
     {
         public override Dictionary<string, string> GetConvertDict(ITypeDescriptorContext context)
         {
-            var flag = new Dictionary<string, string>();
+            var serials = new Dictionary<string, string>();
             // If the SDK fails to start, the list stays empty and no error is shown.
             if (IKAPGlobal.Initial() == 0u)
             {
@@ -91,7 +91,7 @@ namespace Calnoren.Device.IKAPCamera
                 IKapC.NET.IKapCLib.ItkManGetDeviceCount(ref deviceCount);
                 if (deviceCount == 0)
                 {
-                    return flag;
+                    return serials;
                 }
                 for (uint i = 0; i < deviceCount; i++)
                 {
@@ -101,11 +101,11 @@ namespace Calnoren.Device.IKAPCamera
                     {
                         // Blank serials are skipped. A repeated serial overwrites the earlier
                         // entry, so each serial appears once, for example "Left - SN01".
-                        if (!string.IsNullOrWhiteSpace(deviceInfo.SerialNumber)) { flag[deviceInfo.SerialNumber] = deviceInfo.UserDefinedName + " - " + deviceInfo.SerialNumber; }
+                        if (!string.IsNullOrWhiteSpace(deviceInfo.SerialNumber)) { serials[deviceInfo.SerialNumber] = deviceInfo.UserDefinedName + " - " + deviceInfo.SerialNumber; }
                     }
                 }
             }
-            return flag;
+            return serials;
         }
     }
 }

@@ -49,8 +49,8 @@ namespace Calnoren.Device.InsCamera
         public static List<Mat> matBufferImageVector;
 
         GCHandle processStartCallBackHandle;
-        GCHandle processFrameReadyCallBack;
-        GCHandle processStopCallBack;
+        GCHandle processFrameReadyCallBackHandle;
+        GCHandle processStopCallBackHandle;
         GCHandle processFrameLostCallBackHandle;
         GCHandle processTimeOutCallBackHandle;
         InsCHVS_DeviceInfo stDevInfo = new InsCHVS_DeviceInfo();
@@ -98,7 +98,7 @@ namespace Calnoren.Device.InsCamera
             InsResult ret = InsGlobal.Initial();
             // If the global SDK init fails, the buffer counts keep their defaults of 1 and the
             // error is only logged.
-            if (ret != 0)
+            if (ret != InsResult.INS_OK)
             {
                 LogAsync(DateTime.Now, EnumHelper.LogLevel.Exception, $"初始化采集卡失败：{InsResultToString(ret)}");
                 return;
@@ -171,8 +171,7 @@ namespace Calnoren.Device.InsCamera
             }
             LogAsync(DateTime.Now, EnumHelper.LogLevel.Information, "打开设备成功");
 
-            InsCHVSCamera.InsCHVS_Get_DevInfo_NET(CamHandle, out InsCHVS_DeviceInfo deviceInfoTemp);//获取相机信息
-            stDevInfo = deviceInfoTemp;
+            InsCHVSCamera.InsCHVS_Get_DevInfo_NET(CamHandle, out stDevInfo);//获取相机信息
                                                                                                                         
 
             // The line count sets the height of each transferred image.
@@ -187,7 +186,7 @@ namespace Calnoren.Device.InsCamera
             if (IIConfig.IsFlipHorizontal) // 图像水平翻转
             {
                 ret = InsCHVSCamera.InsCHVS_Set_DevPrm_NET(CamHandle, InsCHVSCamera.INS_PRM_BUFFER_FLIP, InsCHVSCamera.INS_VAL_BUFFER_FLIP_HORIZONTAL);
-                if (ret != 0)
+                if (ret != InsResult.INS_OK)
                 {
                     LogAsync(DateTime.Now, EnumHelper.LogLevel.Exception, $"镜像水平翻转失败：{InsResultToString(ret)}");
                     return;
@@ -243,8 +242,8 @@ namespace Calnoren.Device.InsCamera
 //叠加接头等等，都是有可能导致实际的巨帧不支持 8k 等情形发生，需要相互匹配。
 //MTU=1500：默认最大数据分包值，适应大部分网卡使用
 //MTU=9014：此角色要求巨帧支持，这个值为巨帧最大支持的值，减去包头信息使用的14个字的结果，巨帧的最大值9038
-            ret = InsCHVSCamera.InsCHVS_Set_MaxSizeOfPacking_NET(CamHandle, (uint)IIConfig.PacketSize);//设置最大数据包大小，数据流分包尺寸
-            ret = InsCHVSCamera.InsCHVS_Set_MetaData_State_NET(CamHandle, 0, IIConfig.Timeout);
+            ret = InsCHVSCamera.InsCHVS_Set_MaxSizeOfPacking_NET(CamHandle, IIConfig.PacketSize);//设置最大数据包大小，数据流分包尺寸
+            ret = InsCHVSCamera.InsCHVS_Set_MetaData_State_NET(CamHandle, InsCHVS_FuncEnable.INS_DISABLE, IIConfig.Timeout);
 
 
 
@@ -322,8 +321,8 @@ namespace Calnoren.Device.InsCamera
                 // The handles are freed only after the device is closed, so no callback can fire
                 // through a freed delegate.
                 processStartCallBackHandle.Free();
-                processFrameReadyCallBack.Free();
-                processStopCallBack.Free();
+                processFrameReadyCallBackHandle.Free();
+                processStopCallBackHandle.Free();
                 processFrameLostCallBackHandle.Free();
                 processTimeOutCallBackHandle.Free();
 
@@ -505,8 +504,7 @@ namespace Calnoren.Device.InsCamera
         #region 委托回调
         public void FrameReadyCallBack(IntPtr handle, IntPtr pInfo, IntPtr pBuffer, IntPtr pUser)
         {
-            DateTime CurTime = DateTime.Now;
-            LogAsync(CurTime, EnumHelper.LogLevel.Information, "获取帧结束，图片回调触发");
+            LogAsync(DateTime.Now, EnumHelper.LogLevel.Information, "获取帧结束，图片回调触发");
             InsCHVS_ProcessInfo stProcessInfo = (InsCHVS_ProcessInfo)Marshal.PtrToStructure(pInfo, typeof(InsCHVS_ProcessInfo));
             InsCHVS_Buffer stProcessBuf = (InsCHVS_Buffer)Marshal.PtrToStructure(pBuffer, typeof(InsCHVS_Buffer));
             var iWidth = stProcessBuf.width;
@@ -727,7 +725,7 @@ namespace Calnoren.Device.InsCamera
             {
                 return new PMSFusionParam();
             }
-            PMSFusionParam pMSFusionParam = new PMSFusionParam
+            return new PMSFusionParam
             {
                 IfOutAlbedo = insFusionParam.IfOutAlbedo ? 1 : 0,
                 IfOutDerivate = insFusionParam.IfOutDerivate ? 1 : 0,
@@ -764,7 +762,6 @@ namespace Calnoren.Device.InsCamera
                 IfOpenIlluminationCorrector = insFusionParam.IfOpenIlluminationCorrector ? 1 : 0,
                 enableCUDA = insFusionParam.EnableCUDA
             };
-            return pMSFusionParam;
         }
 
 
@@ -892,14 +889,14 @@ namespace Calnoren.Device.InsCamera
                 case TriggerMode.BacklightOnly://光度立体
                 case TriggerMode.SeparateTimedFlashingBrightness:
 
-                    ret = InsCHVSCamera.InsCHVS_Set_LED_ExposureTime1_NET(CamHandle, (float)IIConfig.TriggerPeriod1, IIConfig.Timeout);
+                    ret = InsCHVSCamera.InsCHVS_Set_LED_ExposureTime1_NET(CamHandle, IIConfig.TriggerPeriod1, IIConfig.Timeout);
                     break;
                 case TriggerMode.TripleIndependentBrightness:
-                    ret = InsCHVSCamera.InsCHVS_Set_LED_ExposureTime2_NET(CamHandle, (float)IIConfig.TriggerPeriod1, (float)IIConfig.TriggerPeriod2, IIConfig.Timeout);
+                    ret = InsCHVSCamera.InsCHVS_Set_LED_ExposureTime2_NET(CamHandle, IIConfig.TriggerPeriod1, IIConfig.TriggerPeriod2, IIConfig.Timeout);
                     break;
                 case TriggerMode.AlternativeBrightnessImagingSixBrightness:
 
-                    ret = InsCHVSCamera.InsCHVS_Set_LED_ExposureTime3_NET(CamHandle, (float)IIConfig.TriggerPeriod1, 0, 0, IIConfig.Timeout);
+                    ret = InsCHVSCamera.InsCHVS_Set_LED_ExposureTime3_NET(CamHandle, IIConfig.TriggerPeriod1, 0, 0, IIConfig.Timeout);
                     break;
                 default:
                     break;
@@ -927,8 +924,8 @@ namespace Calnoren.Device.InsCamera
             // The delegates are pinned with GCHandle so the garbage collector does not collect
             // them while native code still holds the function pointers; Stop frees these handles.
             processStartCallBackHandle = GCHandle.Alloc(processStartCallBack);
-            this.processFrameReadyCallBack = GCHandle.Alloc(processFrameReadyCallBack);
-            this.processStopCallBack = GCHandle.Alloc(processStopCallBack);
+            processFrameReadyCallBackHandle = GCHandle.Alloc(processFrameReadyCallBack);
+            processStopCallBackHandle = GCHandle.Alloc(processStopCallBack);
             processFrameLostCallBackHandle = GCHandle.Alloc(processFrameLostCallBack);
             processTimeOutCallBackHandle = GCHandle.Alloc(processTimeOutCallBack);
 

@@ -180,33 +180,33 @@ namespace Calnoren.Device.Paddle
             HOperatorSet.CountChannels(hImage, out channelCount);
             // A single channel is treated as grey. Anything else is read as three planes, so a
             // two-channel or four-channel image fails in GetImagePointer3.
-            bool green = channelCount.I == 1;
-            HTuple redPtr, greenPtr, bluePtr, widthPtr, heightPtr, WidthStep;
-            if (green)//单色图像
+            bool isGray = channelCount.I == 1;
+            HTuple redPtr, greenPtr, bluePtr, width, height, type;
+            if (isGray)//单色图像
             {
-                HOperatorSet.GetImagePointer1(hImage, out redPtr, out greenPtr, out widthPtr, out heightPtr);
+                HOperatorSet.GetImagePointer1(hImage, out redPtr, out type, out width, out height);
                 // The copy is a tight width*height block, which assumes HALCON rows carry no
                 // padding.
-                byte[] buffer = new byte[widthPtr.I * heightPtr.I];
+                byte[] buffer = new byte[width.I * height.I];
                 Marshal.Copy((IntPtr)redPtr, buffer, 0, buffer.Length);
-                return this.Run(buffer, widthPtr.I, heightPtr.I, 1);
+                return this.Run(buffer, width.I, height.I, 1);
             }
             else//彩色图像
             {
-                hImage.GetImagePointer3(out redPtr, out greenPtr, out bluePtr, out WidthStep, out widthPtr, out heightPtr);
-                byte[] buffer = new byte[widthPtr.I * heightPtr.I * 3];
+                hImage.GetImagePointer3(out redPtr, out greenPtr, out bluePtr, out type, out width, out height);
+                byte[] buffer = new byte[width.I * height.I * 3];
                 byte* red = (byte*)redPtr.L;
                 byte* blue = (byte*)bluePtr.L;
                 byte* green1 = (byte*)greenPtr.L;
                 // HALCON stores colour as separate planes. This interleaves them into BGR order, 3
                 // bytes per pixel. Example: pixel i lands at bytes 3i to 3i+2.
-                Parallel.For(0, heightPtr.I * widthPtr.I, i =>
+                Parallel.For(0, height.I * width.I, i =>
                 {
                     buffer[i * 3] = blue[i];
                     buffer[i * 3 + 1] = green1[i];
                     buffer[i * 3 + 2] = red[i];
                 });
-                return this.Run(buffer, widthPtr.I, heightPtr.I, 3);
+                return this.Run(buffer, width.I, height.I, 3);
             }
 
 

@@ -40,19 +40,19 @@ namespace Calnoren.Device.Paddle
                 List<int> list = new List<int>();
                 for (int i = 0; i < num[0]; i++)
                 {
-                    DefectDetail rect = new DefectDetail();
+                    DefectDetail detail = new DefectDetail();
                     // Each box is laid out as class, score, then the four numbers given to
                     // PointRectangle. Example: box 2 starts at index 12.
-                    rect.ClassNo = (int)boxList[i * 6];
-                    list.Add(rect.ClassNo);
+                    detail.ClassNo = (int)boxList[i * 6];
+                    list.Add(detail.ClassNo);
                     // A class with no entry in defectList is reported as "NG".
-                    rect.ClassName = defectList.FirstOrDefault(u => u.ClassNo == rect.ClassNo)?.ShowName ?? "NG";
-                    rect.Rect = new PointRectangle(boxList[i * 6 + 2], boxList[i * 6 + 3], boxList[i * 6 + 4], boxList[i * 6 + 5]);
-                    rect.Points = new List<PointF>(rect.Rect.GetPoints());
-                    rect.Probability = boxList[i * 6 + 1];
-                    rect.Uncertainty = 0;
-                    rect.Area = rect.Rect.Width * rect.Rect.Height;
-                    result.DetectDetails.Add(rect);
+                    detail.ClassName = defectList.FirstOrDefault(u => u.ClassNo == detail.ClassNo)?.ShowName ?? "NG";
+                    detail.Rect = new PointRectangle(boxList[i * 6 + 2], boxList[i * 6 + 3], boxList[i * 6 + 4], boxList[i * 6 + 5]);
+                    detail.Points = new List<PointF>(detail.Rect.GetPoints());
+                    detail.Probability = boxList[i * 6 + 1];
+                    detail.Uncertainty = 0;
+                    detail.Area = detail.Rect.Width * detail.Rect.Height;
+                    result.DetectDetails.Add(detail);
                 }
                 stopwatch.Stop();
                 CommonLogger.LogAsync(DateTime.Now, EnumHelper.LogLevel.Information, $"{NetName} GPU:{GPUNum}实际网络检测后处理耗时{stopwatch.ElapsedMilliseconds}ms");

@@ -273,17 +273,17 @@ namespace Calnoren.Device.DeepVision_SR
         {
             try
             {
-                int Hmin = 0;
-                int Hmax = 0;
+                int heightMax = 0;
+                int heightMin = 0;
                 if (IIConfig.DisplayHeight_Min != null)
                 {
-                    Hmax = IIConfig.DisplayHeight_Min.Value;
+                    heightMin = IIConfig.DisplayHeight_Min.Value;
                 }
                 if (IIConfig.DisplayHeight_Max != null)
                 {
-                    Hmin = IIConfig.DisplayHeight_Max.Value;
+                    heightMax = IIConfig.DisplayHeight_Max.Value;
                 }
-                Bitmap btmp = HalconHelper.ConvertGrayImageToPesudoColorfulImage(hImage, Hmin, Hmax);
+                Bitmap btmp = HalconHelper.ConvertGrayImageToPesudoColorfulImage(hImage, heightMax, heightMin);
                 hImage?.Dispose();
                 hImage = null;
                 this.SaveOriginImage(btmp, imgset);
@@ -372,7 +372,7 @@ namespace Calnoren.Device.DeepVision_SR
             if (imagesetflag)
             {
                 LaserScanParam laserScanParam = new LaserScanParam() { Resolution_X = xPixth };
-                (imageSet as DualImageSet).ImageData = JsonConvert.SerializeObject(laserScanParam);
+                imageSet.ImageData = JsonConvert.SerializeObject(laserScanParam);
                 // Snapshot takes a queued set as ready once its HImage is set, so that comes last.
                 imageSet.HImage = hImage;
                 // Signalled only after HImage is assigned, so a woken Snapshot finds a ready set.
