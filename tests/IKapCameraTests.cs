@@ -12,7 +12,7 @@ using static Calnoren.Tests.CommonTests;
 namespace Calnoren.Tests
 {
     /// <summary>
-    /// The IKap camera (006) through the IKapC / IKapBoard stand-ins, which send the pixels of the
+    /// The IKap camera through the IKapC / IKapBoard stand-ins, which send the pixels of the
     /// file named by CALNOREN_IKAP_IMAGE.
     /// </summary>
     public class IKapCameraTests

@@ -14,7 +14,7 @@ using static Calnoren.Tests.CommonTests;
 namespace Calnoren.Tests
 {
     /// <summary>
-    /// Paddle ML device (002 MachineLearningBase, 008 driver) on the model_infer stand-in, which
+    /// Paddle ML device (MachineLearningBase and the Paddle driver) on the model_infer stand-in, which
     /// marks dark regions (grey below 64) and classifies by mean grey.
     /// </summary>
     public class MLTests

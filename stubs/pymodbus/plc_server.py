@@ -1,5 +1,5 @@
 #!/usr/bin/python3
-"""Stand-in for the PLC that PLC_ModbusTcp (009) talks to: Debian's python3-pymodbus Modbus TCP
+"""Stand-in for the PLC that PLC_ModbusTcp talks to: Debian's python3-pymodbus Modbus TCP
 server on 127.0.0.1, serving any number of connections at once. Coils, discrete inputs, holding
 and input registers each hold 10000 addresses from 0 (zero_mode: the driver's addresses are the
 Modbus PDU addresses); an address past them gets an exception reply. Coils and holding registers
