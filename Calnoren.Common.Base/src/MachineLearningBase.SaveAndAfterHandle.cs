@@ -79,13 +79,7 @@ namespace Calnoren.Common.Base
                         // is saved.
                         if (pathList.Count == 0)
                         {
-                            originImgSet.DisposeHImage_2();
-                            if (isDisposeImage)
-                            {
-                                originImgSet.HImage?.Dispose();
-                                originImgSet.HImage = null;
-                                ((IDisposable)originImgSet).Dispose();
-                            }
+                            ReleaseImages();
                             return;
                         }
                     }
@@ -206,15 +200,8 @@ namespace Calnoren.Common.Base
                     });
                 }
 
-                // This runs even when no image folder is configured. The main image and the set
-                // itself are only disposed when the caller asks.
-                originImgSet.DisposeHImage_2();
-                if (isDisposeImage)
-                {
-                    originImgSet.HImage?.Dispose();
-                    originImgSet.HImage = null;
-                    ((IDisposable)originImgSet).Dispose();
-                }
+                // This runs even when no image folder is configured.
+                ReleaseImages();
             }
             catch (Exception ex)
             {
@@ -222,6 +209,18 @@ namespace Calnoren.Common.Base
                 // save errors.
                 LogAsync(DateTime.Now, LogLevel.Exception, fileName + "保存异常：" + ExceptionHelper.GetExceptionMessage(ex));
 
+            }
+
+            // The main image and the set itself are only disposed when the caller asks.
+            void ReleaseImages()
+            {
+                originImgSet.DisposeHImage_2();
+                if (isDisposeImage)
+                {
+                    originImgSet.HImage?.Dispose();
+                    originImgSet.HImage = null;
+                    ((IDisposable)originImgSet).Dispose();
+                }
             }
         }
 
