@@ -6,6 +6,7 @@ using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 
 namespace Calnoren.Common.Base
@@ -59,7 +60,7 @@ namespace Calnoren.Common.Base
                 return null;
             }
         }
-        public static HalconDotNet.HImage Convert8GrayBitmapToHImage(this Bitmap bmp)
+        public static unsafe HalconDotNet.HImage Convert8GrayBitmapToHImage(this Bitmap bmp)
         {
             HalconDotNet.HImage hImage = new HalconDotNet.HImage();
 
@@ -78,16 +79,11 @@ namespace Calnoren.Common.Base
                 byte[] pixels = new byte[bmp.Width * bmp.Height];
                 for (int row = 0; row < bmp.Height; row++)
                 {
-                    System.Runtime.InteropServices.Marshal.Copy(new IntPtr((long)bitmapData.Scan0 + (long)bitmapData.Stride * row), pixels, row * bmp.Width, bmp.Width);
+                    Marshal.Copy(bitmapData.Scan0 + bitmapData.Stride * row, pixels, row * bmp.Width, bmp.Width);
                 }
-                System.Runtime.InteropServices.GCHandle handle = System.Runtime.InteropServices.GCHandle.Alloc(pixels, System.Runtime.InteropServices.GCHandleType.Pinned);
-                try
+                fixed (byte* p = pixels)
                 {
-                    hImage.GenImage1("byte", bmp.Width, bmp.Height, handle.AddrOfPinnedObject());
-                }
-                finally
-                {
-                    handle.Free();
+                    hImage.GenImage1("byte", bmp.Width, bmp.Height, (IntPtr)p);
                 }
                 bmp.UnlockBits(bitmapData);
                 return hImage;
