@@ -64,8 +64,7 @@ namespace Calnoren.UI.Model.Winform
         public override object Clone()
         {
             var displayNew = new MapDisplay();
-            // The image and Location are copied; the clone keeps an empty
-            // Name.
+            // The image and Location are copied; the clone keeps an empty Name.
             displayNew.ImageDisplay = ImageDisplay.CopyBitmap();
             displayNew.Location = new PointF(Location.X, Location.Y);
             return displayNew;
