@@ -1,5 +1,6 @@
 using System.Net;
 using System.Text;
+using Calnoren.Common.Base;
 using Calnoren.Common.Helper;
 using Calnoren.Common.Interface;
 using Calnoren.Common.Model;
@@ -63,6 +64,20 @@ namespace Calnoren.Tests
             Assert.True(WaitFor(() => File.Exists(file) && File.ReadAllText(file).Contains("3,4")));
             var lines = File.ReadAllLines(file).Where(l => l.Length > 0).ToList();
             Assert.Equal(new[] { "a,b", "1,2", "3,4" }, lines);
+            // a point's row has a column under each of its header's
+            var point = new CustomizedPoint(1.5, 2);
+            Assert.Equal(point.GetCSVHead().Split(',').Length, point.GetCSVData().Split(',').Length);
+        }
+
+        [Fact]
+        public void SummaryAnnouncesEachAddWithItsNewPercentages()
+        {
+            var summary = new SummaryRecord();
+            var shown = new List<string>();
+            summary.PropertyChanged += (s, e) => shown.Add(string.Join("/", summary.RecordsList.Select(r => r.PercentStr)));
+            summary.AddSingleRecordResult("A", true, null, num: 3);
+            summary.AddSingleRecordResult("B", true, null);
+            Assert.Equal("75.00%/25.00%", shown.Last());
         }
 
         [Fact]
@@ -169,11 +184,24 @@ namespace Calnoren.Tests
         {
             var helper = new TimeOutHelper(2);
             var fired = new ManualResetEventSlim();
-            helper.OnTimeout += () => fired.Set();
+            int count = 0;
+            // a handler slower than one tick is still raised once
+            helper.OnTimeout += () => { Interlocked.Increment(ref count); fired.Set(); Thread.Sleep(1500); };
             var start = DateTime.Now;
             helper.Start();
             Assert.True(fired.Wait(5000));
             Assert.True((DateTime.Now - start).TotalMilliseconds >= 900);
+            Thread.Sleep(2500);
+            Assert.Equal(1, count);
+        }
+
+        [Fact]
+        public void HalconScriptThatFailedToLoadAnswersAtOnce()
+        {
+            var tool = new HDevEngineTool(Path.Combine(NewTempDir(), "missing.hdvp"));
+            var run = Task.Run(() => tool.RunProcedure(new HalconRunParam()));
+            Assert.True(run.Wait(5000));
+            Assert.Null(run.Result);
         }
 
         [Fact]

@@ -182,7 +182,7 @@ namespace Calnoren.Common.Base
                 CommonLogger.LogAsync(DateTime.Now, EnumHelper.LogLevel.Exception, ex.ToString());
                 CommonLogger.LogAsync(DateTime.Now, EnumHelper.LogLevel.Exception, ex.Message);
                 // On load failure no handles are created and no worker starts. The tuple overload
-                // of RunProcedure then returns null after TimeOut.
+                // of RunProcedure then returns null after TimeOut, the other one at once.
                 return;
             }
             for (int i = 0; i < ToolParam.HandleDetails.Count; i++)
@@ -262,9 +262,12 @@ namespace Calnoren.Common.Base
         {
             lock (_runLock)
             {
-                // Waits with no limit; ToolParam.TimeOut is not used here.
+                // Waits with no limit while a worker runs; ToolParam.TimeOut is not used here.
+                // Without a worker (the procedure failed to load, or the tool was disposed) it
+                // returns null at once.
                 lock (_execLock)
                 {
+                    _halconResult = null;
                     _isResultTuple = false;
                     _handleAfter.Reset();
                     _inputHTupleDict = runParam.InputTuples;
@@ -273,7 +276,7 @@ namespace Calnoren.Common.Base
                     _outputObjs = runParam.OutputObjs;
                     _handleBefore.Set();
                 }
-                _handleAfter.WaitOne();
+                if (_isRunning) _handleAfter.WaitOne();
                 return _halconResult;
             }
         }

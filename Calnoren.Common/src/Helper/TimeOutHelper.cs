@@ -50,10 +50,11 @@ namespace Calnoren.Common.Helper
 
             if (timeTick >= MaxLimit)
             {
-                // Runs on a thread-pool thread, so handlers that touch controls must marshal to
-                // the UI thread.
-                OnTimeout?.Invoke();
+                // Stopped before the handler runs, so a handler slower than one tick cannot be
+                // raised again. It runs on a thread-pool thread, so handlers that touch controls
+                // must marshal to the UI thread.
                 Stop();
+                OnTimeout?.Invoke();
             }
         }
 

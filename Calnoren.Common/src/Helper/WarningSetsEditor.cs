@@ -72,9 +72,13 @@ namespace Calnoren.Common.Helper
                 {
                     var warningPoints = (Context.Instance as IWarningSetCollection);
                     // Import replaces the whole collection rather than appending to it. Cancelling
-                    // the dialog gives an empty list, which clears the existing sets.
-                    warningPoints.WarningSetCollection = GetWarningSets();
-                    collectionForm.EditValue = warningPoints.WarningSetCollection;
+                    // the dialog, or a file without one valid line, keeps the existing sets.
+                    var sets = GetWarningSets();
+                    if (sets.Count > 0)
+                    {
+                        warningPoints.WarningSetCollection = sets;
+                        collectionForm.EditValue = warningPoints.WarningSetCollection;
+                    }
                 }
             }
             catch (Exception ex)

@@ -86,7 +86,7 @@ namespace Calnoren.Common.Model
         public int LimitMax { get; set; }
 
         /// <summary>
-        /// The position starts at 0 and IsInLimit starts false.
+        /// The position starts at 0 and IsInLimit starts false until a position is assigned.
         /// </summary>
         private int currentPosition = 0;
         /// <summary>
@@ -99,20 +99,17 @@ namespace Calnoren.Common.Model
             get => currentPosition;
             set
             {
-                // IsInLimit is recomputed only when the position value changes. Editing LimitMin
-                // or LimitMax alone leaves it as it was, and assigning 0 first leaves it false.
-                if (currentPosition != value)
+                // IsInLimit is recomputed on every assignment, so the same position after an
+                // edit of LimitMin or LimitMax, or a first position of 0, is judged afresh.
+                // Both bounds are inclusive. With LimitMin 0 and LimitMax 1000, 1000 is in and
+                // 1001 is out. If LimitMin > LimitMax, no position is in.
+                if (value >= LimitMin && value <= LimitMax)
                 {
-                    // Both bounds are inclusive. With LimitMin 0 and LimitMax 1000, 1000 is in and
-                    // 1001 is out. If LimitMin > LimitMax, no position is in.
-                    if (value >= LimitMin && value <= LimitMax)
-                    {
-                        IsInLimit = true;
-                    }
-                    else
-                    {
-                        IsInLimit = false;
-                    }
+                    IsInLimit = true;
+                }
+                else
+                {
+                    IsInLimit = false;
                 }
                 currentPosition = value;
             }

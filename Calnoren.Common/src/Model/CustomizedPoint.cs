@@ -167,8 +167,9 @@ namespace Calnoren.Common.Model
         /// <returns></returns>
         public virtual string GetCSVData()
         {
-            // Values use ';' with three decimals, e.g. (1.5, 2) gives "1.500;2.000".
-            return X.ToString("f3") + ";" + Y.ToString("f3");
+            // Values are split by ',' as in the header, with three decimals, e.g. (1.5, 2) gives
+            // "1.500,2.000".
+            return X.ToString("f3") + "," + Y.ToString("f3");
         }
 
         /// <summary>

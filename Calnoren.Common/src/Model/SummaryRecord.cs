@@ -121,42 +121,44 @@ namespace Calnoren.Common.Model
                 selItem.IsStatistic = isStatistic;
                 selItem.SeqNum = displaySeq;
                 selItem.Amount += num;
-            }
-            // Runs outside the lock, and after the Amount event has fired. Listeners reacting to
-            // that event still see the previous percentages.
-            int sumAmount = RecordsList.Where(u => u.IsStatistic).Sum(u => u.Amount);
-            // A zero total would make the division below produce NaN, so every counted record is
-            // shown as "00.00%" instead.
-            if (sumAmount == 0)
-            {
-                RecordsList.ForEach(u =>
+                // Runs inside the lock, so no other add changes the list meanwhile. The Amount
+                // event has fired already, so RecordsList is announced again below, once the
+                // percentages are new.
+                int sumAmount = RecordsList.Where(u => u.IsStatistic).Sum(u => u.Amount);
+                // A zero total would make the division below produce NaN, so every counted record
+                // is shown as "00.00%" instead.
+                if (sumAmount == 0)
                 {
-                    if (u.IsStatistic)
+                    RecordsList.ForEach(u =>
                     {
-                        u.PercentStr = "00.00%";
-                    }
-                    else
-                    {
-                        u.PercentStr = "不计入";
-                    }
-                });
-            }
-            else
-            {
-                RecordsList.ForEach(u =>
+                        if (u.IsStatistic)
+                        {
+                            u.PercentStr = "00.00%";
+                        }
+                        else
+                        {
+                            u.PercentStr = "不计入";
+                        }
+                    });
+                }
+                else
                 {
-                    if (u.IsStatistic)
+                    RecordsList.ForEach(u =>
                     {
-                        // Only counted records share the total. Counted amounts 3 and 1 give
-                        // "75.00%" and "25.00%"; 5% pads to "05.00%"; 100% stays "100.00%".
-                        u.PercentStr = (u.Amount * 100.00 / sumAmount).ToString("f2").PadLeft(5, '0') + "%";
-                    }
-                    else
-                    {
-                        u.PercentStr = "不计入";
-                    }
-                });
+                        if (u.IsStatistic)
+                        {
+                            // Only counted records share the total. Counted amounts 3 and 1 give
+                            // "75.00%" and "25.00%"; 5% pads to "05.00%"; 100% stays "100.00%".
+                            u.PercentStr = (u.Amount * 100.00 / sumAmount).ToString("f2").PadLeft(5, '0') + "%";
+                        }
+                        else
+                        {
+                            u.PercentStr = "不计入";
+                        }
+                    });
+                }
             }
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(RecordsList)));
         }
 
         /// <summary>
