@@ -42,6 +42,11 @@ namespace Calnoren.Tests
             protected override void Resume() { }
         }
 
+        internal class NoDisplayImageSet : ImageSet
+        {
+            public override Bitmap GetDisplayImage() => null;
+        }
+
         /// <summary>Light 64x48 image with dark rectangles 10x8 at (5,5) and 6x6 at (40,30).</summary>
         internal static Bitmap NewImage(int light = 200)
         {
@@ -157,6 +162,28 @@ namespace Calnoren.Tests
         }
 
         [Fact]
+        public void SecondLevelDefectsPairWithFirstLevelOnesBelowAPairThatFails()
+        {
+            var ml = NewPaddle(NewTempDir(), out _);
+            DefectDetail Box(string id, float x, float size) => new DefectDetail { Id = id, ClassName = id, Rect = new PointRectangle(x, 0, size, size) };
+            // overlaps: o1/c1 0.7 of each (highest sum, fails), o3/c3 all of c3 only (fails), o2/c2 all of o2 (matches)
+            List<DefectDetail> First() => new List<DefectDetail> { Box("o1", 0, 10), Box("o2", 50, 10), Box("o3", 100, 20) };
+            List<DefectDetail> Second() => new List<DefectDetail> { Box("c1", 3, 10), Box("c2", 50, 20), Box("c3", 100, 10) };
+            void Call(string name, params object[] args) =>
+                typeof(MachineLearningBase).GetMethods(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                    .Single(m => m.Name == name && m.GetParameters().Length == args.Length).Invoke(ml, args);
+
+            // kept first level: a matched first-level defect takes the second level's class
+            var first = First();
+            Call("InheritCheckKeepOriginDefect", Second(), first, InheriteOption.NoneInherite);
+            Assert.Equal(new[] { "o1", "c2", "o3" }, first.Select(d => d.ClassName));
+            // second level: a matched defect inherits the first level's name
+            var second = Second();
+            Call("InheritDefectNameFrom1stNetResult", second, First(), InheriteOption.InheriteName);
+            Assert.Equal(new[] { "c1", "o2", "o3" }, second.Select(d => d.ClassName));
+        }
+
+        [Fact]
         public void RunMLDetectionSyncGivesResultsDisplaySavedImagesAndCsvRows()
         {
             var dir = NewTempDir();
@@ -181,6 +208,11 @@ namespace Calnoren.Tests
             var single = ml.RunMLDetectionSync(new ImageSet { HImage = image.ConvertRGBImageToHImage(), PID = "P2" }, detectionId: detection.NetExecuteSettingCollection[0].Id, extraFolder: "extra");
             Assert.Equal("N1", Assert.Single(single).DetectionName);
             Assert.True(WaitFor(() => Directory.Exists(Path.Combine(dir, "img", day, "extra")) && Directory.GetFiles(Path.Combine(dir, "img", day, "extra"), "P2_*").Length == 1));
+            // an image set that gives no display image is still shown and saved
+            shown.Reset();
+            ml.RunMLDetectionSync(new NoDisplayImageSet { HImage = image.ConvertRGBImageToHImage(), PID = "P3" }, detectionId: detection.Id);
+            Assert.True(shown.WaitOne(10000));
+            Assert.True(WaitFor(() => Directory.GetFiles(Path.Combine(dir, "img", day), "P3_D1_*_NG*").Length == 3));
             // a second-level device (another ML device of the process) checks the defects again
             var second = NewPaddle(NewTempDir(), out var secondDetection);
             GlobalVar.Container.Resolve<List<IDevice>>().Add(second);

@@ -441,7 +441,9 @@ namespace Calnoren.Common.Base
                     originImgSet.HImage.Dispose(); 
                     originImgSet.HImage = null; 
                 }
-                int imgWidth = previewImage.Width;
+                // The width comes from the image the set now shows, which is the fallback when the
+                // input set gave no display image.
+                int imgWidth = originImgSet.ShowImage.Width;
                 // Font size and margin scale with the image width. For example, at width 2000 the
                 // offset is 60 pixels.
                 int fontSize = (int)(imgWidth * _fontSizeRatio);

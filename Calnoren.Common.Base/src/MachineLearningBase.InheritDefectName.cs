@@ -58,8 +58,8 @@ namespace Calnoren.Common.Base
             {
                 var curMax = matchDetails[0];
                 // Match when the intersection covers at least 90% of the origin, or at least 80%
-                // of both regions. The list is sorted by Score, not by these ratios, so matching
-                // stops at the first pair that fails.
+                // of both regions. The list is sorted by Score, not by these ratios, so a failing
+                // pair is dropped and the pairs below it are still checked.
                 if (curMax.RatioOrigin >= 0.9 || (curMax.RatioOrigin >= 0.8 && curMax.RatioCur >= 0.8))
                 {
                     matchDetails.Remove(curMax);
@@ -76,7 +76,7 @@ namespace Calnoren.Common.Base
                 }
                 else
                 {
-                    break;
+                    matchDetails.Remove(curMax);
                 }
             }
             if (unmatchedCurDefects.Count > 0)

@@ -63,7 +63,8 @@ namespace Calnoren.Common.Base
                 var curMax = matchDetails[0];
                 // A pair matches when the overlap covers at least 90% of the first-pass defect, or
                 // at least 80% of the later defect; the third clause adds nothing beyond the
-                // second. Because the list is sorted, the first failing pair ends all matching.
+                // second. The list is sorted by the sum of the ratios, not by these thresholds,
+                // so a failing pair is dropped and the pairs below it are still checked.
                 if (curMax.RatioOrigin >= 0.9 || curMax.RatioCur >= 0.8 || (curMax.RatioOrigin >= 0.8 && curMax.RatioCur >= 0.8))
                 {
                     matchDetails.Remove(curMax);
@@ -91,7 +92,7 @@ namespace Calnoren.Common.Base
                 }
                 else
                 {
-                    break;
+                    matchDetails.Remove(curMax);
                 }
             }
 

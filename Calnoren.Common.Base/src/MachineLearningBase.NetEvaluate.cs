@@ -65,9 +65,10 @@ namespace Calnoren.Common.Base
             while (matchDetails.Count > 0)
             {
                 var compareSet = matchDetails[0];
-                // Only the best remaining pair is checked each pass; since the list is sorted by
-                // score, the first pair that fails ends matching for every pair below it.
-                if (compareSet.RatioOrigin >= 0.9 || (compareSet.RatioCur >= 0.8 && compareSet.RatioCur >= 0.8))
+                // Only the best remaining pair is checked each pass. The list is sorted by the sum
+                // of the ratios, not by the thresholds, so a failing pair is dropped and the pairs
+                // below it are still checked.
+                if (compareSet.RatioOrigin >= 0.9 || (compareSet.RatioOrigin >= 0.8 && compareSet.RatioCur >= 0.8))
                 {
                     matchDetails.Remove(compareSet);
                     var defect_2 = compareSet.CurDefect;
@@ -114,7 +115,7 @@ namespace Calnoren.Common.Base
                         defect_1.AreaInActual = _bakDefect.AreaInActual;
                     }
                 }
-                else break;//考虑到matchDetails按匹配度排序，一旦匹配结果不符合，推出循环
+                else matchDetails.Remove(compareSet);
             }
             // Unmatched second-pass defects are logged as errors. Unmatched first-pass defects
             // below only get a remark.
