@@ -117,6 +117,15 @@ namespace Calnoren.Tests
             Assert.False(held.CurrentStatus);
             Assert.False(bit16.CurrentStatus);
 
+            // a poll that fails while paused waits before the next one
+            plc.StateChange(DeviceState.DSPause);
+            plc.Fails = true;
+            Thread.Sleep(100);
+            int failed = plc.Polls;
+            Thread.Sleep(500);
+            Assert.InRange(plc.Polls - failed, 0, 1);
+            plc.StateChange(DeviceState.DSOpen);
+
             // closing ends the poll loop
             plc.StateChange(DeviceState.DSClose);
             Thread.Sleep(100);
@@ -141,11 +150,13 @@ namespace Calnoren.Tests
         {
             public int[] Registers = new int[2];
             public int Polls;
+            public bool Fails;
             public DeviceState StateInStart;
 
             public override List<int> GetMonitorValues(int startAddress, int length)
             {
                 Interlocked.Increment(ref Polls);
+                if (Fails) throw new IOException("no reply");
                 return Registers.Skip(startAddress).Take(length).ToList();
             }
 

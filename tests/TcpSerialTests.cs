@@ -21,7 +21,7 @@ namespace Calnoren.Tests
             var card = CardConfig();
             var process = NewProcess(card, new TcpClientInitialConfig
             {
-                RemoteIpAddress = "127.0.0.1", RemotePort = port, ReadTimeout = 1000, IsEnableMonitor = true, IsEnabled = true,
+                RemoteIpAddress = "127.0.0.1", RemotePort = port, ReadTimeout = 1000, BufferLimit = 8, IsEnableMonitor = true, IsEnabled = true,
                 MonitorSetCollection =
                 {
                     new TcpMonitorSet { TriggerStr = "go", ExecuteDevice = card.Id, OpConfig = Output(1) },
@@ -64,9 +64,22 @@ namespace Calnoren.Tests
             Assert.True(WaitFor(() => AdlinkIOTests.Line(io, 2)));
             Assert.False(AdlinkIOTests.Line(io, 3));
             Assert.Equal("b,going,scan:x,go,scan:12", string.Join(",", received));
+            // a message longer than the buffer arrives whole
+            Write(remote, "0123456789AB");
+            Assert.Equal("0123456789AB", received.Last());
+
+            // stopped and started again at once, the client keeps its new connection
+            client.StateChange(DeviceState.DSClose);
+            client.StateChange(DeviceState.DSInit);
+            client.StateChange(DeviceState.DSOpen);
+            var again = Accept(peer);
+            Thread.Sleep(500);
+            Assert.Equal(DeviceState.DSOpen, client.CurrentState);
+            Assert.True(client.WriteAndRead("c", out _, out _));
+            Assert.Equal("c", Read(again));
 
             // a dropped link is connected again
-            remote.Close();
+            again.Close();
             Accept(peer).Close();
             process.Close();
             peer.Stop();
@@ -107,10 +120,24 @@ namespace Calnoren.Tests
             Assert.True(server.WriteAndRead("who", out _, out var replies, true, "127.0.0.1", c1Port));
             Assert.Equal("me1", replies[k1]);
             Assert.Equal("ping1,me1", string.Join(",", received));
+            // both clients answer in time: the call succeeds with each answer
+            var answers = new[] { (c1, "r1"), (c2, "r2") }.Select(a => Task.Run(() => { Read(a.Item1); Write(a.Item1, a.Item2); })).ToList();
+            Assert.True(server.WriteAndRead("all?", out _, out var both, true));
+            Assert.Equal(("r1", "r2"), (both[k1], both[k2]));
 
             c2.Close();
             Assert.True(WaitFor(() => events.Contains(k2 + "False")));
             Assert.Equal($"{k1}True,{k2}True,{k2}False", string.Join(",", events));
+
+            // what comes while the server is paused is taken, and after resuming it still accepts and answers
+            server.StateChange(DeviceState.DSPause);
+            var c3 = new TcpClient("127.0.0.1", port);
+            Write(c1, "paused");
+            server.StateChange(DeviceState.DSOpen);
+            var c4 = new TcpClient("127.0.0.1", port);
+            Assert.True(WaitFor(() => server.ConnectClients.Count == 3));
+            Write(c1, "ping2");
+            Assert.Equal("1 | NA", Read(c1));
             process.Close();
             c1.Close();
         }
@@ -176,6 +203,12 @@ namespace Calnoren.Tests
             Assert.True(run.Wait(5000));
             Assert.Equal(1, run.Result.Result);
             Assert.Equal(2, card.Moves);
+            // the position check judges the axis (at 0) against the limits as they are now
+            var check = new AxisLimit { AxisIndex = 0, LimitMin = -10, LimitMax = 10 };
+            step.AxisPositionCheckCollection.Add(check);
+            Assert.Equal(1, card.Run(step).Result);
+            check.LimitMin = 5;
+            Assert.Equal(-1, card.Run(step).Result);
             card.StateChange(DeviceState.DSClose);
         }
 

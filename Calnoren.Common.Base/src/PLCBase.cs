@@ -187,9 +187,9 @@ namespace Calnoren.Common.Base
                         }
                         catch (Exception ex)
                         {
-                            // Exceptions raised in any other state are swallowed and the loop
-                            // retries at once without a delay.
-                            if (CurrentState == EnumHelper.DeviceState.DSOpen)
+                            // Logged and retried after 3 s in every state the loop goes on in,
+                            // pause included; after Close or a new Init the loop ends at once.
+                            if (CurrentState != EnumHelper.DeviceState.DSInit && CurrentState != EnumHelper.DeviceState.DSClose)
                             {
                                 LogAsync(DateTime.Now, EnumHelper.LogLevel.Exception, $"{Name}监听异常，{ExceptionHelper.GetExceptionMessage(ex)}\r\n等待3s后重试");
                                 Task.Delay(3000).Wait();

@@ -49,6 +49,11 @@ namespace Calnoren.Common.Base
         private string _dataStr = "";
 
         /// <summary>
+        /// The last read ended a message
+        /// </summary>
+        private bool _isDataComplete = true;
+
+        /// <summary>
         /// 有新的数据接收
         /// </summary>
         public event Action<string> OnDataReceived;
@@ -89,7 +94,7 @@ namespace Calnoren.Common.Base
             // A fresh TcpClient is built on every start, because a closed or failed client cannot
             // be reused for another connect.
             InitialClient();
-            Client.BeginConnect(IPAddress.Parse(IConfig.RemoteIpAddress), IConfig.RemotePort, OnConnected, null);
+            Client.BeginConnect(IPAddress.Parse(IConfig.RemoteIpAddress), IConfig.RemotePort, OnConnected, Client);
             LogAsync(DateTime.Now, EnumHelper.LogLevel.Information, $"{Name}开始连接远程{IConfig.RemoteIpAddress}:{IConfig.RemotePort}");
         }
 
@@ -122,6 +127,8 @@ namespace Calnoren.Common.Base
         {
             //监控到设备停机时，不再监听远程连接状态
             if (CurrentState == EnumHelper.DeviceState.DSClose) return;
+            // The connect of a client that a later start has replaced ends here.
+            if (ar.AsyncState != Client) return;
             string remoteDesc = $"{IConfig.RemoteIpAddress}:{IConfig.RemotePort}";
             // A missing client counts as a failed connect through the null-conditional, rather
             // than throwing inside the callback.
@@ -131,7 +138,7 @@ namespace Calnoren.Common.Base
                 Stream = Client.GetStream();
                 LogAsync(DateTime.Now, EnumHelper.LogLevel.Information, $"{Name}连接远程{remoteDesc}成功");
                 //开始读取数据
-                Stream.BeginRead(_dataBuffer, 0, _dataBuffer.Length, OnDataRead, null);
+                Stream.BeginRead(_dataBuffer, 0, _dataBuffer.Length, OnDataRead, Client);
                 CurrentState = EnumHelper.DeviceState.DSOpen;
             }
             else
@@ -150,7 +157,7 @@ namespace Calnoren.Common.Base
                     // A socket whose connect failed cannot connect again, so the retry builds a new
                     // client, as the reconnect after a dropped link does.
                     InitialClient();
-                    Client.BeginConnect(IPAddress.Parse(IConfig.RemoteIpAddress), IConfig.RemotePort, OnConnected, null);
+                    Client.BeginConnect(IPAddress.Parse(IConfig.RemoteIpAddress), IConfig.RemotePort, OnConnected, Client);
                 }
             }
         }
@@ -161,6 +168,8 @@ namespace Calnoren.Common.Base
         /// <param name="ar"></param>
         private void OnDataRead(IAsyncResult ar)
         {
+            // A read of a client that a later start has replaced ends here, and Stop closes it.
+            if (ar.AsyncState != Client) return;
             string remoteDesc = $"{IConfig.RemoteIpAddress}:{IConfig.RemotePort}";
 
             int count = 0;
@@ -191,7 +200,7 @@ namespace Calnoren.Common.Base
                     // A new client is built here because the old one's socket is closed after the
                     // link drops.
                     InitialClient();
-                    Client.BeginConnect(IPAddress.Parse(IConfig.RemoteIpAddress), IConfig.RemotePort, OnConnected, null);
+                    Client.BeginConnect(IPAddress.Parse(IConfig.RemoteIpAddress), IConfig.RemotePort, OnConnected, Client);
                     LogAsync(DateTime.Now, EnumHelper.LogLevel.Information, $"{Name}再次开始连接远程{remoteDesc}");
                 }
             }
@@ -199,15 +208,17 @@ namespace Calnoren.Common.Base
             {
                 byte[] currentBuffer = _dataBuffer.Take(count).ToArray();
                 string currentData = Encoding.UTF8.GetString(currentBuffer);
-                // A read shorter than the buffer is taken as the end of a message. For example,
-                // with BufferLimit 1024, reads of 1024 and then 300 bytes make one 1324-byte
-                // string. A message of exactly 1024 bytes waits for the next read.
-                if (count < IConfig.BufferLimit)
+                // A read shorter than the buffer is taken as the end of a message, and the read
+                // after it starts a new one. For example, with BufferLimit 1024, reads of 1024
+                // and then 300 bytes make one 1324-byte string. A message of exactly 1024 bytes
+                // waits for the next read.
+                if (_isDataComplete)
                 {
                     //完整的数据
                     _dataStr = "";
                 }
                 _dataStr += currentData;
+                _isDataComplete = count < IConfig.BufferLimit;
                 LogAsync(DateTime.Now, EnumHelper.LogLevel.Assist, $"{Name}从远程{remoteDesc}获取数据长度{count}，数据信息：{currentData}");
                 if (count<IConfig.BufferLimit)
                 {
@@ -293,7 +304,7 @@ namespace Calnoren.Common.Base
                 }
                 else
                 {
-                    Stream.BeginRead(_dataBuffer, 0, _dataBuffer.Length, OnDataRead, null);
+                    Stream.BeginRead(_dataBuffer, 0, _dataBuffer.Length, OnDataRead, Client);
                 }
             }
         }
@@ -356,14 +367,18 @@ namespace Calnoren.Common.Base
 
         protected override void Stop()
         {
+            // The stream and client of this run are taken now, so a start within the delay
+            // keeps the client and stream it creates.
+            var stream = Stream;
+            var client = Client;
             Task.Run(() =>
             {
                 // The short delay lets in-flight work finish before the stream and client are
                 // closed. Stop returns before the closing is done.
                 Task.Delay(200).Wait();
-                Stream?.Close();
-                Client?.Close();
-                Client = null;
+                stream?.Close();
+                client?.Close();
+                Interlocked.CompareExchange(ref Client, null, client);
             });
         }
 

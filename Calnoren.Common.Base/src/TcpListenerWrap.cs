@@ -39,17 +39,17 @@ namespace Calnoren.Common.Base
         /// <summary>
         /// 连接客户端字典
         /// </summary>
-        public Dictionary<string, TcpClient> ConnectClients = new Dictionary<string, TcpClient>();
+        public ConcurrentDictionary<string, TcpClient> ConnectClients = new ConcurrentDictionary<string, TcpClient>();
 
         /// <summary>
         /// 远程连接客户端锁
         /// </summary>
-        private Dictionary<string, object> _connectClinetLock = new Dictionary<string, object>();
+        private ConcurrentDictionary<string, object> _connectClinetLock = new ConcurrentDictionary<string, object>();
 
         /// <summary>
         /// 客户端数据处理句柄
         /// </summary>
-        private Dictionary<string, AutoResetEvent> _clientDataHandles = new Dictionary<string, AutoResetEvent>();
+        private ConcurrentDictionary<string, AutoResetEvent> _clientDataHandles = new ConcurrentDictionary<string, AutoResetEvent>();
 
         /// <summary>
         /// 记录当前客户端接收数据
@@ -92,9 +92,9 @@ namespace Calnoren.Common.Base
         /// <param name="ar"></param>
         private void OnAcceptTcpClient(IAsyncResult ar)
         {
-            // After Stop no new accept is queued, and the pending callback ends here without
-            // taking the client.
-            if (!(CurrentState == EnumHelper.DeviceState.DSOpen)) return;
+            // Accepting goes on while the device is paused. After Stop no new accept is queued,
+            // and the pending callback ends here without taking the client.
+            if (!(CurrentState == EnumHelper.DeviceState.DSOpen || CurrentState == EnumHelper.DeviceState.DSPause)) return;
             try
             {
                 var client = _listener.EndAcceptTcpClient(ar);
@@ -126,7 +126,7 @@ namespace Calnoren.Common.Base
             }
             finally
             {
-                if (CurrentState == EnumHelper.DeviceState.DSOpen)
+                if (CurrentState == EnumHelper.DeviceState.DSOpen || CurrentState == EnumHelper.DeviceState.DSPause)
                 {
                     _listener.BeginAcceptTcpClient(OnAcceptTcpClient, null);
                 }
@@ -135,9 +135,10 @@ namespace Calnoren.Common.Base
 
         private void OnTcpReadData(IAsyncResult ar)
         {
-            // Once the device leaves Run, this returns without EndRead and without queueing
-            // another read, so reading for that client stops.
-            if (!(CurrentState == EnumHelper.DeviceState.DSOpen)) return;
+            // Reading goes on while the device is paused, so it still runs after Resume. Once the
+            // device is closed, this returns without EndRead and without queueing another read,
+            // so reading for that client stops.
+            if (!(CurrentState == EnumHelper.DeviceState.DSOpen || CurrentState == EnumHelper.DeviceState.DSPause)) return;
             var state = ar.AsyncState;
             if (!(state is TcpDataBind bind)) return;
             int count = 0;
@@ -235,7 +236,7 @@ namespace Calnoren.Common.Base
             }
             finally
             {
-                if (CurrentState == EnumHelper.DeviceState.DSOpen)
+                if (CurrentState == EnumHelper.DeviceState.DSOpen || CurrentState == EnumHelper.DeviceState.DSPause)
                 {
                     //如果客户端连接存在，则继续接收数据；否则将客户端移除
                     try
@@ -254,13 +255,13 @@ namespace Calnoren.Common.Base
                                 // already cleared the dictionaries, from throwing.
                                 if (ConnectClients.ContainsKey(remoteDesc))
                                 {
-                                    ConnectClients.Remove(remoteDesc);
-                                    _connectClinetLock.Remove(remoteDesc);
+                                    ConnectClients.TryRemove(remoteDesc, out _);
+                                    _connectClinetLock.TryRemove(remoteDesc, out _);
                                     // Setting the handle before removing it wakes any WaitForReply
                                     // still blocked on this client, so it does not wait until
                                     // timeout.
                                     _clientDataHandles[remoteDesc].Set();
-                                    _clientDataHandles.Remove(remoteDesc);
+                                    _clientDataHandles.TryRemove(remoteDesc, out _);
                                     _curReceiveData.TryRemove(remoteDesc, out string _);
                                     OnClientConnectChanged?.Invoke(remoteDesc, false);
                                     LogAsync(DateTime.Now, EnumHelper.LogLevel.Information, $"{Name}连接列表中移除{remoteDesc}");
@@ -295,10 +296,13 @@ namespace Calnoren.Common.Base
             List<string> ipList = new List<string>();
             if (string.IsNullOrWhiteSpace(ipAddress))
             {
-                // With no address given, the data goes to every connected client; the snapshot
+                // With no address given, the data goes to every connected client; one snapshot
                 // pairs each client with its key in the same order.
-                clients = ConnectClients.Values.ToList();
-                ipList = ConnectClients.Keys.ToList();
+                ConnectClients.ToList().ForEach(u =>
+                {
+                    clients.Add(u.Value);
+                    ipList.Add(u.Key);
+                });
             }
             else
             {
@@ -369,7 +373,7 @@ namespace Calnoren.Common.Base
                     // All waits run in parallel, so the total wait is about one ReadTimeout, not
                     // one per client.
                     Task.WaitAll(taskList.ToArray());
-                    msg = string.Join("；", taskList.Select(u => u.Result));
+                    msg = string.Join("；", taskList.Select(u => u.Result).Where(u => u != ""));
                     if (!string.IsNullOrWhiteSpace(msg))
                     {
                         LogAsync(DateTime.Now, EnumHelper.LogLevel.Warning, $"{Name}读写反馈失败，" + msg);
