@@ -125,7 +125,9 @@ namespace Calnoren.Tests
             Assert.True(server.WriteAndRead("all?", out _, out var both, true));
             Assert.Equal(("r1", "r2"), (both[k1], both[k2]));
 
-            c2.Close();
+            // a client that leaves instead of answering fails the wait
+            var leaving = Task.Run(() => { Read(c2); c2.Close(); });
+            Assert.False(server.WriteAndRead("bye", out _, out _, true, "127.0.0.1", ((IPEndPoint)c2.Client.LocalEndPoint).Port));
             Assert.True(WaitFor(() => events.Contains(k2 + "False")));
             Assert.Equal($"{k1}True,{k2}True,{k2}False", string.Join(",", events));
 

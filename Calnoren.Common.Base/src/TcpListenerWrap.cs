@@ -257,12 +257,12 @@ namespace Calnoren.Common.Base
                                 {
                                     ConnectClients.TryRemove(remoteDesc, out _);
                                     _connectClinetLock.TryRemove(remoteDesc, out _);
-                                    // Setting the handle before removing it wakes any WaitForReply
-                                    // still blocked on this client, so it does not wait until
-                                    // timeout.
+                                    // The data goes first; setting the handle before removing it
+                                    // wakes any WaitForReply still blocked on this client, so it
+                                    // reports the removal without waiting until timeout.
+                                    _curReceiveData.TryRemove(remoteDesc, out string _);
                                     _clientDataHandles[remoteDesc].Set();
                                     _clientDataHandles.TryRemove(remoteDesc, out _);
-                                    _curReceiveData.TryRemove(remoteDesc, out string _);
                                     OnClientConnectChanged?.Invoke(remoteDesc, false);
                                     LogAsync(DateTime.Now, EnumHelper.LogLevel.Information, $"{Name}连接列表中移除{remoteDesc}");
                                 }
@@ -396,7 +396,8 @@ namespace Calnoren.Common.Base
                 {
                     if (_clientDataHandles[remoteIp].WaitOne(IConfig.ReadTimeout))
                     {
-                        return "";
+                        // A client removed while this waits wakes it too, with no reply.
+                        return _curReceiveData.ContainsKey(remoteIp) ? "" : $"远程连接{remoteIp}已被移除";
                     }
                     else
                     {
@@ -442,11 +443,11 @@ namespace Calnoren.Common.Base
             ConnectClients.Values.ToList().ForEach(u => u.Close());
             ConnectClients.Clear();
             _connectClinetLock.Clear();
-            // Waiting callers are released before the handles are removed. They then return
-            // success, because the wait reports a signal rather than a timeout.
+            // Waiting callers are released before the handles are removed. The data is cleared
+            // first, so they report the removal rather than success.
+            _curReceiveData.Clear();
             _clientDataHandles.Values.ToList().ForEach(u => u.Set());
             _clientDataHandles.Clear();
-            _curReceiveData.Clear();
             // The listener is stopped last; any pending accept callback then sees the non-Run
             // state or fails inside its try block. It is null when Start failed before creating it.
             _listener?.Stop();
