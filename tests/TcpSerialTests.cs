@@ -64,9 +64,9 @@ namespace Calnoren.Tests
             Assert.True(WaitFor(() => AdlinkIOTests.Line(io, 2)));
             Assert.False(AdlinkIOTests.Line(io, 3));
             Assert.Equal("b,going,scan:x,go,scan:12", string.Join(",", received));
-            // a message longer than the buffer arrives whole
-            Write(remote, "0123456789AB");
-            Assert.Equal("0123456789AB", received.Last());
+            // a message longer than the buffer arrives whole, with a character split between reads
+            Write(remote, "0123456中9AB");
+            Assert.Equal("0123456中9AB", received.Last());
 
             // stopped and started again at once, the client keeps its new connection
             client.StateChange(DeviceState.DSClose);
@@ -92,7 +92,7 @@ namespace Calnoren.Tests
             var card = CardConfig();
             var process = NewProcess(card, new TcpCommInitialConfigBase
             {
-                LocalIpAddress = "127.0.0.1", LocalPort = port, ReadTimeout = 3000, IsEnableMonitor = true, IsEnabled = true,
+                LocalIpAddress = "127.0.0.1", LocalPort = port, ReadTimeout = 3000, BufferLimit = 8, IsEnableMonitor = true, IsEnabled = true,
                 MonitorSetCollection = { new TcpMonitorSet { TriggerStr = "^ping", IsRegularMode = true, ExecuteDevice = card.Id, OpConfig = Output(1) } },
             });
             var server = process.DeviceCollection.OfType<TcpListenerWrap>().Single();
@@ -124,6 +124,9 @@ namespace Calnoren.Tests
             var answers = new[] { (c1, "r1"), (c2, "r2") }.Select(a => Task.Run(() => { Read(a.Item1); Write(a.Item1, a.Item2); })).ToList();
             Assert.True(server.WriteAndRead("all?", out _, out var both, true));
             Assert.Equal(("r1", "r2"), (both[k1], both[k2]));
+            // a message longer than the buffer arrives whole, with a character split between reads
+            Write(c2, "0123456中9AB");
+            Assert.Equal("0123456中9AB", received.Last());
 
             // a client that leaves instead of answering fails the wait
             var leaving = Task.Run(() => { Read(c2); c2.Close(); });

@@ -54,6 +54,11 @@ namespace Calnoren.Common.Base
         private bool _isDataComplete = true;
 
         /// <summary>
+        /// Keeps the bytes of a character split between two reads until the next read completes it
+        /// </summary>
+        private readonly Decoder _dataDecoder = Encoding.UTF8.GetDecoder();
+
+        /// <summary>
         /// 有新的数据接收
         /// </summary>
         public event Action<string> OnDataReceived;
@@ -207,7 +212,10 @@ namespace Calnoren.Common.Base
             else
             {
                 byte[] currentBuffer = _dataBuffer.Take(count).ToArray();
-                string currentData = Encoding.UTF8.GetString(currentBuffer);
+                // The decoder keeps a character split at the buffer's end for the next read, and
+                // flushes when a read ends the message.
+                var chars = new char[_dataDecoder.GetCharCount(currentBuffer, 0, count, count < IConfig.BufferLimit)];
+                string currentData = new string(chars, 0, _dataDecoder.GetChars(currentBuffer, 0, count, chars, 0, count < IConfig.BufferLimit));
                 // A read shorter than the buffer is taken as the end of a message, and the read
                 // after it starts a new one. For example, with BufferLimit 1024, reads of 1024
                 // and then 300 bytes make one 1324-byte string. A message of exactly 1024 bytes

@@ -4,6 +4,7 @@ using Calnoren.Common.Model;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Net.Sockets;
+using System.Text;
 
 namespace Calnoren.Common.Base
 {
@@ -78,5 +79,10 @@ namespace Calnoren.Common.Base
         /// 数据字符串
         /// </summary>
         public string DataStrBuffer { get; set; } = "";
+
+        /// <summary>
+        /// Keeps the bytes of a character split between two reads until the next read completes it
+        /// </summary>
+        public Decoder DataDecoder { get; } = Encoding.UTF8.GetDecoder();
     }
 }

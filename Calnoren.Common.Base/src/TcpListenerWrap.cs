@@ -150,7 +150,10 @@ namespace Calnoren.Common.Base
                 if (count > 0)
                 {
                     //接收到数据
-                    var currentData = Encoding.UTF8.GetString(bind.DataBuffer.Take(count).ToArray(), 0, count);
+                    // The client's decoder keeps a character split at the buffer's end for the next
+                    // read, and flushes when a read ends the message.
+                    var chars = new char[bind.DataDecoder.GetCharCount(bind.DataBuffer, 0, count, count < IConfig.BufferLimit)];
+                    var currentData = new string(chars, 0, bind.DataDecoder.GetChars(bind.DataBuffer, 0, count, chars, 0, count < IConfig.BufferLimit));
                     CommonLogger.LogAsync(DateTime.Now, EnumHelper.LogLevel.Detail, $"从远程{remoteDesc}接收数据，长度：{count} 数据信息：{currentData}");
                     bind.DataStrBuffer += currentData;
                     // A read shorter than BufferLimit ends a message; a full-buffer read is kept
